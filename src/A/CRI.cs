@@ -1,0 +1,4 @@
+namespace A
+{
+    public delegate void CRI(object sender, ZRI e);
+}

@@ -1,0 +1,11 @@
+namespace A
+{
+    public enum DNI
+    {
+        I,
+        Z,
+        DL,
+        LL,
+        WL
+    }
+}

@@ -1,0 +1,7 @@
+namespace A
+{
+    internal sealed class FAI
+    {
+        internal static QPI I;
+    }
+}

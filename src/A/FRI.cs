@@ -1,0 +1,4 @@
+namespace A
+{
+    public delegate void FRI(object sender, ZRI e);
+}

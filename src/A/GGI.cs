@@ -1,0 +1,8 @@
+using System.Security.Cryptography.X509Certificates;
+namespace A
+{
+    internal sealed class GGI
+    {
+        internal static XMI I;
+    }
+}

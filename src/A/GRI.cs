@@ -1,0 +1,4 @@
+namespace A
+{
+    public delegate void GRI(object sender, HRI e);
+}

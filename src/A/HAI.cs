@@ -1,0 +1,7 @@
+namespace A
+{
+    internal sealed class HAI
+    {
+        internal static IXI I;
+    }
+}

@@ -1,0 +1,9 @@
+namespace A
+{
+    public enum ISI
+    {
+        I,
+        Z,
+        DL
+    }
+}

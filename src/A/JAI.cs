@@ -1,0 +1,7 @@
+namespace A
+{
+    internal sealed class JAI
+    {
+        internal static object I;
+    }
+}

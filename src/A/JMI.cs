@@ -1,0 +1,4 @@
+namespace A
+{
+	public delegate void JMI(MMI sender, string value);
+}

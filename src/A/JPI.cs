@@ -1,0 +1,9 @@
+namespace A
+{
+    public enum JPI
+    {
+        None,
+        Base64,
+        AES
+    }
+}

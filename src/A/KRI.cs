@@ -1,0 +1,4 @@
+namespace A
+{
+    public delegate void KRI(object sender, ARI e);
+}

@@ -1,0 +1,4 @@
+namespace A
+{
+    public delegate void KXI(object sender, FXI e);
+}

@@ -1,0 +1,7 @@
+namespace A
+{
+    internal sealed class NZI
+    {
+        internal static ONI I;
+    }
+}

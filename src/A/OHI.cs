@@ -1,0 +1,7 @@
+namespace A
+{
+    internal sealed class OHI
+    {
+        internal static QII I;
+    }
+}

@@ -1,0 +1,4 @@
+namespace A
+{
+    public delegate void OPI(object sender, PPI e);
+}

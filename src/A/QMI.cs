@@ -1,0 +1,10 @@
+namespace A
+{
+    public enum QMI
+    {
+        I,
+        Z,
+        DL,
+        LL
+    }
+}

@@ -1,0 +1,9 @@
+namespace A
+{
+	public interface QXI
+	{
+		string I(string value);
+
+		string Z(string value);
+	}
+}

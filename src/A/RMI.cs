@@ -1,0 +1,12 @@
+namespace A
+{
+    public enum RMI
+    {
+        I,
+        Z,
+        DL,
+        LL,
+        WL,
+        QL
+    }
+}

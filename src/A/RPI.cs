@@ -1,0 +1,13 @@
+using System.Runtime.InteropServices;
+namespace A
+{
+	[ComVisible(true)]
+	public enum RPI
+	{
+		I,
+		Z,
+		DL,
+		LL,
+		WL
+	}
+}

@@ -1,0 +1,8 @@
+using System.Net;
+namespace A
+{
+    internal sealed class SGI
+    {
+        internal static WebRequest I;
+    }
+}

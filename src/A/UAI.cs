@@ -1,0 +1,8 @@
+using System;
+namespace A
+{
+    internal sealed class UAI
+    {
+        internal static Exception I;
+    }
+}

@@ -1,0 +1,7 @@
+namespace A
+{
+    internal sealed class UGI
+    {
+        internal static JMI I;
+    }
+}

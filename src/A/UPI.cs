@@ -1,0 +1,10 @@
+namespace A
+{
+    public enum UPI
+    {
+        I,
+        Z,
+        DL,
+        LL
+    }
+}

@@ -1,0 +1,7 @@
+namespace A
+{
+    internal sealed class UTI
+    {
+        internal static WXI I;
+    }
+}

@@ -1,0 +1,7 @@
+namespace A
+{
+    internal sealed class UZI
+    {
+        internal static short[] I;
+    }
+}

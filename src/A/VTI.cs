@@ -1,0 +1,10 @@
+namespace A
+{
+    internal sealed class VTI
+    {
+        internal static char[] I(int length)
+        {
+            return new char[length];
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace A
+{
+    internal sealed class WHI
+    {
+        internal static MNI I;
+    }
+}

@@ -1,0 +1,9 @@
+using System.IO;
+
+namespace A
+{
+	public interface WJI
+	{
+		Stream I();
+	}
+}

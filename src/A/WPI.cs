@@ -1,0 +1,21 @@
+using System;
+using System.Runtime.InteropServices;
+namespace A
+{
+	/// <summary>
+	/// ComEventInterface maps these .NET events onto a COM source interface, through the provider
+	/// type ANI, so connection-point clients can subscribe.
+	/// </summary>
+	[InterfaceType(ComInterfaceType.InterfaceIsDual), Guid("07112A3F-35FD-43CD-838C-8EF617AF78FC"), ComEventInterface(typeof(Syromex.AppFramework.Tasks.IAsyncTaskHandlers), typeof(ANI)), ComVisible(false)]
+	public interface WPI
+    {
+        /// <summary>
+        /// Event names and delegate signatures must match the COM source interface, or event wiring
+        /// fails when it runs.
+        /// </summary>
+        event SPI ProgressChanged;
+        event NPI Completed;
+        event EventHandler Canceling;
+        event EventHandler StateChanged;
+	}
+}

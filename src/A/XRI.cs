@@ -1,0 +1,9 @@
+namespace A
+{
+    public enum XRI
+    {
+        I,
+        Z,
+        DL
+    }
+}

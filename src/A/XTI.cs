@@ -1,0 +1,13 @@
+using System.Xml;
+namespace A
+{
+    internal sealed class XTI
+    {
+        internal static XmlNode I(object value)
+        {
+            // This is a hard cast, unlike the `as` cast used for XmlElement; a wrong type throws
+            // InvalidCastException.
+            return (XmlNode)value;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace A
+{
+    internal sealed class YGI
+    {
+        internal static PJI I;
+    }
+}

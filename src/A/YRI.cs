@@ -1,0 +1,4 @@
+namespace A
+{
+    public delegate void YRI(object sender, ARI e);
+}

@@ -1,0 +1,10 @@
+namespace A
+{
+    internal sealed class ZAI
+    {
+        internal static QPI[] I(int length)
+        {
+            return new QPI[length];
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace A
+{
+    internal sealed class ZGI
+    {
+        internal static WXI[] I;
+    }
+}

@@ -1,0 +1,13 @@
+using System.Runtime.InteropServices;
+namespace A
+{
+	[ComVisible(true)]
+	public enum ZNI
+	{
+		I,
+		Z,
+		DL,
+		LL,
+		WL
+	}
+}

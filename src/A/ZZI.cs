@@ -1,0 +1,10 @@
+namespace A
+{
+    internal sealed class ZZI
+    {
+        internal static uint[] I(int length)
+        {
+            return new uint[length];
+        }
+    }
+}

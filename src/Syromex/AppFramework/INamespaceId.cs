@@ -1,0 +1,10 @@
+namespace Syromex.AppFramework
+{
+	/// <summary>
+	/// Exposes a string key.
+	/// </summary>
+	public interface INamespaceId
+	{
+        string Id { get; }
+	}
+}

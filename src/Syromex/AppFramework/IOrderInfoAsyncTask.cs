@@ -1,0 +1,12 @@
+using Syromex.AppFramework.Tasks;
+
+namespace Syromex.AppFramework
+{
+    /// <summary>
+    /// Async task that carries the fetched order.
+    /// </summary>
+    public interface IOrderInfoAsyncTask : IAsyncTask
+    {
+        IBuyOrder Order { get; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Syromex.AppFramework
+{
+    public interface IProductionManagerEvents
+    {
+		event IProductionEventHandler ProductionAdded;
+		event IProductionEventHandler ProductionRemoved;
+	}
+}

@@ -1,0 +1,18 @@
+using System.Runtime.InteropServices;
+
+namespace Syromex.AppFramework.Services
+{
+  /// <summary>
+  /// The values run in sequence, with Error as the terminal step.
+  /// </summary>
+  [ComVisible(true)]
+  public enum DownloadTaskStep
+  {
+    None = 0,
+    Request = 1,
+    Download = 2,
+    Finishing = 3,
+    Error = 4
+
+  }
+}
