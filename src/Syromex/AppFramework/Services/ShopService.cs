@@ -445,13 +445,13 @@ namespace Syromex.AppFramework.Services
     /// </summary>
     class WasShopRequestTask : HttpRequestJsonTask
     {
-        const string wasshopbaseurl = "https://shop.storefront.example/index.php?";
+        public static string BaseUrl { get; set; } = "https://shop.storefront.example/index.php?";
 
         internal const string encryptkey = "<ENCRYPT_KEY>";
         internal const string encryptIV = "<ENCRYPT_IV>";
 
         public WasShopRequestTask(string method, params RequestParameter[] parameters)
-            : base(wasshopbaseurl, parameters)
+            : base(BaseUrl, parameters)
         {
             this.parameters.Add(new RequestParameter("method", method));
             this.parameters.Add(new RequestParameter("client_sign", ClientSignManager.ClientSign));

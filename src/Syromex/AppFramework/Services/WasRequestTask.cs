@@ -4,6 +4,42 @@ using Syromex.AppFramework.Common;
 
 namespace Syromex.AppFramework.Services
 {
+    /// <summary>
+    /// One call of the web service: BaseUrl + "?method=" + method, then the parameters. With
+    /// autoTimestampAndFingerPrint the call carries "timestamp" and "fingerprint".
+    /// </summary>
+    class WasRequestTask : HttpRequestJsonTask
+    {
+        public static string BaseUrl { get; set; } = "http://was.example/v1/";
+
+        public static readonly AsyncTaskParallelScheduler Scheduler = new AsyncTaskParallelScheduler(4);
+        public static readonly AsyncTaskParallelScheduler SingleTaskScheduler = new AsyncTaskParallelScheduler(1);
+
+        private bool autoTimestampAndFingerPrint;
+
+        public WasRequestTask(string method, bool autoTimestampAndFingerPrint, params RequestParameter[] parameters)
+            : base(BaseUrl + "?method=" + method, parameters)
+        {
+            this.autoTimestampAndFingerPrint = autoTimestampAndFingerPrint;
+        }
+
+        protected void AutoTimestampAndFingerPrint()
+        {
+            parameters.RemoveAll(p => p.Name == "timestamp" || p.Name == "fingerprint");
+            parameters.Add(new RequestParameter("timestamp", DateTimeUtils.ToEpoch(OnlineDateTime.Now).ToString()));
+            parameters.Add(new RequestParameter("fingerprint", ClientSignManager.ClientSign));
+        }
+
+        protected override bool OnWork(object workUserState)
+        {
+            if (autoTimestampAndFingerPrint)
+            {
+                AutoTimestampAndFingerPrint();
+            }
+            return base.OnWork(workUserState);
+        }
+    }
+
     class WasRequestNewMemberId : WasRequestTask
     {
         const string commonrequestfet = "member.info.getTmpMemberId";
