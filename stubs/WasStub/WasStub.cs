@@ -1,0 +1,614 @@
+// STAND-IN, not the real service: a plain stand-in for the framework's web service (sign-in,
+// member data, product data, updates, billing and licences) so that the framework's web-service
+// client can run on this machine. It follows WAS_PROTOCOL.md: GET/POST <base>v1/?method=...,
+// answers {"code","msg","time","data"}. Members and tokens live in memory; product data comes
+// from data.json; files are generated from data.json and served with Range support. As billing it
+// answers unpaid until a test calls GET <base>stub/pay?order_id=N; as licence server it always
+// refuses. Start in-process with WasStub.Start() (returns "http://127.0.0.1:PORT/"), or run
+// `mono WasStub.exe`, which prints "listening http://127.0.0.1:PORT/" first.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace Stubs
+{
+    public class WasStub
+    {
+        class StubError : Exception
+        {
+            public readonly int Code;
+            public StubError(int code, string msg) : base(msg) { Code = code; }
+        }
+
+        class Member
+        {
+            public string Id, UserName, Email, Password, NickName, FirstName, LastName, Avatar;
+            public long Created;
+        }
+
+        class Session
+        {
+            public Member Member;
+            public string AccessToken, RefreshToken;
+            public DateTime AccessExpires, RefreshExpires;
+        }
+
+        class Order
+        {
+            public int Id;
+            public string CartCode;
+            public bool Paid;
+        }
+
+        readonly object sync = new object();
+        readonly HttpListener listener = new HttpListener();
+        readonly List<Member> members = new List<Member>();
+        readonly List<Session> sessions = new List<Session>();
+        readonly Dictionary<string, DateTime> requestTokens = new Dictionary<string, DateTime>();
+        readonly Dictionary<int, Order> orders = new Dictionary<int, Order>();
+        readonly Dictionary<string, byte[]> files = new Dictionary<string, byte[]>();
+        readonly Dictionary<string, byte[]> avatars = new Dictionary<string, byte[]>();
+        JObject data;
+        int counter;
+        public string BaseAddress { get; private set; }
+
+        public static void Main(string[] args)
+        {
+            Console.WriteLine("listening " + Start());
+            Thread.Sleep(Timeout.Infinite);
+        }
+
+        /// <summary>
+        /// Starts a new stand-in on a free port of 127.0.0.1 and returns its address.
+        /// </summary>
+        public static string Start()
+        {
+            return new WasStub().Listen();
+        }
+
+        string Listen()
+        {
+            for (int attempt = 0; ; attempt++)
+            {
+                TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+                BaseAddress = "http://127.0.0.1:" + port + "/";
+                listener.Prefixes.Clear();
+                listener.Prefixes.Add(BaseAddress);
+                try
+                {
+                    listener.Start();
+                    break;
+                }
+                catch (HttpListenerException)
+                {
+                    if (attempt > 5) throw;
+                }
+            }
+
+            LoadData();
+            Thread thread = new Thread(Serve) { IsBackground = true, Name = "WasStub" };
+            thread.Start();
+            return BaseAddress;
+        }
+
+        void LoadData()
+        {
+            string text;
+            using (Stream s = typeof(WasStub).Assembly.GetManifestResourceStream("WasStub.data.json"))
+            using (StreamReader reader = new StreamReader(s, Encoding.UTF8))
+            {
+                text = reader.ReadToEnd();
+            }
+
+            foreach (JProperty file in ((JObject)JObject.Parse(text)["files"]).Properties())
+            {
+                byte[] bytes;
+                if (file.Value.Type == JTokenType.String)
+                {
+                    bytes = Encoding.UTF8.GetBytes((string)file.Value);
+                }
+                else
+                {
+                    bytes = new byte[(long)file.Value];
+                    for (int i = 0; i < bytes.Length; i++) bytes[i] = (byte)(i * 7 + i / 251);
+                }
+                files[file.Name] = bytes;
+            }
+
+            text = text.Replace("{base}", BaseAddress);
+            text = Regex.Replace(text, @"\{(md5|size):([^}]+)\}", m =>
+            {
+                byte[] bytes = files[m.Groups[2].Value];
+                if (m.Groups[1].Value == "size") return bytes.Length.ToString();
+                using (MD5 md5 = MD5.Create())
+                {
+                    return BitConverter.ToString(md5.ComputeHash(bytes)).Replace("-", "").ToLowerInvariant();
+                }
+            });
+            data = JObject.Parse(text);
+        }
+
+        void Serve()
+        {
+            while (listener.IsListening)
+            {
+                HttpListenerContext context;
+                try
+                {
+                    context = listener.GetContext();
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+                ThreadPool.QueueUserWorkItem(_ => Handle(context));
+            }
+        }
+
+        void Handle(HttpListenerContext context)
+        {
+            HttpListenerResponse response = context.Response;
+            try
+            {
+                string path = context.Request.Url.AbsolutePath;
+                if (path.StartsWith("/files/"))
+                {
+                    ServeBytes(context, Get(files, Uri.UnescapeDataString(path.Substring(7))), path.EndsWith(".html") ? "text/html" : "application/octet-stream");
+                    return;
+                }
+                if (path.StartsWith("/stub/avatar/"))
+                {
+                    lock (sync) ServeBytes(context, Get(avatars, path.Substring(13)), "image/png");
+                    return;
+                }
+
+                Dictionary<string, string> fields = ReadFields(context.Request);
+                string method;
+                fields.TryGetValue("method", out method);
+                JToken answer;
+                lock (sync)
+                {
+                    try
+                    {
+                        if (path == "/stub/pay") answer = Pay(fields);
+                        else if (path.StartsWith("/shop/")) answer = Shop(method, fields);
+                        else answer = Was(method ?? string.Empty, fields);
+                    }
+                    catch (StubError e)
+                    {
+                        WriteJson(response, Envelope(e.Code, e.Message, null));
+                        return;
+                    }
+                }
+
+                // app.version.force answers a bare "null" when no update is forced.
+                WriteJson(response, answer == null ? "null" : Envelope(0, "ok", answer));
+            }
+            catch (Exception e)
+            {
+                try
+                {
+                    response.StatusCode = 500;
+                    WriteJson(response, Envelope(500, e.Message, null));
+                }
+                catch (Exception) { }
+            }
+        }
+
+        static T Get<T>(Dictionary<string, T> dict, string key) where T : class
+        {
+            T value;
+            return dict.TryGetValue(key, out value) ? value : null;
+        }
+
+        static string Envelope(int code, string msg, JToken data)
+        {
+            JObject jo = new JObject();
+            jo["code"] = code;
+            jo["msg"] = msg;
+            jo["time"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            jo["data"] = data ?? JValue.CreateNull();
+            return jo.ToString(Formatting.None);
+        }
+
+        static void WriteJson(HttpListenerResponse response, string text)
+        {
+            byte[] bytes = Encoding.UTF8.GetBytes(text);
+            response.ContentType = "application/json; charset=utf-8";
+            response.ContentLength64 = bytes.Length;
+            response.OutputStream.Write(bytes, 0, bytes.Length);
+            response.Close();
+        }
+
+        /// <summary>
+        /// Whole file or one "bytes=from-to" range (to may be missing or past the end); HEAD gets
+        /// the length only.
+        /// </summary>
+        static void ServeBytes(HttpListenerContext context, byte[] bytes, string contentType)
+        {
+            HttpListenerResponse response = context.Response;
+            if (bytes == null)
+            {
+                response.StatusCode = 404;
+                response.Close();
+                return;
+            }
+
+            long from = 0, to = bytes.Length - 1;
+            Match m = Regex.Match(context.Request.Headers["Range"] ?? string.Empty, @"^bytes=(\d*)-(\d*)$");
+            if (m.Success && m.Groups[1].Value.Length > 0)
+            {
+                from = long.Parse(m.Groups[1].Value);
+                if (m.Groups[2].Value.Length > 0) to = Math.Min(to, long.Parse(m.Groups[2].Value));
+                if (from > to)
+                {
+                    response.StatusCode = 416;
+                    response.AddHeader("Content-Range", "bytes */" + bytes.Length);
+                    response.Close();
+                    return;
+                }
+                response.StatusCode = 206;
+                response.AddHeader("Content-Range", "bytes " + from + "-" + to + "/" + bytes.Length);
+            }
+
+            response.ContentType = contentType;
+            response.AddHeader("Accept-Ranges", "bytes");
+            response.ContentLength64 = to - from + 1;
+            if (context.Request.HttpMethod != "HEAD")
+            {
+                response.OutputStream.Write(bytes, (int)from, (int)(to - from + 1));
+            }
+            response.Close();
+        }
+
+        /// <summary>
+        /// Query, form and multipart fields in one map; a file part is kept as its bytes in
+        /// Latin-1 text under its field name.
+        /// </summary>
+        static Dictionary<string, string> ReadFields(HttpListenerRequest request)
+        {
+            Dictionary<string, string> fields = new Dictionary<string, string>();
+            ParseQuery(request.Url.Query.TrimStart('?'), fields);
+            if (!request.HasEntityBody) return fields;
+
+            Encoding latin1 = Encoding.GetEncoding(28591);
+            string body;
+            using (StreamReader reader = new StreamReader(request.InputStream, latin1))
+            {
+                body = reader.ReadToEnd();
+            }
+
+            string contentType = request.ContentType ?? string.Empty;
+            Match boundary = Regex.Match(contentType, "boundary=\"?([^\";]+)");
+            if (!contentType.StartsWith("multipart/form-data") || !boundary.Success)
+            {
+                ParseQuery(Encoding.UTF8.GetString(latin1.GetBytes(body)), fields);
+                return fields;
+            }
+
+            foreach (string part in body.Split(new[] { "--" + boundary.Groups[1].Value }, StringSplitOptions.None))
+            {
+                int split = part.IndexOf("\r\n\r\n");
+                Match name = Regex.Match(part, "name=\"([^\"]*)\"");
+                if (split < 0 || !name.Success || name.Index > split) continue;
+                string value = part.Substring(split + 4);
+                if (value.EndsWith("\r\n")) value = value.Substring(0, value.Length - 2);
+                bool isFile = part.Substring(0, split).Contains("filename=");
+                fields[name.Groups[1].Value] = isFile ? value : Encoding.UTF8.GetString(latin1.GetBytes(value));
+            }
+            return fields;
+        }
+
+        static void ParseQuery(string query, Dictionary<string, string> fields)
+        {
+            foreach (string pair in query.Split('&'))
+            {
+                if (pair.Length == 0) continue;
+                int eq = pair.IndexOf('=');
+                string name = Uri.UnescapeDataString((eq < 0 ? pair : pair.Substring(0, eq)).Replace('+', ' '));
+                fields[name] = eq < 0 ? string.Empty : Uri.UnescapeDataString(pair.Substring(eq + 1).Replace('+', ' '));
+            }
+        }
+
+        static string Need(Dictionary<string, string> fields, string name)
+        {
+            string value;
+            if (!fields.TryGetValue(name, out value) || value.Length == 0)
+            {
+                throw new StubError(1001, "missing parameter " + name);
+            }
+            return value;
+        }
+
+        string NewToken(string kind)
+        {
+            return kind + Guid.NewGuid().ToString("N");
+        }
+
+        int Seconds(string kind)
+        {
+            return data["tokens"].Value<int>(kind);
+        }
+
+        void CheckRequestToken(Dictionary<string, string> fields)
+        {
+            DateTime expires;
+            if (!requestTokens.TryGetValue(Need(fields, "request_token"), out expires) || expires < DateTime.UtcNow)
+            {
+                throw new StubError(3001, "request token invalid or expired");
+            }
+        }
+
+        /// <summary>
+        /// The session of a valid access token; member_id, when sent, must be its member.
+        /// </summary>
+        Session BySession(Dictionary<string, string> fields, string tokenField)
+        {
+            string token = Need(fields, tokenField);
+            string memberId;
+            fields.TryGetValue("member_id", out memberId);
+            Session session = sessions.Find(s => tokenField == "access_token"
+                ? s.AccessToken == token && s.AccessExpires > DateTime.UtcNow
+                : s.RefreshToken == token && s.RefreshExpires > DateTime.UtcNow);
+            if (session == null || (!string.IsNullOrEmpty(memberId) && memberId != session.Member.Id))
+            {
+                throw new StubError(3001, "token invalid or expired");
+            }
+            return session;
+        }
+
+        JObject NewSession(Member member)
+        {
+            Session session = new Session
+            {
+                Member = member,
+                AccessToken = NewToken("a"),
+                RefreshToken = NewToken("r"),
+                AccessExpires = DateTime.UtcNow.AddSeconds(Seconds("access")),
+                RefreshExpires = DateTime.UtcNow.AddSeconds(Seconds("refresh")),
+            };
+            sessions.Add(session);
+
+            JObject jo = new JObject();
+            jo["member_id"] = member.Id;
+            jo["access_token"] = session.AccessToken;
+            jo["access_token_expires"] = Seconds("access").ToString();
+            jo["refresh_token"] = session.RefreshToken;
+            jo["refresh_token_expires"] = Seconds("refresh").ToString();
+            jo["is_blacklist"] = false;
+            jo["is_tuser"] = 0;
+            return jo;
+        }
+
+        static JObject Info(Member m)
+        {
+            JObject jo = new JObject();
+            jo["uid"] = m.Id;
+            jo["member_id"] = m.Id;
+            jo["email"] = m.Email;
+            jo["nickname"] = m.NickName;
+            jo["firstname"] = m.FirstName;
+            jo["lastname"] = m.LastName;
+            jo["avatar"] = m.Avatar;
+            jo["created"] = m.Created.ToString();
+            jo["sku_type"] = string.Empty;
+            return jo;
+        }
+
+        JToken Data(string section, string key, JToken missing)
+        {
+            JToken token = data[section] == null ? null : data[section][key];
+            if (token != null) return token.DeepClone();
+            if (missing == null) throw new StubError(4004, section + " not found: " + key);
+            return missing;
+        }
+
+        JToken Was(string method, Dictionary<string, string> fields)
+        {
+            switch (method)
+            {
+                case "common.request.get":
+                {
+                    string token = NewToken("q");
+                    requestTokens[token] = DateTime.UtcNow.AddSeconds(Seconds("request"));
+                    return new JObject(new JProperty("request_token", token), new JProperty("expires_in", Seconds("request").ToString()));
+                }
+                case "common.access.refresh":
+                {
+                    CheckRequestToken(fields);
+                    Session session = BySession(fields, "refresh_token");
+                    session.AccessToken = NewToken("a");
+                    session.AccessExpires = DateTime.UtcNow.AddSeconds(Seconds("access"));
+                    return new JObject(new JProperty("access_token", session.AccessToken), new JProperty("expires_in", Seconds("access").ToString()));
+                }
+                case "common.init.get":
+                    return data["init"].DeepClone();
+                case "member.auth.register":
+                {
+                    CheckRequestToken(fields);
+                    string userName = Need(fields, "username"), password = Need(fields, "password");
+                    string email = fields.ContainsKey("email") && fields["email"].Length > 0 ? fields["email"] : userName;
+                    if (FindMember(userName) != null || FindMember(email) != null) throw new StubError(2003, "member exists");
+                    string nickName;
+                    fields.TryGetValue("nickname", out nickName);
+                    Member member = new Member
+                    {
+                        Id = (1000 + members.Count + 1).ToString(), UserName = userName, Email = email,
+                        Password = password, NickName = nickName ?? string.Empty, FirstName = string.Empty,
+                        LastName = string.Empty, Avatar = string.Empty, Created = DateTimeOffset.UtcNow.ToUnixTimeSeconds(),
+                    };
+                    members.Add(member);
+                    return NewSession(member);
+                }
+                case "member.auth.login":
+                {
+                    CheckRequestToken(fields);
+                    Member member = FindMember(Need(fields, "username"));
+                    if (member == null) throw new StubError(2001, "unknown member");
+                    if (member.Password != Need(fields, "password")) throw new StubError(2002, "wrong password");
+                    return NewSession(member);
+                }
+                case "member.auth.bycode":
+                    // A registration code is a licence: the stand-in grants none.
+                    CheckRequestToken(fields);
+                    throw new StubError(4001, "licence refused");
+                case "member.auth.auto":
+                {
+                    CheckRequestToken(fields);
+                    Session session = BySession(fields, "refresh_token");
+                    sessions.Remove(session);
+                    return NewSession(session.Member);
+                }
+                case "member.auth.logout":
+                    sessions.Remove(BySession(fields, "access_token"));
+                    return JValue.CreateNull();
+                case "member.info.getTmpMemberId":
+                    return new JObject(new JProperty("tmp_member_id", "tmp" + (++counter)));
+                case "member.info.get":
+                    return Info(BySession(fields, "access_token").Member);
+                case "member.info.update":
+                {
+                    Member member = BySession(fields, "access_token").Member;
+                    string value;
+                    if (fields.TryGetValue("nickname", out value)) member.NickName = value;
+                    if (fields.TryGetValue("firstname", out value)) member.FirstName = value;
+                    if (fields.TryGetValue("lastname", out value)) member.LastName = value;
+                    return Info(member);
+                }
+                case "member.avatar.set":
+                {
+                    Member member = BySession(fields, "access_token").Member;
+                    avatars[member.Id] = Encoding.GetEncoding(28591).GetBytes(Need(fields, "avatar"));
+                    member.Avatar = BaseAddress + "stub/avatar/" + member.Id + "?v=" + (++counter);
+                    return new JObject(new JProperty("avatar", member.Avatar));
+                }
+                case "member.password.update":
+                {
+                    CheckRequestToken(fields);
+                    Member member = BySession(fields, "access_token").Member;
+                    if (member.Password != Need(fields, "old_password")) throw new StubError(2002, "wrong password");
+                    member.Password = Need(fields, "new_password");
+                    return JValue.CreateNull();
+                }
+                case "app.info.get":
+                    return Data("apps", Need(fields, "app_id"), null);
+                case "app.info.allapp":
+                    return data["apps"].DeepClone();
+                case "app.info.upgrade":
+                    return Upgrade(Need(fields, "app_id"), fields);
+                case "app.info.modulelist":
+                    return Data("modules", Need(fields, "app_id"), new JArray());
+                case "app.version.force":
+                {
+                    JToken force = Data("force", Need(fields, "app_id"), JValue.CreateNull());
+                    Version version;
+                    if (force.Type != JTokenType.Object || !Version.TryParse(Need(fields, "version_name"), out version)
+                        || version >= Version.Parse(force.Value<string>("below")))
+                    {
+                        return null;
+                    }
+                    return new JObject(new JProperty("full_download_url", force["full_download_url"]), new JProperty("md5_hash", force["md5_hash"]));
+                }
+                case "app.show.get":
+                    return Data("show", Need(fields, "app_id"), new JObject());
+                case "appfunc.info.price":
+                    return Data("prices", Need(fields, "function_id"), null);
+                case "appfunc.bundle.lists":
+                    return Data("bundles", Need(fields, "function_id"), new JObject());
+                case "appfunc.recommend.get":
+                    return Data("recommend", Need(fields, "function_id"), new JArray());
+                case "shop.order.get":
+                {
+                    Order order = FindOrder(Need(fields, "order_id"));
+                    if (!order.Paid) throw new StubError(4002, "order not paid");
+                    JObject jo = new JObject();
+                    jo["order_num"] = "N" + order.Id;
+                    jo["amount"] = "0";
+                    jo["open_webpage"] = string.Empty;
+                    jo["phone"] = string.Empty;
+                    jo["email"] = string.Empty;
+                    jo["track_url"] = string.Empty;
+                    jo["order_items"] = new JArray();
+                    return jo;
+                }
+                case "support.feedback.send":
+                    Need(fields, "content");
+                    return JValue.CreateNull();
+                case "support.notify.emailCouponPrice":
+                    Need(fields, "email");
+                    return JValue.CreateNull();
+            }
+
+            // Licence requests: the stand-in grants no licence.
+            if (method.StartsWith("auth.")) throw new StubError(4001, "licence refused");
+            throw new StubError(1002, "unknown method " + method);
+        }
+
+        Member FindMember(string name)
+        {
+            return members.Find(m => string.Equals(m.UserName, name, StringComparison.OrdinalIgnoreCase)
+                || string.Equals(m.Email, name, StringComparison.OrdinalIgnoreCase));
+        }
+
+        Order FindOrder(string id)
+        {
+            int n;
+            Order order;
+            if (!int.TryParse(id, out n) || !orders.TryGetValue(n, out order)) throw new StubError(4004, "order not found");
+            return order;
+        }
+
+        /// <summary>
+        /// The product's update data with only the packages newer than app_ver.
+        /// </summary>
+        JToken Upgrade(string appId, Dictionary<string, string> fields)
+        {
+            JObject answer = (JObject)Data("upgrade", appId, new JObject(new JProperty("apps", new JArray())));
+            int appVer;
+            if (fields.ContainsKey("app_ver") && int.TryParse(fields["app_ver"], out appVer))
+            {
+                foreach (JToken app in answer["apps"])
+                {
+                    foreach (JToken package in new List<JToken>(app["packages"]))
+                    {
+                        if (package.Value<int>("version_code") <= appVer) package.Remove();
+                    }
+                }
+            }
+            return answer;
+        }
+
+        /// <summary>
+        /// The shop: "index" and "recommend" open an unpaid order from the sealed "sign".
+        /// </summary>
+        JToken Shop(string method, Dictionary<string, string> fields)
+        {
+            if (method != "index" && method != "recommend") throw new StubError(1002, "unknown method " + method);
+            Need(fields, "sign");
+            Order order = new Order { Id = orders.Count + 1, CartCode = NewToken("c") };
+            orders[order.Id] = order;
+            return new JObject(new JProperty("order_id", order.Id), new JProperty("cart_code", order.CartCode));
+        }
+
+        /// <summary>
+        /// Tests only: marks an order paid.
+        /// </summary>
+        JToken Pay(Dictionary<string, string> fields)
+        {
+            Order order = FindOrder(Need(fields, "order_id"));
+            order.Paid = true;
+            return new JObject(new JProperty("order_id", order.Id), new JProperty("paid", true));
+        }
+    }
+}
