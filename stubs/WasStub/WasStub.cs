@@ -550,8 +550,8 @@ namespace Stubs
                     return JValue.CreateNull();
             }
 
-            // Licence requests: the stand-in grants no licence.
-            if (method.StartsWith("auth.")) throw new StubError(4001, "licence refused");
+            // Licence requests (a name part "auth" or "license"): the stand-in grants no licence.
+            if (Array.Exists(method.Split('.'), part => part == "auth" || part == "license")) throw new StubError(4001, "licence refused");
             throw new StubError(1002, "unknown method " + method);
         }
 
