@@ -257,7 +257,7 @@ namespace Syromex.AppFramework.Tasks
         {
             // With Skip and an existing file, OnGotFile runs but the request still goes out. The
             // time and size check below decides whether to download again.
-            bool fileExist = existBehavior == DownloadFileExistBehavior.Skip && File.Exists(destFileName);
+            bool fileExist = existBehavior == DownloadFileExistBehavior.ExistSkip && File.Exists(destFileName);
             if (fileExist)
             {
                 OnGotFile();
@@ -281,7 +281,7 @@ namespace Syromex.AppFramework.Tasks
                             // Must follow SendRequest, because a Content-Disposition header can
                             // change originFileName and fileExtension.
                             string destFileName = GenerateDestFileName();
-                            if (existBehavior == DownloadFileExistBehavior.TimeSizeMatchSkip || existBehavior == DownloadFileExistBehavior.Skip)
+                            if (existBehavior == DownloadFileExistBehavior.TimeSizeMatchSkip || existBehavior == DownloadFileExistBehavior.ExistSkip)
                             {
                                 if (!string.IsNullOrEmpty(destFileName) && File.Exists(destFileName))
                                 {

@@ -60,7 +60,7 @@ namespace Syromex.AppFramework.Tasks
         {
             // Only a task still in Created state is started. Calls made after it has started do
             // nothing.
-            if (State == ProgressState.Created)
+            if (State == AsyncTaskState.None)
                 this.Start();
         }
 
