@@ -241,6 +241,8 @@ namespace Syromex.AppFramework.Tasks
 
             if (this.isExited)
             {
+                // Lets the output readers reach the end of the streams before the result is used.
+                process.WaitForExit();
                 if (process.ExitCode != 0)
                 {
                     errorCode = process.ExitCode;
@@ -354,7 +356,9 @@ namespace Syromex.AppFramework.Tasks
         private void OnProcessExited(object sender, EventArgs e)
         {
             this.isExited = true;
-            OnCompleted(null);
+            // While OnExecute still runs, it reads the exit code and completes the task itself.
+            if (State != AsyncTaskState.Working)
+                OnCompleted(null);
         }
 
         private void process_ErrorDataReceived(object sender, DataReceivedEventArgs e)

@@ -1,0 +1,264 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Syromex.AppFramework.Tasks;
+using Xunit;
+
+namespace Syromex.AppFramework.Tests
+{
+    public class TasksTests
+    {
+        /// <summary>Reports the given percentages, stopping when cancelled.</summary>
+        class ProgressTask : AsyncTask
+        {
+            readonly int[] steps;
+            public ProgressTask(params int[] steps) { this.steps = steps; }
+            protected override bool OnWork(object workUserState)
+            {
+                foreach (int p in steps)
+                {
+                    if (IsCancelled) return false;
+                    OnProgress(p);
+                }
+                return true;
+            }
+        }
+
+        /// <summary>Runs two children as steps of its own progress.</summary>
+        class TwoStepTask : AsyncTask
+        {
+            readonly IAsyncTask first, second;
+            public TwoStepTask(IAsyncTask first, IAsyncTask second) { this.first = first; this.second = second; }
+            protected override bool OnWork(object workUserState)
+            {
+                StepCount = 2;
+                if (!ExecuteTask(first)) return false;
+                IncStep();
+                return ExecuteTask(second);
+            }
+        }
+
+        [Fact]
+        public void SucceedingTaskGivesItsResultAfterWaitDone()
+        {
+            var task = new DummyAsyncTask(true, 42, "state");
+            Assert.True(task.WaitDone(5000));
+            Assert.Equal(42, task.Result);
+            Assert.True(task.IsSuccessCompleted);
+            Assert.Equal(TaskCompletedStatus.Success, task.CompletedStatus);
+            Assert.Equal(AsyncTaskState.End, task.State);
+        }
+
+        [Fact]
+        public void ThrowingWorkFailsTheTaskAndCompletesOnce()
+        {
+            var events = new List<AsyncTaskCompletedEventArgs>();
+            var task = new AsyncTask((t, s) => { throw new InvalidOperationException("boom"); }, null,
+                (s, e) => { lock (events) events.Add(e); }, "u");
+            Assert.True(task.Start());
+            Assert.False(task.Start());
+            Assert.True(task.WaitDone(5000));
+            task.Cancel();
+            Thread.Sleep(50);
+
+            Assert.False(task.IsSuccess);
+            Assert.IsType<InvalidOperationException>(task.Error);
+            Assert.Equal("boom", task.ErrorText);
+            var e1 = Assert.Single(events);
+            Assert.Equal(TaskCompletedStatus.Failed, e1.Status);
+            Assert.Same(task, e1.Task);
+            Assert.Equal("u", e1.UserState);
+            Assert.False(task.IsCancelled);
+        }
+
+        [Fact]
+        public void CancelWhileWorkingCompletesTheTaskAsNotSuccessful()
+        {
+            var working = new ManualResetEvent(false);
+            bool sawCancel = false;
+            var task = new AsyncTask((t, s) =>
+            {
+                working.Set();
+                while (!t.IsCancelled) Thread.Sleep(10);
+                sawCancel = true;
+                return true;
+            }, null);
+            int canceling = 0;
+            task.Canceling += (s, e) => canceling++;
+            task.Start();
+            Assert.True(working.WaitOne(5000));
+            task.Cancel();
+
+            Assert.True(task.WaitDone(5000));
+            Assert.True(task.IsCancelled);
+            Assert.False(task.IsSuccess);
+            Assert.False(task.IsSuccessCompleted);
+            Assert.Equal(TaskCompletedStatus.Cancelled, task.CompletedStatus);
+            Assert.Equal(1, canceling);
+            for (int i = 0; i < 100 && !sawCancel; i++) Thread.Sleep(20);
+            Assert.True(sawCancel);
+        }
+
+        [Fact]
+        public void PreventCancelHoldsACancelUntilItEnds()
+        {
+            var task = new AsyncTask((t, s) => true, null);
+            task.BeginPreventCancel();
+            task.Cancel();
+            Assert.False(task.IsCancelled);
+            task.EndPreventCancel(true);
+            Assert.True(task.IsCancelled);
+            Assert.True(task.WaitDone(1000));
+            Assert.False(task.Start());
+
+            var kept = new AsyncTask((t, s) => true, null);
+            kept.BeginPreventCancel();
+            kept.Cancel();
+            kept.EndPreventCancel(false);
+            Assert.False(kept.IsCancelled);
+            Assert.True(kept.Start(true));
+            Assert.True(kept.IsSuccessCompleted);
+        }
+
+        [Fact]
+        public void ProgressComesInOrderAndAHandlerCanCancel()
+        {
+            var seen = new List<int>();
+            var task = new ProgressTask(10, 50, 150, 70);
+            task.ProgressChanged += (s, e) =>
+            {
+                seen.Add(e.ProgressPercentage);
+                if (e.ProgressPercentage == 100) ((CancelableProgressChangedEventArgs)e).Cancel = true;
+            };
+            task.Start();
+            Assert.True(task.WaitDone(5000));
+            Assert.Equal(new[] { 10, 50, 100 }, seen);
+            Assert.True(task.IsCancelled);
+            Assert.False(task.IsSuccess);
+        }
+
+        [Fact]
+        public void ExecuteTaskSpreadsChildProgressOverStepsAndTakesOverItsError()
+        {
+            var seen = new List<int>();
+            var ok = new TwoStepTask(new ProgressTask(50, 100), new ProgressTask(50));
+            ok.ProgressChanged += (s, e) => seen.Add(e.ProgressPercentage);
+            Assert.True(ok.Start(true));
+            Assert.True(ok.IsSuccessCompleted);
+            Assert.Equal(new[] { 25, 50, 50, 75 }, seen);
+
+            var failing = new AsyncTask((t, s) => { throw new IOException("disk"); }, null);
+            var parent = new TwoStepTask(failing, new ProgressTask(1));
+            parent.Start();
+            Assert.True(parent.WaitDone(5000));
+            Assert.False(parent.IsSuccess);
+            Assert.Equal("disk", parent.ErrorText);
+            Assert.IsType<IOException>(parent.Error);
+        }
+
+        [Fact]
+        public void ParallelSchedulerRunsAllWithAtMostTwoAtOnce()
+        {
+            var scheduler = new AsyncTaskParallelScheduler(2);
+            int running = 0, max = 0, done = 0;
+            var tasks = new List<AsyncTask>();
+            for (int i = 0; i < 5; i++)
+            {
+                var task = new AsyncTask((t, s) =>
+                {
+                    int now = Interlocked.Increment(ref running);
+                    lock (tasks) max = Math.Max(max, now);
+                    Thread.Sleep(80);
+                    Interlocked.Decrement(ref running);
+                    Interlocked.Increment(ref done);
+                    return true;
+                }, null);
+                tasks.Add(task);
+            }
+            // A task cancelled while it waits in the queue gives its slot back.
+            var queuedThenCancelled = new AsyncTask((t, s) => true, null);
+            foreach (var task in tasks.Take(3)) scheduler.Add(task);
+            scheduler.Add(queuedThenCancelled);
+            queuedThenCancelled.Cancel();
+            scheduler.Add(tasks[3]);
+            scheduler.Add(tasks[4]);
+
+            Assert.True(AsyncTask.WaitAll(tasks.ToArray(), 10000));
+            Assert.Equal(5, done);
+            Assert.Equal(2, max);
+            Assert.True(tasks.All(t => t.IsSuccessCompleted));
+            for (int i = 0; i < 50 && scheduler.WorkingTaskCount > 0; i++) Thread.Sleep(20);
+            Assert.Equal(0, scheduler.WorkingTaskCount);
+        }
+
+        [Fact]
+        public void MultiTaskRunsChildrenInOrderAndFailsWithTheFailingChild()
+        {
+            var order = new List<string>();
+            var items = new List<object>();
+            AsyncTaskCompletedEventArgs all = null;
+            var multi = new MultiAsyncTask((s, e) => all = e, (s, e) => items.Add(e.UserState), "m");
+            multi.Add(new AsyncTask((t, s) => { order.Add("a"); return true; }, "a"));
+            multi.Add(new AsyncTask((t, s) => { order.Add("b"); throw new InvalidOperationException("b failed"); }, "b"));
+            multi.Add(new AsyncTask((t, s) => { order.Add("c"); return true; }, "c"));
+            multi.Start();
+            Assert.True(multi.WaitDone(5000));
+
+            Assert.Equal(new[] { "a", "b", "c" }, order);
+            Assert.Equal(new object[] { "a", "b", "c" }, items);
+            Assert.False(multi.IsSuccess);
+            Assert.Equal("b failed", multi.ErrorText);
+            Assert.Equal(TaskCompletedStatus.Failed, all.Status);
+        }
+
+        [Fact]
+        public void ParallelTaskCompletesWhenAllChildrenHave()
+        {
+            var release = new ManualResetEvent(false);
+            var slow = new AsyncTask((t, s) => release.WaitOne(5000), null);
+            var fast = new AsyncTask((t, s) => true, null);
+            var parallel = new ParallelAsyncTask(new IAsyncTask[] { slow, fast }, ParallelAsyncTask.ParallelResult.All, null, null, null);
+            slow.Start();
+            fast.Start();
+            parallel.Start();
+            Assert.False(parallel.WaitDone(300));
+            Assert.False(parallel.IsCompleted);
+            release.Set();
+            Assert.True(parallel.WaitDone(5000));
+            Assert.True(parallel.IsSuccessCompleted);
+
+            var failing = new DummyAsyncTask(false, null);
+            var second = new ParallelAsyncTask(new IAsyncTask[] { new DummyAsyncTask(true, null), failing }, ParallelAsyncTask.ParallelResult.All, null, null, null);
+            second.Start();
+            Assert.True(AsyncTask.WaitAll(new IAsyncTask[] { second }, 5000));
+            Assert.False(second.IsSuccess);
+        }
+
+        [Fact]
+        public void ProcessTaskReportsExitCodeAndOutput()
+        {
+            var info = new ProcessStartInfo("/bin/sh", "-c 'echo hi; exit 3'");
+            info.UseShellExecute = false;
+            info.CreateNoWindow = true;
+            var task = new AsyncExecuteProcessTask(info, ExecuteWait.WaitUntilTerminated);
+            AsyncExecuteCompletedEventArgs args = null;
+            task.Start();
+            Assert.True(task.WaitDone(10000));
+            Assert.Equal(3, task.ErrorCode);
+            Assert.False(task.IsSuccess);
+            Assert.Contains("hi", task.ResultStr);
+
+            var ok = new AsyncExecuteProcessTask(ExecuteWait.WaitUntilTerminated, (s, e) => args = e, null);
+            ok.Start(false, new ProcessStartInfo("/bin/sh", "-c 'echo out; echo err 1>&2'") { UseShellExecute = false });
+            Assert.True(ok.WaitDone(10000));
+            Assert.True(ok.IsSuccessCompleted);
+            Assert.Contains("out", (string)ok.Result);
+            Assert.NotNull(args);
+        }
+    }
+}
