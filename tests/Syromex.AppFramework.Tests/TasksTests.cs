@@ -260,5 +260,87 @@ namespace Syromex.AppFramework.Tests
             Assert.Contains("out", (string)ok.Result);
             Assert.NotNull(args);
         }
+        [Fact]
+        public void DownloadFileTaskFetchesWithProgressAndSkipsAnUnchangedFile()
+        {
+            var tcp = new TcpListener(IPAddress.Loopback, 0);
+            tcp.Start();
+            int port = ((IPEndPoint)tcp.LocalEndpoint).Port;
+            tcp.Stop();
+            var listener = new HttpListener();
+            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            listener.Start();
+            byte fill = 1;
+            int requests = 0;
+            var server = new Thread(() =>
+            {
+                while (true)
+                {
+                    HttpListenerContext ctx;
+                    try { ctx = listener.GetContext(); }
+                    catch (Exception) { return; }
+                    requests++;
+                    var body = Enumerable.Repeat(fill, 300000).ToArray();
+                    ctx.Response.ContentType = "application/octet-stream";
+                    ctx.Response.Headers["Last-Modified"] = "Tue, 01 Jan 2019 10:00:00 GMT";
+                    ctx.Response.ContentLength64 = body.Length;
+                    try
+                    {
+                        // Sent in parts, so the download reports progress more than once.
+                        for (int i = 0; i < body.Length; i += 30000)
+                        {
+                            ctx.Response.OutputStream.Write(body, i, 30000);
+                            ctx.Response.OutputStream.Flush();
+                            Thread.Sleep(40);
+                        }
+                        ctx.Response.Close();
+                    }
+                    catch (Exception) { } // the skipping task closes early
+                }
+            });
+            server.IsBackground = true;
+            server.Start();
+            string folder = Path.Combine(Path.GetTempPath(), "tasks-dl-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                string url = "http://127.0.0.1:" + port + "/files/data.bin";
+                var progress = new List<int>();
+                var task = new DownloadFileTask(folder, null, url, null, DownloadFileExistBehavior.Replace, null);
+                task.ProgressChanged += (s, e) => progress.Add(e.ProgressPercentage);
+                Assert.True(task.Start());
+                Assert.True(task.WaitDone(20000));
+                Assert.True(task.IsSuccessCompleted, task.ErrorText);
+                string file = Path.Combine(folder, "data.bin");
+                Assert.Equal(Path.Combine(folder, "data.bin"), task.DestFileName);
+                Assert.Equal(300000, task.TotalLength);
+                Assert.Equal(Enumerable.Repeat((byte)1, 300000), File.ReadAllBytes(file));
+                Assert.False(File.Exists(file + ".wafdl"));
+                Assert.True(progress.Count >= 2);
+                Assert.Equal(100, progress.Last());
+                Assert.Equal(progress.OrderBy(p => p), progress);
+
+                // Same time and size: ExistSkip keeps the file although the server now sends other bytes.
+                fill = 2;
+                var skip = new DownloadFileTask(folder, "data.bin", url, null, DownloadFileExistBehavior.ExistSkip, null);
+                Assert.True(skip.Start());
+                Assert.True(skip.WaitDone(20000));
+                Assert.True(skip.IsSuccessCompleted);
+                Assert.False(skip.IsChange);
+                Assert.Equal(1, File.ReadAllBytes(file)[0]);
+
+                // Replace downloads it again.
+                var replace = new DownloadFileTask(folder, "data.bin", url, null, DownloadFileExistBehavior.Replace, null);
+                replace.Start();
+                Assert.True(replace.WaitDone(20000));
+                Assert.True(replace.IsSuccessCompleted);
+                Assert.Equal(2, File.ReadAllBytes(file)[0]);
+                Assert.Equal(3, requests);
+            }
+            finally
+            {
+                listener.Close();
+                if (Directory.Exists(folder)) Directory.Delete(folder, true);
+            }
+        }
     }
 }
