@@ -260,6 +260,19 @@ namespace Syromex.AppFramework.Tests
             Assert.Contains("out", (string)ok.Result);
             Assert.NotNull(args);
         }
+
+        [Fact]
+        public void CancellingAProcessTaskKillsTheProgram()
+        {
+            var task = new AsyncExecuteProcessTask(ExecuteWait.WaitUntilTerminated, (AsyncTaskCompletedEventHandler)null, null);
+            task.Start(false, new ProcessStartInfo("/bin/sh", "-c 'sleep 30'") { UseShellExecute = false });
+            for (int i = 0; i < 250 && task.ProcessId == 0; i++) Thread.Sleep(20);
+            var process = Process.GetProcessById(task.ProcessId);
+            task.Cancel();
+            Assert.True(task.WaitDone(5000));
+            Assert.True(task.IsCancelled);
+            Assert.True(process.WaitForExit(5000));
+        }
         [Fact]
         public void DownloadFileTaskFetchesWithProgressAndSkipsAnUnchangedFile()
         {
@@ -280,6 +293,12 @@ namespace Syromex.AppFramework.Tests
                     try { ctx = listener.GetContext(); }
                     catch (Exception) { return; }
                     requests++;
+                    if (ctx.Request.Url.AbsolutePath != "/files/data.bin")
+                    {
+                        ctx.Response.StatusCode = 404;
+                        ctx.Response.Close();
+                        continue;
+                    }
                     var body = Enumerable.Repeat(fill, 300000).ToArray();
                     ctx.Response.ContentType = "application/octet-stream";
                     ctx.Response.Headers["Last-Modified"] = "Tue, 01 Jan 2019 10:00:00 GMT";
@@ -334,7 +353,14 @@ namespace Syromex.AppFramework.Tests
                 Assert.True(replace.WaitDone(20000));
                 Assert.True(replace.IsSuccessCompleted);
                 Assert.Equal(2, File.ReadAllBytes(file)[0]);
-                Assert.Equal(3, requests);
+
+                var missing = new DownloadFileTask(folder, "none.bin", url.Replace("data", "none"), null, DownloadFileExistBehavior.Replace, null);
+                missing.Start();
+                Assert.True(missing.WaitDone(20000));
+                Assert.False(missing.IsSuccess);
+                Assert.IsType<WebException>(missing.Error);
+                Assert.False(File.Exists(Path.Combine(folder, "none.bin")));
+                Assert.Equal(4, requests);
             }
             finally
             {
