@@ -240,6 +240,28 @@ namespace Syromex.AppFramework.Tests
         }
 
         [Fact]
+        public void ParallelOneRulesJudgeTheFirstFinishedTask()
+        {
+            var release = new ManualResetEvent(false);
+            var slow = new AsyncTask((t, s) => release.WaitOne(5000), null);
+            var quick = new DummyAsyncTask(true, "quick", null);
+            slow.Start();
+            Assert.True(quick.WaitDone(5000));
+            var children = new IAsyncTask[] { slow, quick };
+
+            var oneSuccess = new ParallelAsyncTask(children, ParallelAsyncTask.ParallelResult.OneSuccess, quick, null, null);
+            Assert.True(oneSuccess.WaitDone(5000));
+            Assert.Equal("quick", oneSuccess.Result);
+
+            var oneFailure = new ParallelAsyncTask(children, ParallelAsyncTask.ParallelResult.OneFailure, quick, null, null);
+            oneFailure.Start();
+            Assert.True(AsyncTask.WaitAll(new IAsyncTask[] { oneFailure }, 5000));
+            Assert.False(oneFailure.IsSuccess);
+            Assert.False(slow.IsCompleted);
+            release.Set();
+        }
+
+        [Fact]
         public void ProcessTaskReportsExitCodeAndOutput()
         {
             var info = new ProcessStartInfo("/bin/sh", "-c 'echo hi; exit 3'");
