@@ -19,6 +19,18 @@ namespace A
 		{
 			this.Reset();
 		}
+		void global::A.WII.I(int value)
+		{
+			this.Update(value);
+		}
+		void global::A.WII.I(byte[] data)
+		{
+			this.Update(data);
+		}
+		void global::A.WII.I(byte[] buffer, int offset, int count)
+		{
+			this.Update(buffer, offset, count);
+		}
 		public long Value
 		{
 			get

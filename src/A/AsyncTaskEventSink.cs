@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Syromex.AppFramework.Tasks;
 using System.Runtime.InteropServices;
 using System.Threading;
 
@@ -58,9 +57,9 @@ namespace A
         {
             // Connects this .NET object to a COM connection point, so the task's async events
             // reach the WPI subscribers. The sink stays advised until Dispose runs.
-            OII.I(this, Type.GetTypeFromHandle(JZI.I()));
+            OII.I(this, Type.GetTypeFromHandle(AsyncTaskHandlersTypeHandle.Get()));
             this.connectionPointContainer = o_iConnectionPointContainer;
-            Guid riid = Type.GetTypeFromHandle(JZI.I()).GUID;
+            Guid riid = Type.GetTypeFromHandle(AsyncTaskHandlersTypeHandle.Get()).GUID;
             // The connection point is looked up by the GUID of the sink interface type. It must be
             // found before Advise is called.
             connectionPointContainer.FindConnectionPoint(ref riid, out connectionPoint);
@@ -68,7 +67,7 @@ namespace A
             // object. A managed container can take the object directly.
             if (Marshal.IsComObject(o_iConnectionPointContainer))
             {
-                IntPtr ptrSink = Marshal.GetComInterfaceForObject(this, Type.GetTypeFromHandle(JZI.I()));
+                IntPtr ptrSink = Marshal.GetComInterfaceForObject(this, Type.GetTypeFromHandle(AsyncTaskHandlersTypeHandle.Get()));
                 object iSink = Marshal.GetObjectForIUnknown(ptrSink);
                 connectionPoint.Advise(iSink, out this.cookie);
                 // GetObjectForIUnknown holds its own reference, so the interface pointer obtained

@@ -8,7 +8,7 @@ namespace A
 		/// </summary>
 		internal static RuntimeTypeHandle Get()
 		{
-			return typeof(global::Syromex.AppFramework.Tasks.IAsyncTaskHandlers).TypeHandle;
+			return typeof(global::A.IAsyncTaskHandlers).TypeHandle;
 		}
 	}
 }

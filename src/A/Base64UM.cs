@@ -13,7 +13,7 @@ namespace A
         /// <summary>
         /// The padding char
         /// </summary>
-        private const Char CHAR_PADDING = '\0';
+        private const Char CHAR_PADDING = '=';
 
         /// <summary>
         /// Base64 character map
@@ -34,7 +34,7 @@ namespace A
                 throw new ArgumentNullException("data");
 
             // Encode to base64
-            return Z(data, 0, (Int32)ITI.I(data));
+            return Z(data, 0, (Int32)ByteArrayLength.Length(data));
         }
 
         #region Calculate

@@ -2,20 +2,20 @@ namespace A
 {
     public enum CPI
     {
-        I,
-        Z,
-        DL,
-        LL,
-        WL,
-        QL,
-        BL,
-        VL,
-        OL,
-        PL,
-        SL,
-        XL,
-        NL,
-        IL,
-        JL
+        Unknown,
+        Win95,
+        Win98,
+        WinMe,
+        WinNT351,
+        WinNT4,
+        Win2k,
+        WinXP,
+        Win2003,
+        Win2008,
+        Win2008r2,
+        Win8,
+        Win81,
+        Win10,
+        WinNewer
     }
 }

@@ -105,7 +105,7 @@ namespace A
                 {
                     // Malformed XML or any other failure returns the partial dictionary. A missing
                     // file returns an empty one.
-                    BSI.I(exception);
+                    renmeRen.TraceUtil.Write(exception);
                 }
             }
 

@@ -95,7 +95,7 @@ namespace A
                     DateTime dt = new DateTime(1970, 1, 1, 0, 0, 0);
                     // The cast truncates to whole seconds. For example, 1970-01-02 00:00:30.9 UTC
                     // is written as 86430.
-                    Int32 timeSeconds = (Int32)RTI.I(_time.ToUniversalTime(), dt.ToUniversalTime()).TotalSeconds;
+                    Int32 timeSeconds = (Int32)DateTimeSubtract.Subtract(_time.ToUniversalTime(), dt.ToUniversalTime()).TotalSeconds;
                     pZDataWriter.LL(timeSeconds);
                 }
 
@@ -103,7 +103,7 @@ namespace A
                 {
                     // Write value in unix time format
                     DateTime dt = new DateTime(1970, 1, 1, 0, 0, 0);
-                    Int32 timeSeconds = (Int32)RTI.I(_acessTime.ToUniversalTime(), dt.ToUniversalTime()).TotalSeconds;
+                    Int32 timeSeconds = (Int32)DateTimeSubtract.Subtract(_acessTime.ToUniversalTime(), dt.ToUniversalTime()).TotalSeconds;
                     pZDataWriter.LL(timeSeconds);
                 }
 
@@ -111,7 +111,7 @@ namespace A
                 {
                     // Write value in unix time format
                     DateTime dt = new DateTime(1970, 1, 1, 0, 0, 0);
-                    Int32 timeSeconds = (Int32)RTI.I(_createTime.ToUniversalTime(), dt.ToUniversalTime()).TotalSeconds;
+                    Int32 timeSeconds = (Int32)DateTimeSubtract.Subtract(_createTime.ToUniversalTime(), dt.ToUniversalTime()).TotalSeconds;
                     pZDataWriter.LL(timeSeconds);
                 }
 
@@ -132,7 +132,7 @@ namespace A
         public static bool IsValidValue(DateTime value)
         {
             // TIMESTAMP_MIN -> TIMESTAMP_MAX
-            return PZI.I(value, new DateTime(1901, 12, 13, 20, 45, 52)) || SZI.I(value, new DateTime(2038, 1, 19, 3, 14, 7));
+            return DateTimeGreaterOrEqual.Compare(value, new DateTime(1901, 12, 13, 20, 45, 52)) || DateTimeLessOrEqual.Compare(value, new DateTime(2038, 1, 19, 3, 14, 7));
         }
 
         #endregion

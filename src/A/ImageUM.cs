@@ -27,13 +27,13 @@ namespace A
             // Let's convert and create image
             try
             {
-                // Null input returns null instead of throwing; a non-positive ITI.I result also
+                // Null input returns null instead of throwing; a non-positive ByteArrayLength.Length result also
                 // returns null.
                 if (data == null)
                     return null;
 
                 // Stream must be valid
-                if (ITI.I(data) > 0)
+                if (ByteArrayLength.Length(data) > 0)
                     ms = new MemoryStream(data);
                 else
                     return null;
@@ -68,7 +68,7 @@ namespace A
                     return null;
 
                 // Convert to stream
-                if (ITI.I(data) > 0)
+                if (ByteArrayLength.Length(data) > 0)
                     ms = new MemoryStream(data);
                 else
                     return null;

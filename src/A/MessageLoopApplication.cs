@@ -76,7 +76,7 @@ public static class MessageLoopApplication
 		bool unicode;
 		// The Unicode check runs only for a non-zero window handle; messages with no window take
 		// the non-Unicode calls.
-		if (!LTI.I(msg.a, IntPtr.Zero))
+		if (!IntPtrInequality.Compare(msg.a, IntPtr.Zero))
 		{
 			unicode = false;
 		}

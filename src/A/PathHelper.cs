@@ -220,7 +220,7 @@ namespace A
                 Directory.CreateDirectory(directory);
             }
 
-            strFilePath = BTI.I(prefix, Guid.NewGuid().ToString());
+            strFilePath = StringConcat2.Concat(prefix, Guid.NewGuid().ToString());
             // ChangeExtension replaces whatever follows the last dot of the built name. A null
             // extension removes it.
             strFilePath = Path.ChangeExtension(strFilePath, extension);

@@ -8,6 +8,9 @@ namespace A
 		Z,
 		DL,
 		LL,
-		WL
+		WL,
+		SUCCESSFUL = Z,
+		FAILED = DL,
+		CANCELLED = WL
 	}
 }

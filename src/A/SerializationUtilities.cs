@@ -12,7 +12,7 @@ namespace A
         private const string Passphrase = "REPLACE_WITH_PASSPHRASE";
         private const string AesHeader = "SAE\u0001";
         private const string Base64Header = "B64\u0001";
-        private static readonly string EncryptionKey = ENI.I(NAI.I(227), Encoding.UTF8);
+        private static readonly string EncryptionKey = Md5Helper.ComputeHash(NAI.I(227), Encoding.UTF8);
         // Read XML documents
         //--------------------------------
         // Method 1: Read the XML document from a string
@@ -48,7 +48,7 @@ namespace A
 
                 // The first four characters pick the format. For Base64 and AES they are a prefix
                 // and are dropped before decoding.
-                if (OTI.I(header, NAI.I(91)))
+                if (StringEquality.Compare(header, NAI.I(91)))
                 {
                     // Base64
                     text = reader.ReadToEnd();
@@ -57,18 +57,18 @@ namespace A
                     text = encoding.GetString(Convert.FromBase64String(text));
                     document = SerializationUtilities.ParseXml(text);
                 }
-                else if (OTI.I(header, NAI.I(100)))
+                else if (StringEquality.Compare(header, NAI.I(100)))
                 {
                     // AES
                     text = reader.ReadToEnd();
-                    text = OSI.Z(text, EncryptionKey, Encoding.UTF8);
+                    text = renmeRen.StringUtil.Decrypt(text, EncryptionKey, Encoding.UTF8);
                     document = SerializationUtilities.ParseXml(text);
                 }
                 else
                 {
                     // With no known prefix, the four characters already read belong to the XML, so
                     // they are put back in front of the rest.
-                    text = BTI.I(header, reader.ReadToEnd());
+                    text = StringConcat2.Concat(header, reader.ReadToEnd());
                     document = SerializationUtilities.ParseXml(text);
                 }
 
@@ -130,12 +130,12 @@ namespace A
 
                     case JPI.AES:
                         writer.Write(NAI.I(100));
-                        writer.Write(OSI.I(xml, SerializationUtilities.EncryptionKey, encoding));
+                        writer.Write(renmeRen.StringUtil.Encrypt(xml, SerializationUtilities.EncryptionKey, encoding));
                         break;
 
                     default:
                         // An unknown mode throws before anything is written.
-                        throw new NotSupportedException(BTI.I(NAI.I(109), mode.ToString()));
+                        throw new NotSupportedException(StringConcat2.Concat(NAI.I(109), mode.ToString()));
                 }
             }
         }

@@ -22,6 +22,26 @@ namespace A
 		{
 			return this.Options;
 		}
+		global::System.IO.Stream PJI.Z()
+		{
+			return this.OpenSource();
+		}
+		global::System.IO.Stream PJI.DL()
+		{
+			return this.OpenTarget();
+		}
+		global::System.IO.Stream PJI.LL(global::System.IO.Stream stream)
+		{
+			return this.WrapSource(stream);
+		}
+		global::System.IO.Stream PJI.WL(global::System.IO.Stream stream)
+		{
+			return this.WrapTarget(stream);
+		}
+		void PJI.QL()
+		{
+			this.Complete();
+		}
 		public AMI Options
 		{
 			get

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
-using Syromex.AppFramework.Tasks;
 
 namespace A
 {
@@ -78,7 +77,7 @@ namespace A
         {
             // The remaining fields are stored as given, with no range check. A progress value
             // outside 0 to 100 is kept as is.
-            OII.I(this, Type.GetTypeFromHandle(AZI.I()));
+            OII.I(this, Type.GetTypeFromHandle(IpiTypeHandle.Get()));
             this.taskId = taskId;
             this.result = result;
             this.resultCode = resultCode;

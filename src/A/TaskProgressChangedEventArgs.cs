@@ -1,4 +1,3 @@
-using Syromex.AppFramework.Tasks;
 using System.Runtime.InteropServices;
 using System.ComponentModel;
 

@@ -2,9 +2,9 @@ namespace A
 {
     public enum UPI
     {
-        I,
-        Z,
-        DL,
-        LL
+        Unknown,
+        X86,
+        X64,
+        IA64
     }
 }

@@ -4,9 +4,9 @@ namespace A
 {
 	/// <summary>
 	/// ComEventInterface maps these .NET events onto a COM source interface, through the provider
-	/// type ANI, so connection-point clients can subscribe.
+	/// type AsyncTaskEventSink, so connection-point clients can subscribe.
 	/// </summary>
-	[InterfaceType(ComInterfaceType.InterfaceIsDual), Guid("07112A3F-35FD-43CD-838C-8EF617AF78FC"), ComEventInterface(typeof(Syromex.AppFramework.Tasks.IAsyncTaskHandlers), typeof(ANI)), ComVisible(false)]
+	[InterfaceType(ComInterfaceType.InterfaceIsDual), Guid("07112A3F-35FD-43CD-838C-8EF617AF78FC"), ComEventInterface(typeof(IAsyncTaskHandlers), typeof(AsyncTaskEventSink)), ComVisible(false)]
 	public interface WPI
     {
         /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using A;
 
 namespace renmeRen
 {
@@ -9,28 +10,28 @@ namespace renmeRen
 	/// </summary>
 	public static class AppDirectories
 	{
-		private static readonly string binDirectory = Path.GetDirectoryName(BMI.DL());
-		private static readonly string rootDirectory = JNI.I(
+		private static readonly string binDirectory = Path.GetDirectoryName(MessageLoopApplication.ExecutablePath);
+		private static readonly string rootDirectory = PathHelper.CombinePath(
 			Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
 			CompanyName(), NAI.I(1005)
 			);
-		private static readonly string dataDirectory = JNI.uz(rootDirectory, NAI.I(1012));
-		private static readonly string dataSubDirectory = JNI.uz(dataDirectory, NAI.I(1029));
-		private static readonly string sharedDirectory = JNI.uz(rootDirectory, NAI.I(1064));
-		private static readonly string commonDirectory = JNI.uz(rootDirectory, NAI.I(1103));
-		private static readonly string webDirectory = JNI.uz(rootDirectory, NAI.I(1156));
-		private static readonly string webDataDirectory = JNI.uz(rootDirectory, NAI.I(1185));
-		private static readonly string webImagesDirectory = JNI.uz(rootDirectory, NAI.I(1216));
-		private static readonly string runtimeFileDirectory = JNI.uz(rootDirectory, NAI.I(1253));
-		private static readonly string dataFileDirectory = JNI.uz(rootDirectory, NAI.I(1278));
-		private static readonly string webTemplatesDirectory = JNI.uz(rootDirectory, NAI.I(1295));
-		private static readonly string webCommonDirectory = JNI.uz(rootDirectory, NAI.I(1316));
-		private static readonly string webResourceDirectory = JNI.uz(rootDirectory, NAI.I(1357));
-		private static readonly string webContentDirectory = JNI.uz(rootDirectory, NAI.I(1398));
-		private static readonly string webOutputDirectory = JNI.uz(rootDirectory, NAI.I(1425));
-		private static readonly string languageFileDirectory = JNI.uz(rootDirectory, NAI.I(1438));
-		private static readonly string dataTempDirectory = JNI.uz(rootDirectory, NAI.I(1465));
-		private static readonly string companyTempDirectory = JNI.uz(rootDirectory, NAI.I(1500));
+		private static readonly string dataDirectory = PathHelper.CombinePath(rootDirectory, NAI.I(1012));
+		private static readonly string dataSubDirectory = PathHelper.CombinePath(dataDirectory, NAI.I(1029));
+		private static readonly string sharedDirectory = PathHelper.CombinePath(rootDirectory, NAI.I(1064));
+		private static readonly string commonDirectory = PathHelper.CombinePath(rootDirectory, NAI.I(1103));
+		private static readonly string webDirectory = PathHelper.CombinePath(rootDirectory, NAI.I(1156));
+		private static readonly string webDataDirectory = PathHelper.CombinePath(rootDirectory, NAI.I(1185));
+		private static readonly string webImagesDirectory = PathHelper.CombinePath(rootDirectory, NAI.I(1216));
+		private static readonly string runtimeFileDirectory = PathHelper.CombinePath(rootDirectory, NAI.I(1253));
+		private static readonly string dataFileDirectory = PathHelper.CombinePath(rootDirectory, NAI.I(1278));
+		private static readonly string webTemplatesDirectory = PathHelper.CombinePath(rootDirectory, NAI.I(1295));
+		private static readonly string webCommonDirectory = PathHelper.CombinePath(rootDirectory, NAI.I(1316));
+		private static readonly string webResourceDirectory = PathHelper.CombinePath(rootDirectory, NAI.I(1357));
+		private static readonly string webContentDirectory = PathHelper.CombinePath(rootDirectory, NAI.I(1398));
+		private static readonly string webOutputDirectory = PathHelper.CombinePath(rootDirectory, NAI.I(1425));
+		private static readonly string languageFileDirectory = PathHelper.CombinePath(rootDirectory, NAI.I(1438));
+		private static readonly string dataTempDirectory = PathHelper.CombinePath(rootDirectory, NAI.I(1465));
+		private static readonly string companyTempDirectory = PathHelper.CombinePath(rootDirectory, NAI.I(1500));
 
 		static public string CompanyName()
 		{
@@ -44,7 +45,7 @@ namespace renmeRen
 				}			
 			}
 			// not declared as assembly CompanyName.
-			return BMI.LL();
+			return MessageLoopApplication.CompanyName;
 		}
 
 		static public string RootDirectory
@@ -85,17 +86,17 @@ namespace renmeRen
 
 		static public string DataFilePath(string name)
 		{
-			return JNI.uz(dataFileDirectory, BTI.I(name, NAI.I(957)));
+			return PathHelper.CombinePath(dataFileDirectory, StringConcat2.Concat(name, NAI.I(957)));
 		}
 
 		static public string RuntimeFilePath(string name)
 		{
-			return JNI.uz(runtimeFileDirectory, BTI.I(name, NAI.I(957)));
+			return PathHelper.CombinePath(runtimeFileDirectory, StringConcat2.Concat(name, NAI.I(957)));
 		}
 
 		static public string LanguageFilePath(string name)
 		{
-			return JNI.uz(languageFileDirectory, BTI.I(name, NAI.I(957)));
+			return PathHelper.CombinePath(languageFileDirectory, StringConcat2.Concat(name, NAI.I(957)));
 		}
 
 		static public string DataTempDirectory
@@ -110,7 +111,7 @@ namespace renmeRen
 
 		static public string DataItemPath(string name)
 		{
-			return JNI.uz(dataDirectory, String.Format(NAI.I(966), name));
+			return PathHelper.CombinePath(dataDirectory, String.Format(NAI.I(966), name));
 		}
 
 		static public string WebTemplatePath(string name)

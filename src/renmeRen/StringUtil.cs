@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using System.Security.Cryptography;
 using System.Text.RegularExpressions;
+using A;
 
 namespace renmeRen
 {
@@ -204,7 +205,7 @@ namespace renmeRen
 			Array.Copy(c, start, byte_Data, 0, length);
 
 			b = Encoding.Default.GetString(byte_Data);
-			b = BTI.I(b, suffix);
+			b = StringConcat2.Concat(b, suffix);
 
 			return b;
 		}

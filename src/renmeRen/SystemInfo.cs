@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Security.Principal;
+using A;
 
 namespace renmeRen
 {

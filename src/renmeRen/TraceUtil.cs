@@ -1,6 +1,7 @@
 #define TRACE
 using System;
 using System.Diagnostics;
+using A;
 
 namespace renmeRen
 {

@@ -1,0 +1,7 @@
+namespace A
+{
+    [global::System.AttributeUsage(global::System.AttributeTargets.All)]
+    public sealed class UOIAttribute : global::System.Attribute
+    {
+    }
+}

@@ -1,0 +1,4 @@
+namespace MiroLio.com.IO
+{
+	public enum TempBuffer { Read }
+}
