@@ -308,22 +308,6 @@ namespace Syromex.AppFramework
         }
     }
 
-    namespace Remoting
-    {
-        class RemotingServerService : MarshalByRefObject, IRemotingServer 
-        {
-            public void Lock()
-            {
-                RemotingServer.Lock();
-            }
-
-            public void UnLock()
-            {
-                RemotingServer.UnLock();
-            }
-        }
-    }
-
     namespace COM
     {
         static class COMHelper

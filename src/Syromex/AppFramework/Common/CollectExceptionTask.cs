@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using Syromex.AppFramework.Common;
 using Syromex.AppFramework.Services;
 using Syromex.AppFramework.Tasks;
-using Syromex.MailClient;
 
 namespace Syromex.AppFramework.Common
 {

@@ -3,8 +3,8 @@ using System.IO;
 using System.Net.Mail;
 using System.Collections.Generic;
 using System.Net;
-using WUL.Zip.Checksums;
-using WUL.Zip;
+using ICSharpCode.SharpZipLib.Checksum;
+using ICSharpCode.SharpZipLib.Zip;
 
 namespace Syromex.AppFramework.Common
 {

@@ -333,7 +333,7 @@ namespace Syromex.AppFramework.Forms
                         // If the scheme is file: use the local path
                         if (exeUri.Scheme == Uri.UriSchemeFile)
                         {
-                            executablePath = AppNativeMethods.GetLocalPath(uri);
+                            executablePath = GetLocalPath(uri);
                         }
                         else
                         {
@@ -387,7 +387,7 @@ namespace Syromex.AppFramework.Forms
                         // If the scheme is file: use the local path
                         if (exeUri.Scheme == Uri.UriSchemeFile)
                         {
-                            modulePath = AppNativeMethods.GetLocalPath(uri);
+                            modulePath = GetLocalPath(uri);
                         }
                         else
                         {
