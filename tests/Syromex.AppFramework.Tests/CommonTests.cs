@@ -139,18 +139,6 @@ namespace Syromex.AppFramework.Tests
         }
 
         [Fact]
-        public void OnlineTimeRunsOnFromTheServerTime()
-        {
-            DateTime server = DateTime.Now.AddDays(-10);
-            OnlineDateTime.Start(server);
-            Thread.Sleep(50);
-            DateTime now = OnlineDateTime.Now;
-            Assert.True(now - server >= TimeSpan.FromMilliseconds(50));
-            Assert.True(now - server < TimeSpan.FromMinutes(1));
-            Assert.Equal(server.Date, OnlineDateTime.Today);
-        }
-
-        [Fact]
         public void SimpleApplicationNamesComeFromTheEntryAssembly()
         {
             string output = CommonChildProgram.Run(@"
@@ -175,6 +163,31 @@ static class Program
             Assert.Equal("Batch Renamer", parts[2]);
             Assert.Equal("2.1.0-beta", parts[3]);
             Assert.Equal(Path.Combine(Path.GetDirectoryName(parts[0]), "Syromex.AppFramework.dll"), parts[4]);
+        }
+    }
+
+    /// <summary>
+    /// OnlineDateTime is process-wide and web requests restart it, so this runs after the parallel
+    /// tests, alone.
+    /// </summary>
+    [CollectionDefinition("OnlineDateTime", DisableParallelization = true)]
+    public class OnlineDateTimeCollection
+    {
+    }
+
+    [Collection("OnlineDateTime")]
+    public class OnlineDateTimeTests
+    {
+        [Fact]
+        public void OnlineTimeRunsOnFromTheServerTime()
+        {
+            DateTime server = DateTime.Now.AddDays(-10);
+            OnlineDateTime.Start(server);
+            Thread.Sleep(50);
+            DateTime now = OnlineDateTime.Now;
+            Assert.True(now - server >= TimeSpan.FromMilliseconds(50));
+            Assert.True(now - server < TimeSpan.FromMinutes(1));
+            Assert.Equal(server.Date, OnlineDateTime.Today);
         }
     }
 }
