@@ -173,7 +173,7 @@ namespace Syromex.AppFramework.Tests
                 {
                     int now = Interlocked.Increment(ref running);
                     lock (tasks) max = Math.Max(max, now);
-                    Thread.Sleep(80);
+                    Thread.Sleep(150);
                     Interlocked.Decrement(ref running);
                     Interlocked.Increment(ref done);
                     return true;
