@@ -1,4 +1,5 @@
 using Syromex.AppFramework.Tasks;
+using Syromex.AppFramework.Services;
 
 namespace Syromex.AppFramework
 {

@@ -1,5 +1,6 @@
 using System;
 using Syromex.AppFramework.Tasks;
+using Syromex.AppFramework.Services;
 
 namespace Syromex.AppFramework
 {

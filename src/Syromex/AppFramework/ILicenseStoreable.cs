@@ -1,3 +1,5 @@
+using Syromex.AppFramework.Services;
+
 namespace Syromex.AppFramework
 {
 	/// <summary>

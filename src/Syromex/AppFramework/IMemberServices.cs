@@ -1,6 +1,7 @@
 using System;
 using Syromex.AppFramework.Tasks;
 using Syromex.AppFramework.Remoting;
+using Syromex.AppFramework.Services;
 
 namespace Syromex.AppFramework
 {

@@ -2,6 +2,7 @@ using System;
 using Syromex.AppFramework.Tasks;
 using System.Drawing;
 using Newtonsoft.Json.Linq;
+using Syromex.AppFramework.Services;
 
 namespace Syromex.AppFramework
 {

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Collections;
 using Syromex.AppFramework.Tasks;
+using Syromex.AppFramework.Services;
 
 namespace Syromex.AppFramework
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using Syromex.AppFramework.Tasks;
+using Syromex.AppFramework.Services;
 
 namespace Syromex.AppFramework
 {

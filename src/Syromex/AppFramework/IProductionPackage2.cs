@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using Syromex.AppFramework.Services;
 
 namespace Syromex.AppFramework
 {

@@ -1,4 +1,5 @@
 using System;
+using Syromex.AppFramework.Services;
 
 namespace Syromex.AppFramework
 {

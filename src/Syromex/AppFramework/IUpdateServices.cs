@@ -1,6 +1,7 @@
 using System;
 using Syromex.AppFramework.COM;
 using System.Runtime.InteropServices;
+using Syromex.AppFramework.Services;
 
 namespace Syromex.AppFramework
 {

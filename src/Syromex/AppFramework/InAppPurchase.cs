@@ -8,7 +8,6 @@ using System.Xml;
 using System.Runtime.InteropServices;
 using Syromex.AppFramework.Common;
 using Syromex.AppFramework.Configuration;
-using Syromex.AppFramework.Management;
 using Syromex.AppFramework.Services;
 using Syromex.AppFramework.Tasks;
 

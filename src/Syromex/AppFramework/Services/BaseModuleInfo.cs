@@ -3,7 +3,6 @@ namespace Syromex.AppFramework.Services
 	using System;
 	using System.Drawing;
 	
-    using WUL.Zip;
 
  	using Syromex.AppFramework.Common;
 

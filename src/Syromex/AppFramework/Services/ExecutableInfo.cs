@@ -10,7 +10,6 @@ namespace Syromex.AppFramework.Services
 	using System.Globalization;
 	using System.IO;
 
-	using WUL.Ctrls;
 
 	using Syromex.AppFramework.Common;
 	using Syromex.AppFramework.Tasks;

@@ -8,8 +8,6 @@ using Syromex.AppFramework.Common;
 using System.IO;
 using Syromex.AppFramework.COM;
 using System.Diagnostics;
-using Syromex.AppFramework.FileService;
-using Syromex.AppFramework.SystemWrapper;
 using System.Text;
 
 namespace Syromex.AppFramework.Services

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using Syromex.AppFramework.Common;
 using Syromex.AppFramework.Configuration;
-using Syromex.AppFramework.Security;
 using Syromex.AppFramework.Services;
 using Syromex.AppFramework.Tasks;
 

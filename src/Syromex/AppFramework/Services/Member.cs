@@ -114,7 +114,7 @@ namespace Syromex.AppFramework.Services
 
         public IAsyncTask Load(SyncLoadKind loadkind, object userState)
         {
-            if (loadkind == SyncLoadKind.AllowPartial && syncState == SyncLoadState.Loaded)
+            if (loadkind == SyncLoadKind.Load && syncState == SyncLoadState.Loaded)
                 return new DummyAsyncTask(true, userState);
 
             AsyncTask task = GetLoadTask(userState);

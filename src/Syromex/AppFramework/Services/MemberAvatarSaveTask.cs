@@ -1,7 +1,5 @@
 using System;
 using System.Runtime.InteropServices.ComTypes;
-using Syromex.AppFramework.FileService;
-using Syromex.AppFramework.SystemWrapper;
 using Syromex.AppFramework.Common;
 using Syromex.AppFramework.Services;
 using Syromex.AppFramework.Tasks;

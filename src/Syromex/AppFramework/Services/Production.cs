@@ -13,9 +13,7 @@ namespace Syromex.AppFramework.Services
 
     using Syromex.AppFramework.Common;
     using Syromex.AppFramework.Configuration;
-    using Syromex.AppFramework.MemberServices;
     using Syromex.AppFramework.Tasks;
-    using Syromex.AppFramework.UpdateInstaller;
 
     #endregion
 

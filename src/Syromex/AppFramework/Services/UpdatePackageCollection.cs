@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Syromex.AppFramework.Common;
-using Syromex.AppFramework.Config;
 
 namespace Syromex.AppFramework.Services
 {

@@ -1,6 +1,5 @@
 using System;
 using Newtonsoft.Json.Linq;
-using Syromex.AppFramework.Message;
 using Syromex.AppFramework.Modules;
 
 namespace Syromex.AppFramework.Services

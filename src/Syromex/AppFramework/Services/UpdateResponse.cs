@@ -6,7 +6,6 @@ using System.IO;
 using Syromex.AppFramework.Common;
 using Syromex.AppFramework.Configuration;
 using Syromex.AppFramework.Tasks;
-using Syromex.AppFramework.Web;
 
 using Newtonsoft.Json.Linq;
 

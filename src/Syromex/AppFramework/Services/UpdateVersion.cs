@@ -2,7 +2,6 @@ using System;
 using Newtonsoft.Json.Linq;
 using Syromex.AppFramework.Common;
 using Syromex.AppFramework.Modules;
-using Syromex.AppFramework.Config;
 
 namespace Syromex.AppFramework.Services
 {

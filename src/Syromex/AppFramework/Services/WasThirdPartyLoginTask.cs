@@ -1,7 +1,5 @@
 using Newtonsoft.Json.Linq;
-using Syromex.AppFramework._Resources;
 using Syromex.AppFramework.Common;
-using Syromex.http;
 
 
 namespace Syromex.AppFramework.Services

@@ -12,7 +12,7 @@ namespace Syromex.AppFramework.Services
     /// Wraps one XmlElement as a store node: values live in child elements, and children are
     /// enumerated as further nodes.
     /// </summary>
-    class XmlProductStore : IProductionStoreNode, IDisposable
+    class XmlProductStore : IProductionStoreNode, IDisposable, IEnumerable
     {
         private XmlElement key;
 

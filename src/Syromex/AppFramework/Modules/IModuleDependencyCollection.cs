@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace Syromex.AppFramework.Modules
+{
+  /// <summary>
+  /// The dependencies of a tool module.
+  /// </summary>
+  interface IModuleDependencyCollection : ICollection<IModuleDependency>
+  {
+  }
+}
