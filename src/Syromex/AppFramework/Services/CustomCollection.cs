@@ -192,10 +192,15 @@ namespace Syromex.AppFramework.Services
             get { return ((ICollection) list).SyncRoot; }
         }
 
-        public IEnumerator GetEnumerator()
+        public IEnumerator<T> GetEnumerator()
 		{
-            return ((IEnumerable)list).GetEnumerator();  
+            foreach (I item in list)
+                yield return (T)item;
 		}
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return ((IEnumerable)list).GetEnumerator();
+        }
         IEnumerator<I> IEnumerable<I>.GetEnumerator()
         {
             return ((IEnumerable<I>)list).GetEnumerator();
