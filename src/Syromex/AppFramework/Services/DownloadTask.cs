@@ -570,7 +570,7 @@ namespace Syromex.AppFramework.Services
         protected override void OnCompleted(AsyncTaskCompletedEventArgs e)
         {
             // The step is set before the base call, so completion handlers see the final step.
-            TaskStep = IsSuccess ? DownloadTaskStep.Complete : DownloadTaskStep.Error;
+            TaskStep = IsSuccess ? DownloadTaskStep.Complete : e.Status == TaskCompletedStatus.Cancelled ? DownloadTaskStep.Canceled : DownloadTaskStep.Error;
             Trace.WriteLine(string.Format("{0} {1} {2}, Speed: {3} K/S, Total: {4} K",
                sourceUrl, e.Status == TaskCompletedStatus.Success, e.ErrorText, Speed, TotalLength / 1024),
                "DownloaderTask.OnCompleted");

@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 namespace Syromex.AppFramework.Services
 {
   /// <summary>
-  /// The values run in sequence, with Error as the terminal step.
+  /// The values run in sequence, ending in Error, Complete or Canceled.
   /// </summary>
   [ComVisible(true)]
   public enum DownloadTaskStep
@@ -12,7 +12,9 @@ namespace Syromex.AppFramework.Services
     Request = 1,
     Download = 2,
     Finishing = 3,
-    Error = 4
+    Error = 4,
+    Complete = 5,
+    Canceled = 6
 
   }
 }

@@ -542,7 +542,7 @@ namespace Syromex.AppFramework.Services
         {
             get
             {
-                return CollectionHelper.ToArray(this.usedDevices.Keys);
+                return CollectionHelper.ToArray<string>(this.usedDevices.Keys);
             }
         }
 

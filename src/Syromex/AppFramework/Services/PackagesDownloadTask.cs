@@ -64,7 +64,7 @@ namespace Syromex.AppFramework.Services
 
                 // A canceled download does not stop the loop and is counted as a step; any other
                 // failure stops at that package.
-                if (downloadTask.TaskStep != TaskStep.Canceled && !b)
+                if (downloadTask.TaskStep != DownloadTaskStep.Canceled && !b)
                 {
                     //Download failure
                     Trace.WriteLine(package.Id, "PackagesDownloadTask.OnWork.Download Fail");

@@ -40,7 +40,7 @@ namespace Syromex.AppFramework.Services
 
                 // A canceled download counts as a step and the loop continues; any other failure
                 // stops further downloads.
-                if (downloadTask.TaskStep != TaskStep.Canceled && !b)
+                if (downloadTask.TaskStep != DownloadTaskStep.Canceled && !b)
                 {
                     //Download failure
                     break;

@@ -673,7 +673,7 @@ namespace Syromex.AppFramework.Services
             List<InAppPurchaseLicense> licList = new List<InAppPurchaseLicense>();
             if (MemberServices.CurrentMember != null)
             {
-                MemberServices.CurrentMember.Licenses.LoadLocal(licList);
+                ((InAppPurchaseLicenseCollection)MemberServices.CurrentMember.Licenses).LoadLocal(licList);
                 foreach (var item in licList)
                 {
                     if (item.Check(null) == AuthorizationStatus.OK)
