@@ -3,6 +3,7 @@ using global::System.ComponentModel;
 using global::System.IO;
 using global::System.Runtime;
 using global::System.Runtime.InteropServices;
+using a = global::Syromex.Forms.ResType;
 
 namespace A
 {

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Runtime.InteropServices;
 using System;
+using ResourceStream = A.NativeResourceStream;
 
 namespace Syromex.Forms
 {

@@ -35,7 +35,7 @@ namespace Syromex.AppFramework.Services
 
         private string StorePath
         {
-            get { return Path.Combine(Config.PackagesStorePath, owner.Id + ".dat"); }
+            get { return Config.GetPackagesStorePath(owner.Id); }
         }
 
         private string RegistryPath
