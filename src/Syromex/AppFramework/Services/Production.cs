@@ -928,8 +928,8 @@ namespace Syromex.AppFramework.Services
 
         public string GetLink(string method)
         {
-            return string.Format("http://was.example/v1/?method=app.link.go&app_id={0}&m={1}&sku={2}&lang={3}",
-                id, method, Sku, Language);
+            return string.Format("{0}?method=app.link.go&app_id={1}&m={2}&sku={3}&lang={4}",
+                WasRequestTask.BaseUrl, id, method, Sku, Language);
         }
 
         public IOrderInfoAsyncTask GetOrder(string email, object userState)
