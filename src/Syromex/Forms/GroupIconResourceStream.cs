@@ -1,7 +1,6 @@
 using System.IO;
 using System.Runtime.InteropServices;
 using System;
-using ResourceStream = A.NativeResourceStream;
 
 namespace Syromex.Forms
 {
