@@ -79,12 +79,11 @@ namespace Syromex.AppFramework.Services
 
         #endregion build
 
-        /// <summary>
-        /// Always returns null here, so callers must handle a null task.
-        /// </summary>
         public IDownloadAsyncTask Download(bool install, object userState)
         {
-            return null;
+            var task = new DownloadPackageTask(this, install, userState);
+            task.Start();
+            return task;
         }
 
         #region ILoadable

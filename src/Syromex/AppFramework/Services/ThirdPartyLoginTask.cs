@@ -50,7 +50,7 @@ namespace Syromex.AppFramework.Services
                 }
             }
 
-            return false;
+            return loginUrl != null;
         }
 
         public override object Result
