@@ -73,7 +73,7 @@ namespace Syromex.AppFramework.Services
         /// <param name="update"></param>
         /// <param name="installPath"></param>
         public ProductionPackage(Production owner, IProductionStoreable storable, IUpdatePackage update, string installPath)
-            : this(owner, storable, string.Empty)
+            : this(owner, storable, update.Id)
         {
         }
 
