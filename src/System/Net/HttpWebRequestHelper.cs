@@ -108,13 +108,18 @@ namespace System.Net
         /// <summary>
         /// The Host header cannot be set directly. This swaps the request's private header field,
         /// found by name through reflection, for a collection whose ToString writes the given Host
-        /// value. The existing headers are copied across first. If that field does not exist, hrh
-        /// is null and SetValue throws.
+        /// value. The existing headers are copied across first. Where that field does not exist
+        /// (Mono), the Host property of .NET 4 sets the header.
         /// </summary>
         public static void AddHost(this HttpWebRequest request, string value)
         {
             //we cant set the Host header so we need to use reflection here
            var hrh = request.GetType().GetField("_HttpRequestHeaders", BindingFlags.GetField| BindingFlags.NonPublic | BindingFlags.Instance );
+            if (hrh == null)
+            {
+                request.Host = value;
+                return;
+            }
             var wc = new CusteredHeaderCollection(value);
 
             foreach (string key in request.Headers.AllKeys)
