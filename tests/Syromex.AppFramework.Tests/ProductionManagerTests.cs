@@ -37,6 +37,9 @@ namespace Syromex.AppFramework.Tests
         public void Dispose()
         {
             manager.OnRemove(id, "test");
+            manager.Productions.Remove(manager.Productions.Find(id));
+            manager.Save();
+            Registry.LocalMachine.DeleteSubKeyTree(ProductionManager.Instance.Productions.ProductionKeyPath + @"\" + id, false);
             Directory.Delete(dir, true);
         }
 
