@@ -25,7 +25,7 @@ namespace Syromex.AppFramework.Services
 
     internal class AdvertisingPictureCollection : CustomCollection<AdvertisingPicture, IAdvertisingPicture>, IAdvertisingPictureCollection
     {
-        public new IAdvertisingPicture this[int index]
+        public IAdvertisingPicture this[int index]
         {
             get { return list[index]; }
         }
@@ -76,7 +76,7 @@ namespace Syromex.AppFramework.Services
             this.languageSensitive = true;
         }
 
-        public new IProductionAdvertising this[int index]
+        public IProductionAdvertising this[int index]
         {
             get { return list[index]; }
         }

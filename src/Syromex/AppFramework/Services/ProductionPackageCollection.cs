@@ -28,7 +28,7 @@ namespace Syromex.AppFramework.Services
             this.languageSensitive = true;
         }
 
-        public new IProductionPackage this[int index]
+        public IProductionPackage this[int index]
         {
             get { return this.list[index]; }
         }
