@@ -216,9 +216,7 @@ namespace Syromex.AppFramework.Services
                     backgroundSize = new Size(background_node.GetValue("Width", 0), background_node.GetValue("Height", 0));
                 }
                 foreColor = node.GetValue("FontColor", string.Empty);
-                // Read under lower-case "type" while Save writes "Type"; whether these match
-                // depends on the store's key comparison.
-                type      = PackageTypeHelper.FromWasString(node.GetValue("type", string.Empty));
+                type      = PackageTypeHelper.FromWasString(node.GetValue("Type", string.Empty));
                 IProductionStoreNode groupname_node = node.OpenChild("GroupName");
                 if (groupname_node != null)
                 {
