@@ -224,7 +224,7 @@ namespace Syromex.AppFramework.Services
                     // XML-backed nodes and throws InvalidCastException for other node kinds.
                     foreach (XmlProductStore ml_node in groupname_node.Childrens)
                     {
-                        dicGroupNames[ml_node.Name] = ml_node.GetValue(ml_node.Name, string.Empty);
+                        dicGroupNames[ml_node.Name] = (string)ml_node.Value;
                     }
                 }
                 groupId     = node.GetValue("GroupId", 0);
