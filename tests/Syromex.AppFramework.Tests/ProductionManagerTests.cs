@@ -94,6 +94,26 @@ namespace Syromex.AppFramework.Tests
         }
 
         [Fact]
+        public void PackageFromTheModuleListKeepsItsDetailsInTheStore()
+        {
+            Production production = (Production)manager.OnInstall(0, id, "Syromex", "Test App", "1.0", 1, dir, MakeProgram("app.sh"));
+            ProductionPackage package = (ProductionPackage)production.Packages.Get("mod", string.Empty);
+            package.Load(Newtonsoft.Json.Linq.JObject.Parse(@"{ 'module_id': 'mod', 'module_name': { 'en-US': 'Mod' },
+                'description': { 'en-US': 'A module' }, 'background': { 'url': '', 'width': 1, 'height': 2, 'color': '' },
+                'type': 'exe', 'group_name': { 'en-US': 'Tools' }, 'group_id': 4, 'status': 1, 'is_new': 0, 'order_index': 2,
+                'dependencies': [ { 'module_id': 'dep', 'version_name': '1.5', 'version_code': 15 } ] }"));
+            Assert.True(production.Packages.RequestSave(package));
+
+            ProductionPackageCollection fresh = new ProductionPackageCollection(production);
+            fresh.LoadFromXml();
+            IProductionPackage2 loaded = fresh.Find("mod");
+            Assert.Equal(PackageType.Executable, loaded.Type);
+            Assert.Equal("Tools", loaded.GroupNames["en-US"]);
+            Assert.Equal("A module", loaded.Descriptions["en-US"]);
+            Assert.Equal(15, loaded.Dependencies.Find("dep").VersionCode);
+        }
+
+        [Fact]
         public void CheckUpdateFindsTheNewerVersionAndDownloadMakesItReady()
         {
             // The stand-in offers version 1.1.0 (code 110) of this product as a full package.
