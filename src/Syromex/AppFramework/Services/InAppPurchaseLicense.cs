@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using Syromex.AppFramework.Common;
 using Syromex.AppFramework.Configuration;
-using Syromex.AppFramework.Security;
 using Syromex.AppFramework.Services;
 using Syromex.AppFramework.Tasks;
 
@@ -543,7 +542,7 @@ namespace Syromex.AppFramework.Services
         {
             get
             {
-                return CollectionHelper.ToArray(this.usedDevices.Keys);
+                return CollectionHelper.ToArray<string>(this.usedDevices.Keys);
             }
         }
 

@@ -73,18 +73,17 @@ namespace Syromex.AppFramework.Services
         /// <param name="update"></param>
         /// <param name="installPath"></param>
         public ProductionPackage(Production owner, IProductionStoreable storable, IUpdatePackage update, string installPath)
-            : this(owner, storable, string.Empty)
+            : this(owner, storable, update.Id)
         {
         }
 
         #endregion build
 
-        /// <summary>
-        /// Always returns null here, so callers must handle a null task.
-        /// </summary>
         public IDownloadAsyncTask Download(bool install, object userState)
         {
-            return null;
+            var task = new DownloadPackageTask(this, install, userState);
+            task.Start();
+            return task;
         }
 
         #region ILoadable
@@ -217,9 +216,7 @@ namespace Syromex.AppFramework.Services
                     backgroundSize = new Size(background_node.GetValue("Width", 0), background_node.GetValue("Height", 0));
                 }
                 foreColor = node.GetValue("FontColor", string.Empty);
-                // Read under lower-case "type" while Save writes "Type"; whether these match
-                // depends on the store's key comparison.
-                type      = PackageTypeHelper.FromWasString(node.GetValue("type", string.Empty));
+                type      = PackageTypeHelper.FromWasString(node.GetValue("Type", string.Empty));
                 IProductionStoreNode groupname_node = node.OpenChild("GroupName");
                 if (groupname_node != null)
                 {
@@ -227,7 +224,7 @@ namespace Syromex.AppFramework.Services
                     // XML-backed nodes and throws InvalidCastException for other node kinds.
                     foreach (XmlProductStore ml_node in groupname_node.Childrens)
                     {
-                        dicGroupNames[ml_node.Name] = ml_node.GetValue(ml_node.Name, string.Empty);
+                        dicGroupNames[ml_node.Name] = (string)ml_node.Value;
                     }
                 }
                 groupId     = node.GetValue("GroupId", 0);
