@@ -26,10 +26,7 @@ namespace Syromex.AppFramework.Tests
         public ProductionManagerTests()
         {
             Directory.CreateDirectory(dir);
-            WasRequestTask.BaseUrl = Stubs.WasStub.Start() + "v1/";
-            // ExecutableInfo.BuildRealPath expands {windows} and {fonts} from WINDIR.
-            if (Environment.GetEnvironmentVariable("WINDIR") == null)
-                Environment.SetEnvironmentVariable("WINDIR", dir);
+            Assert.NotNull(TestServer.Address);
             // The product key that the installer creates.
             Registry.LocalMachine.CreateSubKey(ProductionManager.Instance.Productions.ProductionKeyPath).Close();
         }
