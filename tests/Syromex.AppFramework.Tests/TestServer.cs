@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Syromex.AppFramework.Services;
+using Syromex.AppFramework.Configuration;
 using Xunit;
 
 // The framework keeps static state (service addresses, the logged-on member, Config files), so
@@ -26,8 +26,8 @@ namespace Syromex.AppFramework.Tests
                     if (address == null)
                     {
                         address = Stubs.WasStub.Start();
-                        WasRequestTask.BaseUrl = address + "v1/";
-                        WasShopRequestTask.BaseUrl = address + "shop/index.php?";
+                        Config.WasServiceUrl = address + "v1/";
+                        Config.ShopServiceUrl = address + "shop/index.php?";
                         // ExecutableInfo.BuildRealPath expands {windows} and {fonts} from WINDIR.
                         if (Environment.GetEnvironmentVariable("WINDIR") == null)
                             Environment.SetEnvironmentVariable("WINDIR", Path.GetTempPath());

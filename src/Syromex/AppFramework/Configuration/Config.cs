@@ -98,6 +98,16 @@ namespace Syromex.AppFramework.Configuration
             return SimpleApplication.CompanyName;
         }
 
+        /// <summary>
+        /// The web service's address. An application or a test may point it elsewhere.
+        /// </summary>
+        public static string WasServiceUrl { get; set; } = "http://was.example/v1/";
+
+        /// <summary>
+        /// The shop's address. An application or a test may point it elsewhere.
+        /// </summary>
+        public static string ShopServiceUrl { get; set; } = "https://shop.storefront.example/index.php?";
+
         public static string RootFolder
         {
             get { return rootFolder; }

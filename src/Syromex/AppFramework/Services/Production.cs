@@ -929,7 +929,7 @@ namespace Syromex.AppFramework.Services
         public string GetLink(string method)
         {
             return string.Format("{0}?method=app.link.go&app_id={1}&m={2}&sku={3}&lang={4}",
-                WasRequestTask.BaseUrl, id, method, Sku, Language);
+                Config.WasServiceUrl, id, method, Sku, Language);
         }
 
         public IOrderInfoAsyncTask GetOrder(string email, object userState)

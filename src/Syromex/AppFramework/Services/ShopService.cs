@@ -445,13 +445,11 @@ namespace Syromex.AppFramework.Services
     /// </summary>
     class WasShopRequestTask : HttpRequestJsonTask
     {
-        public static string BaseUrl { get; set; } = "https://shop.storefront.example/index.php?";
-
         internal const string encryptkey = "<ENCRYPT_KEY>";
         internal const string encryptIV = "<ENCRYPT_IV>";
 
         public WasShopRequestTask(string method, params RequestParameter[] parameters)
-            : base(BaseUrl, parameters)
+            : base(Syromex.AppFramework.Configuration.Config.ShopServiceUrl, parameters)
         {
             this.parameters.Add(new RequestParameter("method", method));
             this.parameters.Add(new RequestParameter("client_sign", ClientSignManager.ClientSign));

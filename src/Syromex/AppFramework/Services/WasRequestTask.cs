@@ -5,20 +5,18 @@ using Syromex.AppFramework.Common;
 namespace Syromex.AppFramework.Services
 {
     /// <summary>
-    /// One call of the web service: BaseUrl + "?method=" + method, then the parameters. With
+    /// One call of the web service: Config.WasServiceUrl + "?method=" + method, then the parameters. With
     /// autoTimestampAndFingerPrint the call carries "timestamp" and "fingerprint".
     /// </summary>
     class WasRequestTask : HttpRequestJsonTask
     {
-        public static string BaseUrl { get; set; } = "http://was.example/v1/";
-
         public static readonly AsyncTaskParallelScheduler Scheduler = new AsyncTaskParallelScheduler(4);
         public static readonly AsyncTaskParallelScheduler SingleTaskScheduler = new AsyncTaskParallelScheduler(1);
 
         private bool autoTimestampAndFingerPrint;
 
         public WasRequestTask(string method, bool autoTimestampAndFingerPrint, params RequestParameter[] parameters)
-            : base(BaseUrl + "?method=" + method, parameters)
+            : base(Config.WasServiceUrl + "?method=" + method, parameters)
         {
             this.autoTimestampAndFingerPrint = autoTimestampAndFingerPrint;
         }
