@@ -1,6 +1,6 @@
 // STAND-IN, not the real service: a plain stand-in for the framework's web service (sign-in,
 // member data, product data, updates, billing and licences) so that the framework's web-service
-// client can run on this machine. It follows WAS_PROTOCOL.md: GET/POST <base>v1/?method=...,
+// client can run on this machine. Requests: GET/POST <base>v1/?method=...; it
 // answers {"code","msg","time","data"}. Members and tokens live in memory; product data comes
 // from data.json; files are generated from data.json and served with Range support. As billing it
 // answers unpaid until a test calls GET <base>stub/pay?order_id=N; as licence server it always
