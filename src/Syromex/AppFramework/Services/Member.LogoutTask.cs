@@ -16,6 +16,7 @@ namespace Syromex.AppFramework.Services
             : base(memberauthlogout, member)
         {
             this.canRefreshToken = false;
+            this.userState = userState;
         }
     }
 }

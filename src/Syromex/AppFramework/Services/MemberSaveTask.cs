@@ -14,6 +14,7 @@ namespace Syromex.AppFramework.Services
         public MemberSaveTask(Member member, Object userState)
             : base("member.info.update", member, new RequestParameter("nickname", member.NickName, true), new RequestParameter("firstname", member.FirstName, true), new RequestParameter("lastname", member.LastName, true))
         {
+            this.userState = userState;
         }
 
         protected override void OnCompleted(AsyncTaskCompletedEventArgs e)
