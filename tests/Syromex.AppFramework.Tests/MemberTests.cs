@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using Newtonsoft.Json.Linq;
 using Stubs;
 using Syromex.AppFramework.COM;
 using Syromex.AppFramework.Common;
@@ -143,10 +144,15 @@ namespace Syromex.AppFramework.Tests
             Assert.Equal("Nick2", member.NickName);
             Assert.Equal("First", member.FirstName);
 
+            // Without an avatar of its own the member gets the default one.
+            IDownloadFileTask avatar = Done(member.GetAvatar(null)) as IDownloadFileTask;
+            Assert.True(avatar.IsSuccessCompleted, avatar.ErrorText);
+            Assert.Equal(File.ReadAllBytes(Path.Combine(Config.AppResourcesFolder, "avatar.png")), File.ReadAllBytes(avatar.DestFileName));
+
             byte[] picture = new byte[3000];
             new Random(2).NextBytes(picture);
             Assert.True(Done(member.SetAvatar(new ComStreamAdapter(new MemoryStream(picture)), "me.png", null)).IsSuccessCompleted);
-            IDownloadFileTask avatar = member.GetAvatar(null);
+            avatar = member.GetAvatar(null);
             Assert.True(Done(avatar).IsSuccessCompleted, avatar.ErrorText);
             Assert.Equal(picture, File.ReadAllBytes(avatar.DestFileName));
 
@@ -164,7 +170,7 @@ namespace Syromex.AppFramework.Tests
         }
 
         [Fact]
-        public void RegistrationCodeIsRefusedAndThirdPartyLinksAreBuilt()
+        public void RegistrationCodeIsRefusedThirdPartyLinksAreBuiltAndTheirAnswerLogsOn()
         {
             IAsyncTask task = Done(services.Login(7, email, "CODE-7", null));
             Assert.Equal(TaskCompletedStatus.Failed, task.CompletedStatus);
@@ -184,6 +190,18 @@ namespace Syromex.AppFramework.Tests
                 Assert.StartsWith(WasRequestTask.BaseUrl + "?method=oauth." + name + ".login&request_token=q", link);
                 Assert.Contains("&fingerprint=" + ProductionManager.ClientSignStr, link);
             }
+
+            // The login answer that the third-party page hands back, here with a session of the stand-in.
+            Register();
+            Member member = MemberServices.CurrentMember;
+            JObject data = new JObject(new JProperty("member_id", member.Id), new JProperty("access_token", member.AccessToken.Value),
+                new JProperty("access_token_expires", "600"), new JProperty("refresh_token", member.RefreshToken.Value), new JProperty("refresh_token_expires", "600"));
+            string answer = new JObject(new JProperty("code", 0), new JProperty("time", DateTimeUtils.ToEpoch(DateTime.Now)), new JProperty("data", data)).ToString();
+            NewProcess(true);
+            task = Done(services.Login(answer, null));
+            Assert.True(task.IsSuccessCompleted, task.ErrorText);
+            Assert.True(services.LogonMember.IsThirdPartyLogin);
+            Assert.Equal(email, services.LogonMember.Email);
         }
     }
 }

@@ -274,7 +274,7 @@ namespace Syromex.AppFramework.Services
             else if (HasLogon)
             {
                 const string AvatarDefaultName = "avatar.png";
-                string path = System.IO.Path.Combine("H:\\work\\WAF_Win\\Bin\\Debug", "Resources");
+                string path = Config.AppResourcesFolder;
                 string file = System.IO.Path.Combine(path, AvatarDefaultName);
                 var avatarTask = new DownloadFileTask(Config.ImageCachePath, AvatarDefaultName, file, string.Empty, DownloadFileExistBehavior.ExistSkip, userState);
 
