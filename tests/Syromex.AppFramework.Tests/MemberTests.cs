@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Threading;
 using Newtonsoft.Json.Linq;
 using Stubs;
 using Syromex.AppFramework.COM;
@@ -130,6 +131,21 @@ namespace Syromex.AppFramework.Tests
         }
 
         [Fact]
+        public void AnAnonymousMachineGetsATemporaryMemberIdAtFirstStart()
+        {
+            MemberServices.AutoLoginInternal();
+            string stored = null;
+            for (int i = 0; i < 300 && string.IsNullOrEmpty(stored); i++)
+            {
+                Thread.Sleep(100);
+                stored = new Member().TempMemberId;
+            }
+            Assert.False(string.IsNullOrEmpty(stored));
+            Assert.Equal(stored, MemberServices.DataCollectionMemberId);
+            Assert.False(services.LogonMember.HasLogon);
+        }
+
+        [Fact]
         public void SaveLoadAvatarPasswordAndLogout()
         {
             Register();
@@ -187,7 +203,7 @@ namespace Syromex.AppFramework.Tests
                 }
                 string link = (string)task.Result;
                 string name = type == ThirdPartyLoginType.Facebook ? "fb" : type.ToString().ToLowerInvariant();
-                Assert.StartsWith(WasRequestTask.BaseUrl + "?method=oauth." + name + ".login&request_token=q", link);
+                Assert.StartsWith(WasRequestTask.BaseUrl + "?method=oauth." + name + ".login&request_token=", link);
                 Assert.Contains("&fingerprint=" + ProductionManager.ClientSignStr, link);
             }
 

@@ -47,12 +47,15 @@ namespace Syromex.AppFramework.Services
         }
 
         /// <summary>
-        /// Restores the stored session; a machine with no stored member has nothing to restore.
+        /// Restores the stored session; a machine with no stored member gets the temporary member
+        /// id of an anonymous user once.
         /// </summary>
         internal static void AutoLoginInternal()
         {
             if (!string.IsNullOrEmpty(CurrentMember.MemberId))
                 CurrentMember.AutoLogon(null);
+            else if (string.IsNullOrEmpty(CurrentMember.TempMemberId))
+                CurrentMember.GetTmpMemberId(null);
         }
 
         #region IMemberServices
