@@ -171,6 +171,9 @@ namespace Syromex.AppFramework.Tests
             avatar = member.GetAvatar(null);
             Assert.True(Done(avatar).IsSuccessCompleted, avatar.ErrorText);
             Assert.Equal(picture, File.ReadAllBytes(avatar.DestFileName));
+            task = Done(member.SetAvatarInfo(new ComStreamAdapter(new MemoryStream(picture)), "me.png", "both"));
+            Assert.True(task.IsSuccessCompleted, task.ErrorText);
+            Assert.Equal("both", task.AsyncState);
 
             task = Done(member.ResetPassword("bad", "pw2", null));
             Assert.Equal("wrong password", task.ErrorText);

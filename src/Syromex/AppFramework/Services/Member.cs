@@ -245,7 +245,7 @@ namespace Syromex.AppFramework.Services
             multiTask.Add(task);
 
             WasRequestTask.Scheduler.Add(multiTask);
-            return task;
+            return multiTask;
         }
 
         private void OnSetAvatar(object sender, AsyncTaskCompletedEventArgs e)
