@@ -86,6 +86,22 @@ namespace Syromex.AppFramework.Tests
         }
 
         [Fact]
+        public void TokensGoToTheTokensFolderWhenTheStoreFileCannotBeWritten()
+        {
+            Directory.CreateDirectory(Config.TokenStorePath);
+            try
+            {
+                Register();
+                Assert.Single(Directory.GetFiles(Config.NewTokenStoreFolder, "*.dat"));
+                Assert.Equal(services.LogonMember.Id, new Member().MemberId);
+            }
+            finally
+            {
+                Directory.Delete(Config.TokenStorePath);
+            }
+        }
+
+        [Fact]
         public void WrongPasswordFailsWithTheServiceErrorAndReportsIt()
         {
             Register();
