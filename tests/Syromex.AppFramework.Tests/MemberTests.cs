@@ -222,7 +222,7 @@ namespace Syromex.AppFramework.Tests
                 }
                 string link = (string)task.Result;
                 string name = type == ThirdPartyLoginType.Facebook ? "fb" : type.ToString().ToLowerInvariant();
-                Assert.StartsWith(WasRequestTask.BaseUrl + "?method=oauth." + name + ".login&request_token=", link);
+                Assert.StartsWith(Config.WasServiceUrl + "?method=oauth." + name + ".login&request_token=", link);
                 Assert.Contains("&fingerprint=" + ProductionManager.ClientSignStr, link);
             }
 
