@@ -9,6 +9,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
@@ -44,9 +45,16 @@ namespace Stubs
         class Order
         {
             public int Id;
-            public string CartCode;
+            public string CartCode, Email, MemberId;
             public bool Paid;
+            public List<JToken> Items = new List<JToken>();
         }
+
+        /// <summary>
+        /// The stand-in shop's own key and IV for the buyer's sealed "sign" (the client's
+        /// WasShopRequestTask.encryptkey / encryptIV are pointed at them, like its address).
+        /// </summary>
+        public const string SignKey = "stand-in shop sign key", SignIV = "stand-in sign iv";
 
         readonly object sync = new object();
         readonly HttpListener listener = new HttpListener();
@@ -537,10 +545,51 @@ namespace Stubs
                     jo["amount"] = "0";
                     jo["open_webpage"] = string.Empty;
                     jo["phone"] = string.Empty;
-                    jo["email"] = string.Empty;
+                    jo["email"] = order.Email ?? string.Empty;
                     jo["track_url"] = string.Empty;
-                    jo["order_items"] = new JArray();
+                    jo["order_items"] = new JArray(order.Items);
                     return jo;
+                }
+                case "shop.order.find":
+                {
+                    // The buyer's last order of a function of the product.
+                    string email = Need(fields, "email");
+                    JToken app = Data("apps", Need(fields, "app_id"), null);
+                    Order found = null;
+                    foreach (Order order in orders.Values)
+                    {
+                        if (string.Equals(order.Email, email, StringComparison.OrdinalIgnoreCase) && order.Items.Exists(i => app["function"].Any(f => (string)f["function_id"] == (string)i["function_id"])))
+                            found = order;
+                    }
+                    if (found == null) throw new StubError(4004, "order not found");
+                    return new JObject(new JProperty("order_id", found.Id), new JProperty("function_id", found.Items[0]["function_id"]));
+                }
+                case "member.order.list":
+                {
+                    // One entry per paid function of the member, with its licence option's name.
+                    JObject list = new JObject();
+                    foreach (Order order in orders.Values)
+                    {
+                        if (!order.Paid || order.MemberId != Need(fields, "member_id")) continue;
+                        foreach (JToken item in order.Items)
+                        {
+                            JToken option = Data("prices", (string)item["function_id"], new JObject())["license"]?.FirstOrDefault(l => (string)l["id"] == (string)item["license_id"]);
+                            list[order.Id + "_" + item["function_id"]] = new JObject(new JProperty("function_id", item["function_id"]), new JProperty("auth_license_name", option?["name"]));
+                        }
+                    }
+                    return list;
+                }
+                case "appfunc.info.paynumber":
+                {
+                    // An anonymous buyer (no member_id) has bought nothing as a member.
+                    string memberId, functionId = Need(fields, "function_id");
+                    fields.TryGetValue("member_id", out memberId);
+                    int number = 0;
+                    foreach (Order order in orders.Values)
+                    {
+                        if (order.Paid && !string.IsNullOrEmpty(memberId) && order.MemberId == memberId && order.Items.Exists(i => (string)i["function_id"] == functionId)) number++;
+                    }
+                    return new JObject(new JProperty("number", number));
                 }
                 case "support.feedback.send":
                     Need(fields, "content");
@@ -595,10 +644,34 @@ namespace Stubs
         JToken Shop(string method, Dictionary<string, string> fields)
         {
             if (method != "index" && method != "recommend") throw new StubError(1002, "unknown method " + method);
-            Need(fields, "sign");
-            Order order = new Order { Id = orders.Count + 1, CartCode = NewToken("c") };
+            JObject sign = OpenSign(Need(fields, "sign"));
+            Order order = new Order { Id = orders.Count + 1, CartCode = NewToken("c"), Email = (string)sign["email"], MemberId = (string)sign["member_id"] };
+            // "fun": one function, an array of them, or (a bundle) an object of numbered ones.
+            JToken fun = sign["fun"];
+            order.Items.AddRange(fun is JArray ? fun.Children() : fun["function_id"] != null ? new[] { fun } : ((JObject)fun).PropertyValues());
             orders[order.Id] = order;
             return new JObject(new JProperty("order_id", order.Id), new JProperty("cart_code", order.CartCode));
+        }
+
+        /// <summary>
+        /// The buyer's order as the client seals it: AES-CBC with zero padding in URL-safe Base64.
+        /// </summary>
+        static JObject OpenSign(string sign)
+        {
+            string base64 = sign.Replace('-', '+').Replace('_', '/');
+            byte[] sealedBytes = Convert.FromBase64String(base64.PadRight(base64.Length + (4 - base64.Length % 4) % 4, '='));
+            using (RijndaelManaged aes = new RijndaelManaged { Key = Encoding.UTF8.GetBytes(SignKey.PadRight(32)), IV = Encoding.UTF8.GetBytes(SignIV), Padding = PaddingMode.Zeros })
+            using (ICryptoTransform decryptor = aes.CreateDecryptor())
+            {
+                try
+                {
+                    return JObject.Parse(Encoding.UTF8.GetString(decryptor.TransformFinalBlock(sealedBytes, 0, sealedBytes.Length)).TrimEnd('\0'));
+                }
+                catch (JsonException)
+                {
+                    throw new StubError(1001, "bad parameter sign");
+                }
+            }
         }
 
         /// <summary>

@@ -137,8 +137,12 @@ namespace Syromex.AppFramework.Services
             // scheme.
             AppPriceGetTask task = new AppPriceGetTask(this.owner.OwnerProduction.LogonMemberId, this.owner.OwnerProduction.Id, this.owner.Id, this.owner.PriceType, userState);
             task.Completed += new Tasks.AsyncTaskCompletedEventHandler(OnLoad);
-            WasRequestTask.Scheduler.Add(task);
-            return task;
+            // The member's purchase count of the item (NumberOfBuy) loads with its options.
+            Tasks.MultiAsyncTask tasks = new Tasks.MultiAsyncTask(null, userState);
+            tasks.Add(task);
+            tasks.Add(this.owner.GetPurchasedCountTask());
+            WasRequestTask.Scheduler.Add(tasks);
+            return tasks;
         }
         private void OnLoad(object sender, Tasks.AsyncTaskCompletedEventArgs e)
         {

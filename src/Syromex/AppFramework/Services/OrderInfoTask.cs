@@ -26,7 +26,7 @@ namespace Syromex.AppFramework.Services
 
             int orderId = ResultObject.Value<int?>("order_id") ?? 0;
             Production production = ProductionManager.Instance.Productions.Find(productionId);
-            IInAppPurchase purchase = production != null ? production.InAppPurchases.Find(ResultObject.Value<string>("function_id")) : null;
+            IInAppPurchase purchase = production != null ? production.InAppPurchases.Get(ResultObject.Value<string>("function_id")) : null;
             if (orderId == 0 || purchase == null)
                 return false;
 

@@ -447,8 +447,10 @@ namespace Syromex.AppFramework.Services
     {
         public static string BaseUrl { get; set; } = "https://shop.storefront.example/index.php?";
 
-        internal const string encryptkey = "<ENCRYPT_KEY>";
-        internal const string encryptIV = "<ENCRYPT_IV>";
+        // The shop's sealing key and IV for "sign" are not in the repository; these placeholders
+        // stay the defaults and a deployment (or a test against its own shop) sets them.
+        internal static string encryptkey = "<ENCRYPT_KEY>";
+        internal static string encryptIV = "<ENCRYPT_IV>";
 
         public WasShopRequestTask(string method, params RequestParameter[] parameters)
             : base(BaseUrl, parameters)

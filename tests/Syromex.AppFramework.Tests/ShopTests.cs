@@ -1,0 +1,145 @@
+using System;
+using System.Net;
+using Newtonsoft.Json.Linq;
+using Syromex.AppFramework.Services;
+using Syromex.AppFramework.Tasks;
+using Xunit;
+
+namespace Syromex.AppFramework.Tests
+{
+    /// <summary>
+    /// The in-app purchase catalogue, buying and orders against the web-service stand-in, whose
+    /// shop answers every order unpaid until the test pays it.
+    /// </summary>
+    public class ShopTests : IDisposable
+    {
+        private const string Demo = "com.syromex.demo";
+        private readonly Production production;
+        private readonly Member member = MemberServices.CurrentMember;
+
+        public ShopTests()
+        {
+            Assert.NotNull(TestServer.Address);
+            // The order is sealed for the stand-in's shop with its own key, as for its address.
+            WasShopRequestTask.encryptkey = Stubs.WasStub.SignKey;
+            WasShopRequestTask.encryptIV = Stubs.WasStub.SignIV;
+            production = ProductionManager.Instance.Productions.GetProduction(0, Demo);
+        }
+
+        public void Dispose()
+        {
+            if (member.HasLogon)
+                member.Logout(null).WaitDone(30000);
+            production.InAppPurchases.DeleteFile();
+            production.Licenses.DeleteFile();
+            ProductionManager.Instance.Productions.Remove(production);
+        }
+
+        private static void Done(IAsyncTask task)
+        {
+            Assert.True(task.WaitDone(30000));
+            Assert.True(task.IsSuccessCompleted, task.ErrorText);
+        }
+
+        private IInAppPurchase Pro()
+        {
+            Done(production.InAppPurchases.Load(SyncLoadKind.Refresh, null));
+            IInAppPurchase pro = production.InAppPurchases.Find(Demo + ".pro");
+            Done(pro.Options.Load(SyncLoadKind.Refresh, null));
+            return pro;
+        }
+
+        private BuyOrder Buy(IInAppPurchase pro, PayWay way)
+        {
+            IAsyncTask buy = pro.Buy(pro.Options[0], "USD", 1, way, null);
+            Done(buy);
+            return (BuyOrder)buy.Result;
+        }
+
+        private static void Pay(BuyOrder order)
+        {
+            using (WebClient client = new WebClient())
+                client.DownloadString(TestServer.Address + "stub/pay?order_id=" + order.OrderId);
+        }
+
+        [Fact]
+        public void CatalogueLoadsPurchasesOptionsBundlesAndPrices()
+        {
+            IInAppPurchase pro = Pro();
+            Assert.Equal("Demo Pro", pro.Name);
+            Assert.Equal(2, pro.Options.Count);
+            IInAppPurchaseOption year = pro.Options[0];
+            Assert.Equal(11, year.Id);
+            Assert.Equal(LicenseUnit.Year, year.LicenseUnit);
+            Assert.Equal(59.90m, year.Prices.Get("USD", 2).Amount);
+            Assert.Equal("€", year.DiscountPrices.Find("eur").Symbol);
+            Assert.Equal(LicenseType.Computer, pro.Options[1].LicenseType);
+
+            Done(pro.Bundles.Load(SyncLoadKind.Refresh, null));
+            IInAppPurchaseBundleOption both = pro.Bundles[0].Items[0];
+            Assert.Equal("7", both.Bundle.Id);
+            Assert.Equal(pro.Id, both.IAPInfo.Id);
+            Assert.Equal("EUR", both.DefaultCurrencyUnit);
+        }
+
+        [Fact]
+        public void BuyOpensAnUnpaidOrderThatReloadsLicencesOnlyOncePaid()
+        {
+            BuyOrder order = Buy(Pro(), PayWay.Default);
+            Assert.NotEqual(0, order.OrderId);
+            Assert.Contains("/myCart/?cart_code=" + order.CartCode, order.CartUrl);
+            Assert.Contains("/checkout/?cart_code=" + order.CartCode, new BuyOrder(member, order.Purchase, PayWay.PayPal) { CartCode = order.CartCode }.CartUrl);
+            Assert.Contains("/embed/index/?cart_code=" + order.CartCode, new BuyOrder(member, order.Purchase, PayWay.Embed) { CartCode = order.CartCode }.CartUrl);
+
+            int changed = 0;
+            EventHandler onChange = (s, e) => changed++;
+            member.LicenseChanged += onChange;
+            try
+            {
+                IAsyncTask check = order.Check(null);
+                Assert.True(check.WaitDone(30000));
+                Assert.False(check.IsSuccessCompleted);
+                Assert.Equal(0, changed);
+
+                Pay(order);
+                Done(order.Check(null));
+                Assert.Equal(1, changed);
+                Assert.Empty(production.Licenses);
+            }
+            finally
+            {
+                member.LicenseChanged -= onChange;
+            }
+        }
+
+        [Fact]
+        public void PaidOrderIsFoundByEmailListedAndCountedForTheMember()
+        {
+            string name = "shop" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            Done(new MemberServices().Register(name, "pw", name, name + "@example.com", null));
+            IInAppPurchase pro = Pro();
+            BuyOrder order = Buy(pro, PayWay.PayPal);
+
+            IOrderInfoAsyncTask find = production.GetOrder(name + "@example.com", null);
+            Assert.True(find.WaitDone(30000));
+            Assert.False(find.IsSuccessCompleted);
+            Assert.Equal(0, pro.NumberOfBuy);
+
+            Pay(order);
+            find = production.GetOrder(name + "@example.com", null);
+            Done(find);
+            Assert.Equal(order.OrderId, find.Order.OrderId);
+            Assert.Equal(pro.Id, find.Order.OrderItems[0].Id);
+
+            MemberOrderListTask list = new MemberOrderListTask(member.MemberId);
+            list.Start();
+            Done(list);
+            JObject item = (JObject)((JProperty)list.ResultObject.First).Value;
+            Assert.Equal(pro.Id, item.Value<string>("function_id"));
+            Assert.Equal("1 year", item.Value<string>("auth_license_name"));
+
+            Done(pro.Options.Load(SyncLoadKind.Refresh, null));
+            Assert.Equal(1, pro.NumberOfBuy);
+        }
+    }
+}
