@@ -94,11 +94,16 @@ namespace Syromex.AppFramework.Tests
             Assert.Equal(AuthorizationStatus.ExceedTimes, License("{ 'function_id': 'c', 'license_type': 'times_lifetime', 'usable_times': 3, 'used_times': 3, 'status': 'ok' }").Check(null));
 
             // A counted use is queued, saved, and sent through AuthSetTask, which the stand-in
-            // refuses: the record stays queued.
+            // refuses: the record stays queued. A member's licence (no product) records its app.
             InAppPurchaseLicenseUseManager uses = ProductionManager.Instance.LicenseManager;
             InAppPurchaseLicense times = License("{ 'app_id': '" + id + "', 'function_id': '" + id + ".t', 'license_type': 'times_lifetime', 'usable_times': 3, 'used_times': 1, 'status': 'ok' }");
+            InAppPurchaseLicense memberTimes = new InAppPurchaseLicense(null, null, MemberServices.CurrentMember);
+            memberTimes.Load(JObject.Parse("{ 'app_id': '" + id + "', 'function_id': '" + id + ".m', 'license_type': 'times_lifetime', 'usable_times': 1, 'status': 'ok' }"));
             try
             {
+                Assert.True(memberTimes.Update(null, null).WaitDone(30000));
+                Assert.Equal(AuthorizationStatus.ExceedTimes, memberTimes.AuthStatus);
+                Assert.Contains(uses.PendingRecords.ToArray(), r => r.IAPId == id + ".m" && r.AppId == id);
                 IAsyncTask commit = times.Update(null, null);
                 Assert.Equal(2, times.UsedNumber);
                 Assert.True(commit.WaitDone(30000));

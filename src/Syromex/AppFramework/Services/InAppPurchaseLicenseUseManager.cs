@@ -35,7 +35,7 @@ namespace Syromex.AppFramework.Services
         {
             lock (pendingRecords.SyncRoot)
             {
-                LicenseUseRecord useRecord = new LicenseUseRecord(MemberServices.LogonMemberId, license.Owner.Id, license.IAPInfo.Id, license.LicenseType, DateTime.UtcNow, usedDeviceId);
+                LicenseUseRecord useRecord = new LicenseUseRecord(MemberServices.LogonMemberId, license.Owner != null ? license.Owner.Id : license.ProductionId, license.IAPInfo.Id, license.LicenseType, DateTime.UtcNow, usedDeviceId);
                 pendingRecords.Enqueue(useRecord);
                 // Saving on every add means a record survives a crash before the next upload.
                 this.Save();
