@@ -14,7 +14,7 @@ namespace Syromex.AppFramework.Tests
     public class ShopTests : IDisposable
     {
         private const string Demo = "com.syromex.demo";
-        private readonly Production production;
+        private Production production;
         private readonly Member member = MemberServices.CurrentMember;
 
         public ShopTests()
@@ -49,9 +49,8 @@ namespace Syromex.AppFramework.Tests
             return pro;
         }
 
-        private BuyOrder Buy(IInAppPurchase pro, PayWay way)
+        private static BuyOrder Ordered(IAsyncTask buy)
         {
-            IAsyncTask buy = pro.Buy(pro.Options[0], "USD", 1, way, null);
             Done(buy);
             return (BuyOrder)buy.Result;
         }
@@ -85,8 +84,13 @@ namespace Syromex.AppFramework.Tests
         [Fact]
         public void BuyOpensAnUnpaidOrderThatReloadsLicencesOnlyOncePaid()
         {
-            BuyOrder order = Buy(Pro(), PayWay.Default);
+            IInAppPurchase pro = Pro();
+            BuyOrder order = Ordered(pro.Buy(pro.Options[0], "USD", 1, PayWay.Default, null));
             Assert.NotEqual(0, order.OrderId);
+            // Several items of the product, and a bundle, are ordered the same way.
+            Assert.NotEqual(order.OrderId, Ordered(production.Buy(new[] { pro }, "EUR", PayWay.Default, new[] { 2 }, null)).OrderId);
+            Done(pro.Bundles.Load(SyncLoadKind.Refresh, null));
+            Assert.NotEqual(0, Ordered(pro.Buy(new[] { pro.Bundles[0].Items[0] }, null, new[] { 1 }, PayWay.Default, null)).OrderId);
             Assert.Contains("/myCart/?cart_code=" + order.CartCode, order.CartUrl);
             Assert.Contains("/checkout/?cart_code=" + order.CartCode, new BuyOrder(member, order.Purchase, PayWay.PayPal) { CartCode = order.CartCode }.CartUrl);
             Assert.Contains("/embed/index/?cart_code=" + order.CartCode, new BuyOrder(member, order.Purchase, PayWay.Embed) { CartCode = order.CartCode }.CartUrl);
@@ -118,14 +122,17 @@ namespace Syromex.AppFramework.Tests
             string name = "shop" + Guid.NewGuid().ToString("N").Substring(0, 8);
             Done(new MemberServices().Register(name, "pw", name, name + "@example.com", null));
             IInAppPurchase pro = Pro();
-            BuyOrder order = Buy(pro, PayWay.PayPal);
+            BuyOrder order = Ordered(pro.Buy(pro.Options[0], "USD", 1, PayWay.PayPal, null));
 
             IOrderInfoAsyncTask find = production.GetOrder(name + "@example.com", null);
             Assert.True(find.WaitDone(30000));
             Assert.False(find.IsSuccessCompleted);
             Assert.Equal(0, pro.NumberOfBuy);
 
+            // A fresh start of the product finds it before its catalogue has loaded.
             Pay(order);
+            ProductionManager.Instance.Productions.Remove(production);
+            production = ProductionManager.Instance.Productions.GetProduction(0, Demo);
             find = production.GetOrder(name + "@example.com", null);
             Done(find);
             Assert.Equal(order.OrderId, find.Order.OrderId);
