@@ -49,9 +49,11 @@ namespace Syromex.AppFramework.Tests
         [Fact]
         public void LicencesOfAProductAndAMemberLoadNoneAndTheCacheReadsBack()
         {
+            // The licence server refuses: nothing is licensed.
             IAsyncTask load = production.Licenses.Load(SyncLoadKind.Refresh, null);
             Assert.True(load.WaitDone(30000));
-            Assert.Equal(0, production.Licenses.Count);
+            Assert.Equal(4001, load.ErrorCode);
+            Assert.Empty(production.Licenses);
             Assert.Null(production.Licenses.Find(id + ".pro"));
 
             Member member = MemberServices.CurrentMember;
@@ -63,7 +65,8 @@ namespace Syromex.AppFramework.Tests
             {
                 load = member.Licenses.Load(SyncLoadKind.Refresh, null);
                 Assert.True(load.WaitDone(30000));
-                Assert.Equal(0, member.Licenses.Count);
+                Assert.Equal(SyncLoadState.Error, member.Licenses.SyncState);
+                Assert.Empty(member.Licenses);
             }
             finally
             {
