@@ -567,10 +567,11 @@ namespace Stubs
                 case "member.order.list":
                 {
                     // One entry per paid function of the member, with its licence option's name.
+                    string memberId = Need(fields, "member_id");
                     JObject list = new JObject();
                     foreach (Order order in orders.Values)
                     {
-                        if (!order.Paid || order.MemberId != Need(fields, "member_id")) continue;
+                        if (!order.Paid || order.MemberId != memberId) continue;
                         foreach (JToken item in order.Items)
                         {
                             JToken option = Data("prices", (string)item["function_id"], new JObject())["license"]?.FirstOrDefault(l => (string)l["id"] == (string)item["license_id"]);

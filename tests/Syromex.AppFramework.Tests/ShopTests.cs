@@ -102,7 +102,7 @@ namespace Syromex.AppFramework.Tests
             {
                 IAsyncTask check = order.Check(null);
                 Assert.True(check.WaitDone(30000));
-                Assert.False(check.IsSuccessCompleted);
+                Assert.Equal(4002, check.ErrorCode);
                 Assert.Equal(0, changed);
 
                 Pay(order);
