@@ -50,8 +50,11 @@ namespace Example
             Step("register member", members.Register(email, "secret1", "Demo", email, null), () => email);
             Step("log in", members.Login(email, "secret1", null), () => "member " + members.LogonMember.Id);
 
+            // The licence server grants none: the stand-in refuses every licence request.
             IAsyncTask licences = production.Licenses.Load(SyncLoadKind.Load, null);
-            Step("list licences", licences, () => production.Licenses.Count + " licence(s)");
+            licences.WaitDone(60000);
+            Console.WriteLine("list licences: {0} licence(s), {1}", production.Licenses.Count,
+                licences.IsSuccessCompleted ? "loaded" : "refused: " + licences.ErrorText);
 
             manager.OnRemove(production.Id, "example");
             Console.WriteLine(failures == 0 ? "all steps succeeded" : failures + " step(s) failed");
