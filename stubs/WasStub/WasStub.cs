@@ -4,7 +4,8 @@
 // answers {"code","msg","time","data"}. Members and tokens live in memory; product data comes
 // from data.json; files are generated from data.json and served with Range support. As billing it
 // answers unpaid until a test calls GET <base>stub/pay?order_id=N; as licence server it always
-// refuses. Start in-process with WasStub.Start() (returns "http://127.0.0.1:PORT/"), or run
+// refuses. Tests read the fields of the last request of a method back with
+// GET <base>stub/last?method=M. Start in-process with WasStub.Start() (returns "http://127.0.0.1:PORT/"), or run
 // `mono WasStub.exe`, which prints "listening http://127.0.0.1:PORT/" first.
 using System;
 using System.Collections.Generic;
@@ -56,6 +57,7 @@ namespace Stubs
         readonly Dictionary<int, Order> orders = new Dictionary<int, Order>();
         readonly Dictionary<string, byte[]> files = new Dictionary<string, byte[]>();
         readonly Dictionary<string, byte[]> avatars = new Dictionary<string, byte[]>();
+        readonly Dictionary<string, Dictionary<string, string>> lastRequests = new Dictionary<string, Dictionary<string, string>>();
         JObject data;
         int counter;
         public string BaseAddress { get; private set; }
@@ -182,8 +184,13 @@ namespace Stubs
                     try
                     {
                         if (path == "/stub/pay") answer = Pay(fields);
+                        else if (path == "/stub/last") answer = JObject.FromObject(Get(lastRequests, Need(fields, "method")) ?? new Dictionary<string, string>());
                         else if (path.StartsWith("/shop/")) answer = Shop(method, fields);
-                        else answer = Was(method ?? string.Empty, fields);
+                        else
+                        {
+                            lastRequests[method ?? string.Empty] = fields;
+                            answer = Was(method ?? string.Empty, fields);
+                        }
                     }
                     catch (StubError e)
                     {
@@ -305,7 +312,10 @@ namespace Stubs
                 string value = part.Substring(split + 4);
                 if (value.EndsWith("\r\n")) value = value.Substring(0, value.Length - 2);
                 bool isFile = part.Substring(0, split).Contains("filename=");
-                fields[name.Groups[1].Value] = isFile ? value : Encoding.UTF8.GetString(latin1.GetBytes(value));
+                // A repeated field (several files under one name) is kept as name#1, name#2...
+                string key = name.Groups[1].Value;
+                for (int i = 1; fields.ContainsKey(key); i++) key = name.Groups[1].Value + "#" + i;
+                fields[key] = isFile ? value : Encoding.UTF8.GetString(latin1.GetBytes(value));
             }
             return fields;
         }
@@ -543,6 +553,7 @@ namespace Stubs
                     return jo;
                 }
                 case "support.feedback.send":
+                    Need(fields, "email");
                     Need(fields, "content");
                     return JValue.CreateNull();
                 case "support.notify.emailCouponPrice":
