@@ -110,7 +110,7 @@ namespace Stubs
             using (Stream s = typeof(WasStub).Assembly.GetManifestResourceStream("WasStub.data.json"))
             using (StreamReader reader = new StreamReader(s, Encoding.UTF8))
             {
-                text = reader.ReadToEnd();
+                text = reader.ReadToEnd().Replace("{run}", (DateTimeOffset.UtcNow.ToUnixTimeSeconds() % 100000 + 100000).ToString());
             }
 
             foreach (JProperty file in ((JObject)JObject.Parse(text)["files"]).Properties())

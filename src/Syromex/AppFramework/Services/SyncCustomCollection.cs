@@ -56,15 +56,13 @@ namespace Syromex.AppFramework.Services
                 }
                 // 其他情况
                 loadlanguage = ProductionManager.CurrentLanguage;
+                if (autoClear)
+                {
+                    Clear();//服务器取数据之前先清空本地数据，重新获取
+                }
                 IAsyncTask loadingTask = DoLoad(loadkind, userState);
                 loadingTask.Completed += OnCompleted;
                 loadTask = loadingTask;
-                if (autoClear)
-                {
-                    // Clears after DoLoad has been started; if DoLoad adds items synchronously,
-                    // they would be removed here.
-                    Clear();//服务器取数据之前先清空本地数据，重新获取
-                }
                 this.syncState = SyncLoadState.Loading;
                 return loadingTask;
             }
