@@ -1,0 +1,78 @@
+using System;
+using System.IO;
+using System.Linq;
+using Microsoft.Win32;
+using Syromex.AppFramework.Modules;
+using Syromex.AppFramework.Services;
+using Syromex.AppFramework.Tasks;
+using Xunit;
+
+namespace Syromex.AppFramework.Tests
+{
+    /// <summary>
+    /// Tool modules: the module_info XML of an update version (stand-in product com.syromex.toolbox)
+    /// read through ToolBoxManager, with dependencies, versions and the files that make a module
+    /// installed.
+    /// </summary>
+    public class ModuleTests : IDisposable
+    {
+        private const string App = "com.syromex.toolbox";
+        private readonly string dir = Path.Combine(Path.GetTempPath(), "mod-" + Guid.NewGuid().ToString("N"));
+        private readonly ProductionManager manager = new ProductionManager();
+
+        public ModuleTests()
+        {
+            Directory.CreateDirectory(dir);
+            Assert.NotNull(TestServer.Address);
+            Registry.LocalMachine.CreateSubKey(ProductionManager.Instance.Productions.ProductionKeyPath).Close();
+        }
+
+        public void Dispose()
+        {
+            manager.OnRemove(App, "test");
+            manager.Productions.Remove(manager.Productions.Find(App));
+            manager.Save();
+            Registry.LocalMachine.DeleteSubKeyTree(ProductionManager.Instance.Productions.ProductionKeyPath + @"\" + App, false);
+            Directory.Delete(dir, true);
+        }
+
+        private void MakeFile(string path)
+        {
+            path = Path.Combine(dir, path);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, "x");
+        }
+
+        [Fact]
+        public void UpdateModulesGiveDependenciesAndInstalledState()
+        {
+            MakeFile("toolbox.exe");
+            Production production = (Production)manager.OnInstall(0, App, "Syromex", "Toolbox", "1.0.0", 100, dir, Path.Combine(dir, "toolbox.exe"));
+            UpdateCheckTask check = new UpdateCheckTask(production, string.Empty);
+            Assert.True(check.Start(true));
+            Assert.True(check.IsSuccessCompleted, check.ErrorText);
+            UpdateProduction update = (UpdateProduction)check.Response.Updates[0];
+            UpdatePackage editor = update.Packages.Cast<UpdatePackage>().Single(p => p.Id == App + ".editor");
+
+            // The package takes its dependency from the module of its version.
+            IPackageDependency dependency = editor.Dependencies.Find(App + ".runtime");
+            Assert.Equal("1.5.0", dependency.VersionName);
+            Assert.Equal(150, dependency.VersionCode);
+
+            // A module is installed when all its files are in its search path for that version.
+            Assert.False(editor.IsInstalled);
+            MakeFile("editor/2.0.0/editor.exe");
+            MakeFile("editor/2.0.0/editor.dll");
+            Assert.True(editor.IsInstalled);
+
+            // With its dependencies, it also needs the runtime at the version it depends on (150), not the runtime's own (160).
+            ToolModule module = update.GetVersion("v200").Modules.Find(App + ".editor");
+            Assert.Equal(Modules.ModuleType.Executable, module.ModuleType);
+            Assert.Equal("Editor", module.Name);
+            MakeFile("runtime/160/runtime.dll");
+            Assert.False(module.IsInstalled);
+            MakeFile("runtime/150/runtime.dll");
+            Assert.True(module.IsInstalled);
+        }
+    }
+}
