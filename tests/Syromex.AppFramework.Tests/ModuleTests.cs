@@ -74,5 +74,18 @@ namespace Syromex.AppFramework.Tests
             MakeFile("runtime/150/runtime.dll");
             Assert.True(module.IsInstalled);
         }
+
+        [Fact]
+        public void ModuleListLoadsTheProductsPackages()
+        {
+            MakeFile("toolbox.exe");
+            Production production = (Production)manager.OnInstall(0, App, "Syromex", "Toolbox", "1.0.0", 100, dir, Path.Combine(dir, "toolbox.exe"));
+            // A product's first start loads its packages from app.info.modulelist.
+            IAsyncTask load = ((ProductionPackageCollection)production.Packages).Load(SyncLoadKind.Load, null);
+            Assert.True(load.WaitDone(30000));
+            IProductionPackage2 editor = (IProductionPackage2)production.Packages.Find(App + ".editor");
+            Assert.Equal(PackageType.Executable, editor.Type);
+            Assert.Equal(150, editor.Dependencies.Find(App + ".runtime").VersionCode);
+        }
     }
 }

@@ -9,5 +9,11 @@ namespace Syromex.AppFramework.Services
             new RequestParameter("app_id", production.Id), new RequestParameter("app_ver", production.VersionCode.ToString())
             )
         { }
+
+        // The list may come as a plain array, which ResultObject leaves out.
+        public override object Result
+        {
+            get { return jresponse; }
+        }
     }
 }
