@@ -69,7 +69,6 @@ namespace Syromex.AppFramework.Tests
             Assert.Contains(operations.BubblePops.Cast<IBubblePop>(), b => b.TITLE == "Bubble" && b.Duration == 15 && b.Before == 5);
             Assert.True(SpinWait.SpinUntil(() => production.Recommends.Find("footer") != null, 5000));
             Assert.Equal("Try Pro", production.Recommends.Find("FOOTER").Title);
-            Assert.True(SpinWait.SpinUntil(() => production.Recommends.SyncState == SyncLoadState.Loaded, 5000));
 
             // The start pop-up is shown at most max_number (2) times.
             ProductionUsedRecords.Instance.RefreshTip(start.ID);

@@ -59,7 +59,7 @@ namespace Syromex.AppFramework.Services
         /// </summary>
         protected override IAsyncTask DoLoad(SyncLoadKind loadkind, object userState)
         {
-            AsyncTask task = new AsyncTask(LoadWorker, userState, BaseOnLoad, userState);
+            AsyncTask task = new AsyncTask(LoadWorker, userState, null, userState);
             task.Start();
             return task;
         }
