@@ -106,7 +106,7 @@ namespace renmeRen
 						dateTime = DateTime.Now;
 						tri = new TRI(name, i, j);
 						callback.Invoke(state, tri);
-						flag = tri.I();
+						flag = flag && tri.I();
 					}
 				}
 
