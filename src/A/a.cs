@@ -1,11 +1,12 @@
 namespace A
 {
     /// <summary>
-    /// Predefined resource types (RT_*); g and h are the cursor and icon directories.
+    /// Predefined resource types (RT_*), in the order none, cursor, bitmap, icon, font, raw data,
+    /// cursor directory, icon directory, manifest; g and h are the two directories.
     /// </summary>
     public enum a
     {
-        i = 0,
+        a = 0,
         b = 1,
         c = 2,
         d = 3,
@@ -13,6 +14,6 @@ namespace A
         f = 10,
         g = 12,
         h = 14,
-        j = 24
+        i = 24
     }
 }
