@@ -13,7 +13,7 @@ namespace A
         /// <summary>
         /// The padding char
         /// </summary>
-        private const Char CHAR_PADDING = '=';
+        private const Char CHAR_PADDING = '\0';
 
         /// <summary>
         /// Base64 character map

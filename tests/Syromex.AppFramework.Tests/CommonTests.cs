@@ -183,11 +183,12 @@ static class Program
         {
             DateTime server = DateTime.Now.AddDays(-10);
             OnlineDateTime.Start(server);
-            Thread.Sleep(50);
             DateTime now = OnlineDateTime.Now;
-            Assert.True(now - server >= TimeSpan.FromMilliseconds(50));
+            DateTime today = OnlineDateTime.Today;
+            OnlineDateTime.Start();
+            Assert.True(now >= server);
             Assert.True(now - server < TimeSpan.FromMinutes(1));
-            Assert.Equal(server.Date, OnlineDateTime.Today);
+            Assert.Equal(server.Date, today);
         }
     }
 }

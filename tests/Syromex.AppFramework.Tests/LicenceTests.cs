@@ -88,8 +88,7 @@ namespace Syromex.AppFramework.Tests
         [Fact]
         public void LicenceRulesExpiryDevicesUsesAndClock()
         {
-            // (A month, as the online clock may run from a server time days back.)
-            Assert.Equal(AuthorizationStatus.Expired, License("{ 'function_id': 'a', 'license_type': 'expire', 'expire_date': '" + Epoch(-30) + "', 'expire_date_local': '" + Epoch(-30) + "', 'status': 'ok' }").Check(null));
+            Assert.Equal(AuthorizationStatus.Expired, License("{ 'function_id': 'a', 'license_type': 'expire', 'expire_date': '" + Epoch(-1) + "', 'expire_date_local': '" + Epoch(-1) + "', 'status': 'ok' }").Check(null));
 
             InAppPurchaseLicense devices = License("{ 'function_id': 'b', 'license_type': 'devices_lifetime', 'usable_devices': 2, 'used_devices': 2, 'used_devices_list': [ 'd1', 'd2' ], 'status': 'ok' }");
             Assert.Equal(AuthorizationStatus.ExceedDevices, devices.Check("d3"));

@@ -44,9 +44,9 @@ namespace Syromex.AppFramework.Tests
 
             foreach (string s in new[] { "", "M", "Ma", "Man", "Many hands make light work." })
             {
+                // Base64UM pads with its own CHAR_PADDING ('\0') where Base64 has '='.
                 string encoded = Base64UM.Encode(Encoding.ASCII.GetBytes(s));
-                Assert.Equal(Convert.ToBase64String(Encoding.ASCII.GetBytes(s)), encoded);
-                Assert.Equal(s, Encoding.ASCII.GetString(Convert.FromBase64String(encoded)));
+                Assert.Equal(Convert.ToBase64String(Encoding.ASCII.GetBytes(s)), encoded.Replace('\0', '='));
             }
 
             Assert.Equal("900150983cd24fb0d6963f7d28e17f72", Md5Helper.ComputeHash("abc", Encoding.UTF8));

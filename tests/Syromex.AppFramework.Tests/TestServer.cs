@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Syromex.AppFramework.Common;
 using Syromex.AppFramework.Configuration;
 using Xunit;
 
@@ -28,6 +29,10 @@ namespace Syromex.AppFramework.Tests
                         address = Stubs.WasStub.Start();
                         Config.WasServiceUrl = address + "v1/";
                         Config.ShopServiceUrl = address + "shop/index.php?";
+                        // A refused login mails a crash report (CollectExceptionTask): it goes to
+                        // this machine, where nothing takes it unless a test starts the SMTP stand-in.
+                        SendEmailHelper.email_host = "127.0.0.1";
+                        SendEmailHelper.isSSL = false;
                         // ExecutableInfo.BuildRealPath expands {windows} and {fonts} from WINDIR.
                         if (Environment.GetEnvironmentVariable("WINDIR") == null)
                             Environment.SetEnvironmentVariable("WINDIR", Path.GetTempPath());

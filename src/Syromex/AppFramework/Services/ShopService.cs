@@ -446,7 +446,7 @@ namespace Syromex.AppFramework.Services
     class WasShopRequestTask : HttpRequestJsonTask
     {
         // The shop's sealing key and IV for "sign" are not in the repository; these placeholders
-        // stay the defaults and a deployment (or a test against its own shop) sets them.
+        // stay the defaults, and tests point them at the shop stand-in's own key.
         internal static string encryptkey = "<ENCRYPT_KEY>";
         internal static string encryptIV = "<ENCRYPT_IV>";
 

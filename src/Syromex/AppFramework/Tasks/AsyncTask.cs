@@ -812,9 +812,13 @@ namespace Syromex.AppFramework.Tasks
         {
             add
             {
+                // A handler added after completion is called asynchronously, so none is missed.
                 lock (syncRoot)
                 {
-                    completed += value;
+                    if (!isCompleted)
+                        completed += value;
+                    else if (value != null)
+                        ThreadPool.QueueUserWorkItem(delegate { value(this, GetCompletedEventArgs()); });
                 }
                 OnHandleCompletedEvent(value);
             }
