@@ -116,7 +116,8 @@ namespace Stubs
                 byte[] bytes;
                 if (file.Value.Type == JTokenType.String)
                 {
-                    bytes = Encoding.UTF8.GetBytes((string)file.Value);
+                    string value = (string)file.Value;
+                    bytes = value.StartsWith("base64:") ? Convert.FromBase64String(value.Substring(7)) : Encoding.UTF8.GetBytes(value);
                 }
                 else
                 {
@@ -574,7 +575,7 @@ namespace Stubs
         /// </summary>
         JToken Upgrade(string appId, Dictionary<string, string> fields)
         {
-            JObject answer = (JObject)Data("upgrade", appId, new JObject(new JProperty("apps", new JArray())));
+            JObject answer = (JObject)Data("upgrade", appId, null);
             int appVer;
             if (fields.ContainsKey("app_ver") && int.TryParse(fields["app_ver"], out appVer))
             {

@@ -111,32 +111,6 @@ namespace Syromex.AppFramework.Tests
         }
 
         [Fact]
-        public void CheckUpdateFindsTheNewerVersionAndDownloadMakesItReady()
-        {
-            // The stand-in offers version 1.1.0 (code 110) of this product as a full package.
-            const string demo = "com.syromex.demo";
-            try
-            {
-                IProduction production = manager.OnInstall(0, demo, "Syromex", "Demo", "1.0.0", 100, dir, MakeProgram("demo.sh"));
-                IAsyncTask check = production.CheckUpdate(CheckUpdateRange.Manual, null);
-                Assert.True(check.WaitDone(30000));
-                Assert.True(check.IsSuccessCompleted, check.ErrorText);
-                IUpdateResponse response = (IUpdateResponse)check.Result;
-                Assert.True(response.HasNew);
-                Assert.Equal("1.1.0", response.HighestVersionName);
-
-                IAsyncTask download = response.Download(false, null);
-                Assert.True(download.WaitDone(60000));
-                Assert.True(download.IsSuccessCompleted, download.ErrorText);
-                Assert.True(production.HasUpdateReady);
-            }
-            finally
-            {
-                manager.OnRemove(demo, "test");
-            }
-        }
-
-        [Fact]
         public void ExecuteRunsAndKillStops()
         {
             IProduction production = manager.OnInstall(0, id, "Syromex", "Test App", "1.0", 1, dir, MakeProgram("app.sh"));

@@ -151,7 +151,7 @@ namespace Syromex.AppFramework.Services
             node["type"] = strType;
             if (!String.IsNullOrEmpty(sourceUrl))
             {
-                node["sourceurl"] = sourceUrl;
+                node["source_url"] = sourceUrl;
                 Uri uri = new Uri(sourceUrl);
                 node["site"] = uri.Host;
             }
