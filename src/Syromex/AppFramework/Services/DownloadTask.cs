@@ -508,7 +508,7 @@ namespace Syromex.AppFramework.Services
             fileSize = Convert.ToInt64(node.GetValue("TotalLength", 0));
             downloadedLength = Convert.ToInt64(node.GetValue("DownloadedLength", 0));
             startTime = DateTimeUtils.DateTimeFromString(node.GetValue("StartTime", string.Empty), DateTime.MinValue);
-            elapseTime = TimeSpan.FromMilliseconds(Convert.ToDouble(node.GetValue("ElapseTime", 0)));
+            elapseTime = TimeSpan.FromMilliseconds(Convert.ToDouble(node.GetValue("ElapseTime", "0"), System.Globalization.CultureInfo.InvariantCulture));
             errorReason = EnumUtils.ToEnum<DownloadErrorReason>(node.GetValue("ErrorReason", null), DownloadErrorReason.Unknown);
             md5 = node.GetValue("MD5", string.Empty);
             // The part manager is rebuilt from the saved size before it reads its own saved state.
@@ -550,7 +550,7 @@ namespace Syromex.AppFramework.Services
             {
                 if (tasks != null)
                 {
-                    foreach (HttpDownloadTask task in tasks)
+                    foreach (HttpDownloadTask task in tasks.ToArray())
                     {
                         task.Cancel();
                     }
