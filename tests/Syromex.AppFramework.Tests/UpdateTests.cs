@@ -117,12 +117,18 @@ namespace Syromex.AppFramework.Tests
         [Fact]
         public void InstallReadyUpdateRunsTheSetupInTheInstallFolderAndLogsIt()
         {
+            // A setup that exits with an error fails the install and leaves the update ready.
             Production production = Install("1.0.0", 100);
-            string setup = MakeProgram(Path.Combine(dir, "setup.sh"), "echo \"$@\" > installed.txt");
-            production.AddReadyUpdate(setup, "1.1.0", 110);
+            production.AddReadyUpdate(MakeProgram(Path.Combine(dir, "bad.sh"), "exit 3"), "1.1.0", 110);
+            IAsyncTask install = production.InstallReadyUpdate(false, null);
+            Assert.True(install.WaitDone(30000));
+            Assert.False(install.IsSuccessCompleted);
+            Assert.Equal(100, production.VersionCode);
             Assert.True(production.HasUpdateReady);
 
-            IAsyncTask install = production.InstallReadyUpdate(false, null);
+            string setup = MakeProgram(Path.Combine(dir, "setup.sh"), "echo \"$@\" > installed.txt");
+            production.AddReadyUpdate(setup, "1.1.0", 110);
+            install = production.InstallReadyUpdate(false, null);
             Assert.True(install.WaitDone(30000));
             Assert.True(install.IsSuccessCompleted, install.ErrorText);
             Assert.Equal("/S", File.ReadAllText(Path.Combine(dir, "installed.txt")).Trim());

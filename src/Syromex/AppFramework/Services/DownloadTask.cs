@@ -100,6 +100,7 @@ namespace Syromex.AppFramework.Services
         }
         public DownloadTask(IProductionStoreNode node)
         {
+            id = ++maxid;
             Load(node);
         }
         /// <summary>
