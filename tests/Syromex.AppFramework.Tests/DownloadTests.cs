@@ -146,11 +146,20 @@ namespace Syromex.AppFramework.Tests
                 Assert.True(download.IsSuccessCompleted, download.ErrorText);
                 Assert.Equal(1200000, new FileInfo(Path.Combine(Config.DownloadFolder, "demo_setup_1.1.0.exe")).Length);
 
+                // The tool component (a zip) through the package itself, then again by id.
+                ProductionPackage tool = (ProductionPackage)production.Packages.Get("com.syromex.demo.tool", string.Empty);
+                tool.ExeName = "tool.exe";
+                IDownloadAsyncTask package = tool.Download(true, null);
+                Assert.True(package.WaitDone(60000));
+                Assert.True(package.IsSuccessCompleted, package.ErrorText);
+                Assert.Equal("Demo tool 2.0.0\n", File.ReadAllText(Path.Combine(dir, "tool.exe")));
+                Assert.Equal(200, tool.VersionCode);
+
+                File.Delete(Path.Combine(dir, "tool.exe"));
                 IDownloadAsyncTask packages = ((IPackagesDownloadable)production).DownloadPackages(new[] { "com.syromex.demo.tool" }, true, null);
                 Assert.True(packages.WaitDone(60000));
                 Assert.True(packages.IsSuccessCompleted, packages.ErrorText);
-                Assert.Equal("Demo tool 2.0.0\n", File.ReadAllText(Path.Combine(dir, "tool.exe")));
-                Assert.Equal(200, production.Packages.Find("com.syromex.demo.tool").VersionCode);
+                Assert.True(File.Exists(Path.Combine(dir, "tool.exe")));
             }
             finally
             {

@@ -144,6 +144,15 @@ namespace Syromex.AppFramework.Tests
         }
 
         [Fact]
+        public void RemovingAnInstalledPackageLeavesNoUpdate()
+        {
+            // wafUpdaterPackageTask drops the updater package it has installed from the response.
+            UpdateResponse response = Check(Install("1.0.0", 100));
+            response.RemoveUpdatePackage(response.DownloadPackages[0]);
+            Assert.False(response.HasNew);
+        }
+
+        [Fact]
         public void DownloadWithAWrongMd5FailsAndKeepsNoFile()
         {
             Production production = Install("1.0.0", 100);

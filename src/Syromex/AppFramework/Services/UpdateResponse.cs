@@ -448,10 +448,8 @@ namespace Syromex.AppFramework.Services
 
             foreach (UpdateProduction p in this.productions)
             {
-                foreach (UpdatePackage u in p.Packages)
+                foreach (UpdatePackage u in new List<IUpdatePackage>(p.Packages))
                 {
-                    // Removing from p.Packages while enumerating it will throw on the next step if
-                    // the collection's enumerator checks for changes.
                     if ((compack.PackageType == u.PackageType) && ((compack.Id == u.Id)))
                     {
                         p.Packages.Remove(u);
