@@ -141,6 +141,13 @@ namespace Syromex.AppFramework.Tests
             foreach (UpdateInstallLog log in fresh)
                 logged |= log.ProductionId == Demo && log.VersionCode == 110 && log.InstallPath == dir;
             Assert.True(logged);
+
+            // Removing the product removes its records from the log file too.
+            manager.OnRemove(Demo, "test");
+            fresh = new UpdateInstallLogCollection();
+            fresh.Refresh();
+            foreach (UpdateInstallLog log in fresh)
+                Assert.NotEqual(Demo, log.ProductionId);
         }
 
         [Fact]

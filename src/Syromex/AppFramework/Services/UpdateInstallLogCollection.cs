@@ -77,9 +77,9 @@ namespace Syromex.AppFramework.Services
             return false;
         }
 
-        public override void OnAdding(UpdateInstallLog item)
+        public override void OnAdded(UpdateInstallLog item)
         {
-            base.OnAdding(item);
+            base.OnAdded(item);
             // While loading, the save is suppressed so reading the file does not rewrite it once
             // per entry.
             if (!this.isLoading)
@@ -88,9 +88,9 @@ namespace Syromex.AppFramework.Services
             }
         }
 
-        public override void OnRemoving(UpdateInstallLog item)
+        public override void OnRemoved(UpdateInstallLog item)
         {
-            base.OnRemoving(item);
+            base.OnRemoved(item);
             if (!this.isLoading)
             {
                 this.Save();
