@@ -39,6 +39,9 @@ namespace Syromex.AppFramework.Tests
 
         internal static void Cleanup()
         {
+            // OnInstall fetches the service's configuration in the background; let it end here.
+            for (int i = 0; i < 200 && WasRequestTask.Scheduler.WorkingTaskCount > 0; i++)
+                System.Threading.Thread.Sleep(50);
             File.Delete(Config.GetReadyUpdatePath(Demo));
             File.Delete(Path.Combine(Config.DownloadFolder, "demo_setup_1.1.0.exe"));
         }
