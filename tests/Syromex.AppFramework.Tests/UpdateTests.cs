@@ -75,8 +75,12 @@ namespace Syromex.AppFramework.Tests
         [Fact]
         public void CheckUpdateFindsTheNewerVersionOrNoneAndFailsOnTheServiceError()
         {
-            UpdateResponse response = Check(Install("1.0.0", 100));
+            // Its tool component is installed at the offered version: only the product's package.
+            Production production = Install("1.0.0", 100);
+            manager.OnPackageInstall(Demo, "com.syromex.demo.tool", "Tool", "2.0.0", 200, dir, Path.Combine(dir, "demo.sh"));
+            UpdateResponse response = Check(production);
             Assert.True(response.HasNew);
+            Assert.Equal(1, response.UpdatePackageCount);
             Assert.Equal("1.1.0", response.HighestVersionName);
             UpdatePackage package = Assert.Single(response.DownloadPackages);
             Assert.Equal(110, package.VersionCode);

@@ -78,7 +78,7 @@ namespace Syromex.AppFramework.Services
             List<UpdatePackage> downloadPackages = new List<UpdatePackage>();
             foreach (UpdatePackage package in packages.Values)
             {
-                if (!production.CanInstallUpdatePackage(package, production.InstallPath))
+                if (!production.CanInstallUpdatePackage(package, production.InstallPath) || production.IsPackageInstalled(package))
                     continue;
                 updatePackages.Add(package);
                 if (!production.IsUpdateInstalled(package))
