@@ -571,7 +571,8 @@ namespace Stubs
         }
 
         /// <summary>
-        /// The product's update data with only the packages newer than app_ver.
+        /// The product's update data with only the packages newer than app_ver; 4004 for a product
+        /// it holds no update data for.
         /// </summary>
         JToken Upgrade(string appId, Dictionary<string, string> fields)
         {

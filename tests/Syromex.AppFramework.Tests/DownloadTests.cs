@@ -67,6 +67,18 @@ namespace Syromex.AppFramework.Tests
         }
 
         [Fact]
+        public void AnExistingFileWithAnotherMd5IsDownloadedAgain()
+        {
+            byte[] source = new WebClient().DownloadData(bigUrl);
+            File.WriteAllBytes(Path.Combine(dir, "big.bin"), new byte[source.Length]);
+            string md5 = BitConverter.ToString(System.Security.Cryptography.MD5.Create().ComputeHash(source)).Replace("-", "");
+            IDownloadTask task = services.Tasks.Add(dir, "big", null, bigUrl, null, 0, DownloadTaskType.Resource, md5);
+            Assert.True(task.WaitDone(60000));
+            Assert.True(task.IsSuccessCompleted, task.ErrorText);
+            Assert.Equal(source, File.ReadAllBytes(Path.Combine(dir, "big.bin")));
+        }
+
+        [Fact]
         public void OneParallelTaskRunsTheSecondDownloadAfterTheFirst()
         {
             services.MaxParallelTaskCount = 1;

@@ -324,6 +324,7 @@ namespace Syromex.AppFramework.Services
                         {
                             return false;
                         }
+                        FileUtils.SafeDeleteFile(DestFileName);
                     }
                     else 
                     {
