@@ -131,8 +131,9 @@ namespace Syromex.AppFramework.Services
             }
 
             // The rename happens only when no destination file exists; Init may already have
-            // finished the file and returned early.
-            if (IsSuccess && !File.Exists(DestFileName))
+            // finished the file and returned early. A cancel ends the parts before it completes
+            // this task, so a cancelled download is not renamed either.
+            if (IsSuccess && !IsCancelled && !File.Exists(DestFileName))
             {
                 try
                 {
