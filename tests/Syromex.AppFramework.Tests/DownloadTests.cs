@@ -35,6 +35,7 @@ namespace Syromex.AppFramework.Tests
             foreach (IDownloadTask task in added)
                 task.Remove(false);
             Directory.Delete(dir, true);
+            UpdateTests.Cleanup();
         }
 
         private void OnTaskAdded(object sender, IDownloadTaskEventArgs e)
@@ -176,7 +177,6 @@ namespace Syromex.AppFramework.Tests
             finally
             {
                 manager.OnRemove(UpdateTests.Demo, "test");
-                UpdateTests.Cleanup();
             }
         }
     }
