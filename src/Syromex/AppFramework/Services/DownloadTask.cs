@@ -100,6 +100,7 @@ namespace Syromex.AppFramework.Services
         }
         public DownloadTask(IProductionStoreNode node)
         {
+            id = ++maxid;
             Load(node);
         }
         /// <summary>
@@ -130,8 +131,9 @@ namespace Syromex.AppFramework.Services
             }
 
             // The rename happens only when no destination file exists; Init may already have
-            // finished the file and returned early.
-            if (IsSuccess && !File.Exists(DestFileName))
+            // finished the file and returned early. A cancel ends the parts before it completes
+            // this task, so a cancelled download is not renamed either.
+            if (IsSuccess && !IsCancelled && !File.Exists(DestFileName))
             {
                 try
                 {
@@ -323,6 +325,7 @@ namespace Syromex.AppFramework.Services
                         {
                             return false;
                         }
+                        FileUtils.SafeDeleteFile(DestFileName);
                     }
                     else 
                     {
@@ -508,7 +511,7 @@ namespace Syromex.AppFramework.Services
             fileSize = Convert.ToInt64(node.GetValue("TotalLength", 0));
             downloadedLength = Convert.ToInt64(node.GetValue("DownloadedLength", 0));
             startTime = DateTimeUtils.DateTimeFromString(node.GetValue("StartTime", string.Empty), DateTime.MinValue);
-            elapseTime = TimeSpan.FromMilliseconds(Convert.ToDouble(node.GetValue("ElapseTime", 0)));
+            elapseTime = TimeSpan.FromMilliseconds(Convert.ToDouble(node.GetValue("ElapseTime", "0"), System.Globalization.CultureInfo.InvariantCulture));
             errorReason = EnumUtils.ToEnum<DownloadErrorReason>(node.GetValue("ErrorReason", null), DownloadErrorReason.Unknown);
             md5 = node.GetValue("MD5", string.Empty);
             // The part manager is rebuilt from the saved size before it reads its own saved state.
@@ -550,7 +553,7 @@ namespace Syromex.AppFramework.Services
             {
                 if (tasks != null)
                 {
-                    foreach (HttpDownloadTask task in tasks)
+                    foreach (HttpDownloadTask task in tasks.ToArray())
                     {
                         task.Cancel();
                     }
