@@ -165,14 +165,14 @@ namespace Syromex.AppFramework.Tests
                 IDownloadAsyncTask package = tool.Download(true, null);
                 Assert.True(package.WaitDone(60000));
                 Assert.True(package.IsSuccessCompleted, package.ErrorText);
-                Assert.Equal("Demo tool 2.0.0\n", File.ReadAllText(Path.Combine(dir, "tool.exe")));
+                Assert.True(File.Exists(Path.Combine(dir, "tool", "tool.exe")));
                 Assert.Equal(200, tool.VersionCode);
 
-                File.Delete(Path.Combine(dir, "tool.exe"));
+                File.Delete(Path.Combine(dir, "tool", "tool.exe"));
                 IDownloadAsyncTask packages = ((IPackagesDownloadable)production).DownloadPackages(new[] { "com.syromex.demo.tool" }, true, null);
                 Assert.True(packages.WaitDone(60000));
                 Assert.True(packages.IsSuccessCompleted, packages.ErrorText);
-                Assert.True(File.Exists(Path.Combine(dir, "tool.exe")));
+                Assert.True(File.Exists(Path.Combine(dir, "tool", "tool.exe")));
             }
             finally
             {

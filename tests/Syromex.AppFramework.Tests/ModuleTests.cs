@@ -29,6 +29,7 @@ namespace Syromex.AppFramework.Tests
 
         public void Dispose()
         {
+            manager.OnRemove(UpdateTests.Demo, "test");
             manager.OnRemove(App, "test");
             manager.Productions.Remove(manager.Productions.Find(App));
             manager.Save();
@@ -73,6 +74,47 @@ namespace Syromex.AppFramework.Tests
             Assert.False(module.IsInstalled);
             MakeFile("runtime/150/runtime.dll");
             Assert.True(module.IsInstalled);
+        }
+
+        private static void Run(IExecutable package, string output)
+        {
+            AsyncExecuteProcessTask run = (AsyncExecuteProcessTask)package.Execute(IntPtr.Zero, ExecuteWait.WaitUntilTerminated);
+            Assert.True(run.WaitDone(30000));
+            Assert.True(run.IsSuccessCompleted, run.ErrorText);
+            Assert.Equal(output, run.ResultStr.Trim());
+        }
+
+        [Fact]
+        public void InstalledToolsStartAlsoAfterAFreshStart()
+        {
+            // The demo tool is downloaded after its product's first start has loaded the module list.
+            string tool = UpdateTests.Demo + ".tool";
+            Production demo = (Production)manager.OnInstall(0, UpdateTests.Demo, "Syromex", "Demo", "1.0.0", 100, dir, Path.Combine(dir, "demo.exe"));
+            Assert.True(demo.Packages.Load(SyncLoadKind.Load, null).WaitDone(30000));
+            IDownloadAsyncTask download = demo.DownloadPackages(new[] { tool }, true, null);
+            Assert.True(download.WaitDone(60000));
+            Assert.True(download.IsSuccessCompleted, download.ErrorText);
+            Run(demo.Packages.Find(tool), "Demo tool 2.0.0 /from:waf");
+
+            // The editor is reported by the toolbox's installer before any module list was loaded.
+            MakeFile("toolbox.exe");
+            manager.OnInstall(0, App, "Syromex", "Toolbox", "2.0.0", 200, dir, Path.Combine(dir, "toolbox.exe"));
+            MakeFile("editor/2.0.0/editor.exe");
+            File.Copy(Path.Combine(dir, "tool", "tool.exe"), Path.Combine(dir, "editor", "2.0.0", "editor.exe"), true);
+            manager.OnPackageInstall(App, App + ".editor", "Editor", "2.0.0", 200, dir, string.Empty);
+
+            // A fresh start reads the installed packages; the module list says how to start them.
+            ProductionManagerImp restarted = new ProductionManagerImp();
+            foreach (string id in new[] { UpdateTests.Demo, App })
+                Assert.True(restarted.Productions.Find(id).Packages.Load(SyncLoadKind.Refresh, null).WaitDone(30000));
+            ProductionPackage installed = restarted.Productions.Find(UpdateTests.Demo).Packages.Find(tool);
+            Run(installed, "Demo tool 2.0.0 /from:waf");
+            Run(restarted.Productions.Find(App).Packages.Find(App + ".editor"), "Demo tool 2.0.0");
+
+            // The installed tool is downloaded again as a component.
+            download = installed.Download(true, null);
+            Assert.True(download.WaitDone(60000));
+            Assert.True(download.IsSuccessCompleted, download.ErrorText);
         }
 
         [Fact]

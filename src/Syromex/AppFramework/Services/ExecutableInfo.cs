@@ -191,7 +191,7 @@ namespace Syromex.AppFramework.Services
 			    }
 				
 				Loger.WriteLine("Production.Execute executablePath:" + executablePath, LogLevel.Trace);
-				ProcessStartInfo startInfo = new ProcessStartInfo(executablePath);
+				ProcessStartInfo startInfo = new ProcessStartInfo(executablePath, ExecuteArguments);
 				if(ownerWindow != IntPtr.Zero)
 				{
 					startInfo.ErrorDialog = true;
@@ -210,6 +210,14 @@ namespace Syromex.AppFramework.Services
 			}
 			Loger.WriteLine("Production.Execute " + name + " this.IsInstalled == false", LogLevel.Trace);
 			return null;
+		}
+
+		/// <summary>
+		/// The arguments that Execute starts the program with.
+		/// </summary>
+		protected virtual string ExecuteArguments
+		{
+			get { return string.Empty; }
 		}
 
 		public override bool OnInstall(string publisher, string name, string versionName, int versionCode, string installPath, string executablePath)

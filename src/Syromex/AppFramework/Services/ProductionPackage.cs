@@ -382,6 +382,10 @@ namespace Syromex.AppFramework.Services
                 state = PackageState.New;
             }
             orderIndex = node.Value<int>("order_index");
+            if (!string.IsNullOrEmpty(installPath))
+            {
+                InitExecutablePath();
+            }
 
             // Dependencies are replaced only when the array is present.
             JArray dependenciesJa = node.Value<JArray>("dependencies");
@@ -487,10 +491,15 @@ namespace Syromex.AppFramework.Services
                 string[] searchPaths = searchPath.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
                 if (searchPaths.Length > 0)
                 {
-                    string realPath = searchPaths[0];
+                    string realPath = GetFirstRealSearchPath(VersionName, VersionCode);
                     this.executablePath = Path.Combine(Path.Combine(installPath, realPath),exeName);
                 }
             }
+        }
+
+        protected override string ExecuteArguments
+        {
+            get { return exeArgs; }
         }
 
         public Production Owner

@@ -96,8 +96,9 @@ namespace Syromex.AppFramework.Services
             mtasks.Completed += new AsyncTaskCompletedEventHandler(BaseOnLoad);
             ModuleListLoadTask remoteLoader = new ModuleListLoadTask(owner);
             remoteLoader.Completed += new AsyncTaskCompletedEventHandler(LoadRemotePackages);
-            mtasks.Add(remoteLoader);
+            // The local store first: what the module list gives then wins over what was stored.
             mtasks.Add(new AsyncTask(LoadLocal, null));
+            mtasks.Add(remoteLoader);
             WasRequestTask.Scheduler.Add(mtasks);
             return mtasks;
         }
