@@ -15,6 +15,12 @@ namespace Syromex.AppFramework.Tests
     {
         public static string Run(string source, params string[] args)
         {
+            return Run(source, null, args);
+        }
+
+        /// <summary>Calls whileRunning with the started process before reading the rest of its output.</summary>
+        public static string Run(string source, Action<Process> whileRunning, params string[] args)
+        {
             string dir = Path.Combine(Path.GetTempPath(), "CommonChild_" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             try
@@ -39,6 +45,7 @@ namespace Syromex.AppFramework.Tests
                 };
                 using (Process process = Process.Start(start))
                 {
+                    whileRunning?.Invoke(process);
                     string output = process.StandardOutput.ReadToEnd();
                     Assert.True(process.WaitForExit(60000));
                     return output.Trim();

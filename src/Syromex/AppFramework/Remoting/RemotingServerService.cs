@@ -11,7 +11,8 @@ namespace Syromex.AppFramework.Remoting
 
         public void UnLock()
         {
-            RemotingServer.UnLock();
+            // Off the channel's request thread, after the reply: stopping the channel aborts that thread under Mono.
+            RemotingServer.UnLock(1000);
         }
     }
 }
