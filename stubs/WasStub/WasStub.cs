@@ -50,7 +50,7 @@ namespace Stubs
         class Order
         {
             public int Id;
-            public string CartCode, Email, MemberId;
+            public string CartCode, Email, MemberId, Currency, BundleId;
             public bool Paid;
             public List<JToken> Items = new List<JToken>();
         }
@@ -586,7 +586,7 @@ namespace Stubs
                     if (!order.Paid) throw new StubError(4002, "order not paid");
                     JObject jo = new JObject();
                     jo["order_num"] = "N" + order.Id;
-                    jo["amount"] = "0";
+                    jo["amount"] = Amount(order);
                     jo["open_webpage"] = string.Empty;
                     jo["phone"] = string.Empty;
                     jo["email"] = order.Email ?? string.Empty;
@@ -656,6 +656,24 @@ namespace Stubs
                 || string.Equals(m.Email, name, StringComparison.OrdinalIgnoreCase));
         }
 
+        /// <summary>
+        /// What the order's items cost in its currency: each one's licence option price (its coupon
+        /// price where the item has a coupon; the first option where it names none) times its quantity.
+        /// </summary>
+        string Amount(Order order)
+        {
+            decimal amount = 0;
+            foreach (JToken item in order.Items)
+            {
+                string functionId = (string)item["function_id"];
+                JToken options = (order.BundleId ?? "0") == "0" ? Data("prices", functionId, null)["license"] : Data("bundles", functionId, null)[order.BundleId]["license"];
+                JToken option = options.FirstOrDefault(l => (string)l["id"] == (string)item["license_id"]) ?? options.First();
+                JToken price = (int?)item["coupon_id"] > 0 ? option["coupon_price"]?[order.Currency] : null;
+                amount += decimal.Parse((string)(price ?? option["basic_price"][order.Currency]), System.Globalization.CultureInfo.InvariantCulture) * ((int?)item["qty"] ?? 1);
+            }
+            return amount.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture);
+        }
+
         Order FindOrder(string id)
         {
             int n;
@@ -692,7 +710,8 @@ namespace Stubs
         {
             if (method != "index" && method != "recommend") throw new StubError(1002, "unknown method " + method);
             JObject sign = OpenSign(Need(fields, "sign"));
-            Order order = new Order { Id = orders.Count + 1, CartCode = NewToken("c"), Email = (string)sign["email"], MemberId = (string)sign["member_id"] };
+            Order order = new Order { Id = orders.Count + 1, CartCode = NewToken("c"), Email = (string)sign["email"], MemberId = (string)sign["member_id"],
+                Currency = (string)sign["currency"], BundleId = (string)sign["bundle_id"] };
             // "fun": one function, an array of them, or (a bundle) an object of numbered ones.
             JToken fun = sign["fun"];
             order.Items.AddRange(fun is JArray ? fun.Children() : fun["function_id"] != null ? new[] { fun } : ((JObject)fun).PropertyValues());

@@ -85,7 +85,7 @@ namespace Syromex.AppFramework.Tests
         public void BuyOpensAnUnpaidOrderThatReloadsLicencesOnlyOncePaid()
         {
             IInAppPurchase pro = Pro();
-            BuyOrder order = Ordered(pro.Buy(pro.Options[0], "USD", 1, PayWay.Default, null));
+            BuyOrder order = Ordered(pro.Buy(pro.Options[0], "USD", 2, PayWay.Default, null));
             Assert.NotEqual(0, order.OrderId);
             // Several items of the product, and a bundle, are ordered the same way.
             Assert.NotEqual(order.OrderId, Ordered(production.Buy(new[] { pro }, "EUR", PayWay.Default, new[] { 2 }, null)).OrderId);
@@ -107,12 +107,27 @@ namespace Syromex.AppFramework.Tests
 
                 Pay(order);
                 Done(order.Check(null));
+                Assert.Equal("59.90", order.Amount);
                 Assert.Equal(1, changed);
                 Assert.Empty(production.Licenses);
             }
             finally
             {
                 member.LicenseChanged -= onChange;
+            }
+        }
+
+        [Fact]
+        public void RequestsCarryTheMemberWhoIsLoggedOnNow()
+        {
+            // Member A counts their purchases and logs out; member B logs on in the same program.
+            for (int i = 0; i < 2; i++)
+            {
+                string name = "buyer" + Guid.NewGuid().ToString("N").Substring(0, 8);
+                Done(new MemberServices().Register(name, "pw", name, name + "@example.com", null));
+                Pro();
+                Assert.Equal(member.MemberId, SupportTests.LastRequest("appfunc.info.paynumber").Value<string>("member_id"));
+                Done(member.Logout(null));
             }
         }
 

@@ -102,11 +102,11 @@ namespace Syromex.AppFramework.Services
         {
             get
             {
-                // The member id is looked up lazily and cached; an empty value is looked up again
-                // on each read.
+                // Unless one was set, the member who is logged on at the time of the read (empty
+                // when nobody is).
                 if (string.IsNullOrEmpty(logonMemberId))
                 {
-                    logonMemberId = MemberServices.CurrentMember.Id;
+                    return MemberServices.LogonMemberId;
                 }
 
                 return logonMemberId;
