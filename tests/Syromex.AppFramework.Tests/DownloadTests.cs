@@ -144,6 +144,20 @@ namespace Syromex.AppFramework.Tests
         }
 
         [Fact]
+        public void RemovingAPausedTaskWithItsFileTakesItOutOfTheStore()
+        {
+            onAdded = t => t.ProgressChanged += (s, p) => ((CancelableProgressChangedEventArgs)p).Cancel = p.ProgressPercentage >= 20;
+            IDownloadTask task = Add(dir);
+            Assert.True(task.WaitDone(60000));
+            Assert.Equal(DownloadTaskStep.Canceled, task.TaskStep);
+
+            Assert.True(task.Remove(true));
+            foreach (DownloadTask loaded in new DownloadServicesImp().Tasks)
+                Assert.NotEqual(dir, loaded.Folder);
+            Assert.False(File.Exists(Path.Combine(dir, "big.bin.wafdl")));
+        }
+
+        [Fact]
         public void ProductionDownloadsItsSetupAndInstallsItsPackageInItsFolder()
         {
             // Registered at version 1.0.0 whose program is gone: not installed.

@@ -562,12 +562,6 @@ namespace Syromex.AppFramework.Services
 
             }
             base.OnCanceling(e);
-            // Files are deleted here only if the task already ended; otherwise OnCompleted deletes
-            // them.
-            if (deleteFile && State == AsyncTaskState.End)
-            {
-                DeleteFile();
-            }
         }
 
         protected override void OnCompleted(AsyncTaskCompletedEventArgs e)
@@ -664,8 +658,9 @@ namespace Syromex.AppFramework.Services
             get { return isRemoved; }
         }
         /// <summary>
-        /// Can only be called once. The task leaves the owner's list at once only when it succeeded
-        /// or had no parts done.
+        /// Can only be called once. The task leaves the owner's list at once when it had already
+        /// ended, succeeded or had no parts done. The files of a running task are deleted by
+        /// OnCompleted, those of an ended task here.
         /// </summary>
         public bool Remove(bool deleteFile)
         {
@@ -673,10 +668,15 @@ namespace Syromex.AppFramework.Services
             {
                 this.deleteFile = deleteFile;
                 isRemoved = true;
+                bool ended = State == AsyncTaskState.End;
                 Cancel();
-                if (IsSuccess || partialManager.DownloadedCount == 0)
+                if (ended || IsSuccess || partialManager.DownloadedCount == 0)
                 {
                     owner.Tasks.Remove(this);
+                }
+                if (ended && deleteFile)
+                {
+                    DeleteFile();
                 }
 
                 return true;
