@@ -20,6 +20,8 @@ namespace Syromex.AppFramework.Tests
             File.WriteAllText(Path.Combine(logFolder, logName), "the log line");
             string temp = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(temp);
+            // Restored afterwards: child processes of later tests (IPC sockets) take their temp folder from it.
+            string oldTemp = Environment.GetEnvironmentVariable("TEMP");
             Environment.SetEnvironmentVariable("TEMP", temp);
 
             SmtpStub smtp = new SmtpStub();
@@ -36,6 +38,7 @@ namespace Syromex.AppFramework.Tests
             finally
             {
                 File.Delete(Path.Combine(logFolder, logName));
+                Environment.SetEnvironmentVariable("TEMP", oldTemp);
             }
 
             Assert.Contains("raw login answer", smtp.Message);
