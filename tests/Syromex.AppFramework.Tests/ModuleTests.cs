@@ -96,12 +96,14 @@ namespace Syromex.AppFramework.Tests
             Assert.True(download.IsSuccessCompleted, download.ErrorText);
             Run(demo.Packages.Find(tool), "Demo tool 2.0.0 /from:waf");
 
-            // The editor is reported by the toolbox's installer before any module list was loaded.
+            // The editor is reported by the toolbox's installer before its module list was loaded.
             MakeFile("toolbox.exe");
-            manager.OnInstall(0, App, "Syromex", "Toolbox", "2.0.0", 200, dir, Path.Combine(dir, "toolbox.exe"));
+            Production toolbox = (Production)manager.OnInstall(0, App, "Syromex", "Toolbox", "2.0.0", 200, dir, Path.Combine(dir, "toolbox.exe"));
             MakeFile("editor/2.0.0/editor.exe");
             File.Copy(Path.Combine(dir, "tool", "tool.exe"), Path.Combine(dir, "editor", "2.0.0", "editor.exe"), true);
             manager.OnPackageInstall(App, App + ".editor", "Editor", "2.0.0", 200, dir, string.Empty);
+            Assert.True(toolbox.Packages.Load(SyncLoadKind.Load, null).WaitDone(30000));
+            Run(toolbox.Packages.Find(App + ".editor"), "Demo tool 2.0.0");
 
             // A fresh start reads the installed packages; the module list says how to start them.
             ProductionManagerImp restarted = new ProductionManagerImp();
