@@ -50,6 +50,18 @@ namespace Syromex.AppFramework.Tests
             return services.Tasks.Add(folder, "big", null, bigUrl, null, 0, DownloadTaskType.Resource, null);
         }
 
+        /// <summary>
+        /// A download stopped while its second part completes (the first is recorded by then).
+        /// </summary>
+        private IDownloadTask AddPaused()
+        {
+            onAdded = t => t.ProgressChanged += (s, p) => ((CancelableProgressChangedEventArgs)p).Cancel = p.ProgressPercentage >= 20;
+            IDownloadTask task = Add(dir);
+            Assert.True(task.WaitDone(60000));
+            Assert.Equal(DownloadTaskStep.Canceled, task.TaskStep);
+            return task;
+        }
+
         [Fact]
         public void AddedTaskDownloadsInPartsReportingProgressAndSpeed()
         {
@@ -101,12 +113,8 @@ namespace Syromex.AppFramework.Tests
         [Fact]
         public void StoredUnfinishedTaskResumesWithTheDownloadedParts()
         {
-            // Stopped while its second part completes (the first is recorded by then), then saved
-            // as the program does when the list changes.
-            onAdded = t => t.ProgressChanged += (s, p) => ((CancelableProgressChangedEventArgs)p).Cancel = p.ProgressPercentage >= 20;
-            IDownloadTask task = Add(dir);
-            Assert.True(task.WaitDone(60000));
-            Assert.Equal(DownloadTaskStep.Canceled, task.TaskStep);
+            // Saved as the program does when the list changes.
+            IDownloadTask task = AddPaused();
             Assert.True(DownloadServices.Instance.Tasks.Save());
 
             // Each part's first byte is marked in the partial file: a resumed download keeps the
@@ -146,10 +154,7 @@ namespace Syromex.AppFramework.Tests
         [Fact]
         public void RemovingAPausedTaskWithItsFileTakesItOutOfTheStore()
         {
-            onAdded = t => t.ProgressChanged += (s, p) => ((CancelableProgressChangedEventArgs)p).Cancel = p.ProgressPercentage >= 20;
-            IDownloadTask task = Add(dir);
-            Assert.True(task.WaitDone(60000));
-            Assert.Equal(DownloadTaskStep.Canceled, task.TaskStep);
+            IDownloadTask task = AddPaused();
 
             Assert.True(task.Remove(true));
             foreach (DownloadTask loaded in new DownloadServicesImp().Tasks)

@@ -491,7 +491,7 @@ namespace Syromex.AppFramework.Services
                 string[] searchPaths = searchPath.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
                 if (searchPaths.Length > 0)
                 {
-                    string realPath = GetFirstRealSearchPath(VersionName, VersionCode);
+                    string realPath = ExecutableInfo.BuildRealPath(searchPaths[0], VersionName, VersionCode);
                     this.executablePath = Path.Combine(Path.Combine(installPath, realPath),exeName);
                 }
             }
