@@ -152,14 +152,23 @@ namespace Syromex.AppFramework.Tests
         }
 
         [Fact]
-        public void RemovingAPausedTaskWithItsFileTakesItOutOfTheStore()
+        public void RemovingAPausedOrRunningTaskWithItsFileTakesItOutOfTheStore()
         {
             IDownloadTask task = AddPaused();
-
             Assert.True(task.Remove(true));
+
+            // Removed while it runs with parts done: it leaves the list once it has stopped.
+            string running = Path.Combine(dir, "running");
+            onAdded = t => t.ProgressChanged += (s, p) => { if (p.ProgressPercentage >= 20) t.Remove(true); };
+            IDownloadTask removed = Add(running);
+            Assert.True(removed.WaitDone(60000));
+            Assert.True(removed.IsRemoved);
+            Assert.Null(services.Tasks.Find(removed.Id));
+
             foreach (DownloadTask loaded in new DownloadServicesImp().Tasks)
-                Assert.NotEqual(dir, loaded.Folder);
+                Assert.False(loaded.Folder.StartsWith(dir), loaded.Folder);
             Assert.False(File.Exists(Path.Combine(dir, "big.bin.wafdl")));
+            Assert.False(File.Exists(Path.Combine(running, "big.bin.wafdl")));
         }
 
         [Fact]

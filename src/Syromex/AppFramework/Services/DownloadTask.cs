@@ -577,6 +577,10 @@ namespace Syromex.AppFramework.Services
             {
                 DeleteFile();
             }
+            if (isRemoved && owner.Tasks.Contains(this))
+            {
+                owner.Tasks.Remove(this);
+            }
         }
 
         private bool DeleteFile()
@@ -659,8 +663,9 @@ namespace Syromex.AppFramework.Services
         }
         /// <summary>
         /// Can only be called once. The task leaves the owner's list at once when it had already
-        /// ended, succeeded or had no parts done. The files of a running task are deleted by
-        /// OnCompleted, those of an ended task here.
+        /// ended, succeeded or had no parts done; a running task leaves it in OnCompleted, once it
+        /// has stopped. The files of a running task are deleted by OnCompleted, those of an ended
+        /// task here.
         /// </summary>
         public bool Remove(bool deleteFile)
         {
@@ -670,7 +675,7 @@ namespace Syromex.AppFramework.Services
                 isRemoved = true;
                 bool ended = State == AsyncTaskState.End;
                 Cancel();
-                if (ended || IsSuccess || partialManager.DownloadedCount == 0)
+                if ((ended || IsSuccess || partialManager.DownloadedCount == 0) && owner.Tasks.Contains(this))
                 {
                     owner.Tasks.Remove(this);
                 }
