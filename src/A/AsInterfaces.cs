@@ -376,7 +376,7 @@ namespace A
 				bytesRead = this.baseStream.Read(buffer, 0, count);
 				if (LTI.I(bytesReadPointer, IntPtr.Zero))
 				{
-					Marshal.WriteInt64(bytesReadPointer, bytesRead);
+					Marshal.WriteInt32(bytesReadPointer, (int)bytesRead);
 				}
 			}
 		}
@@ -438,7 +438,7 @@ namespace A
 				this.baseStream.Write(buffer, 0, count);
 				if (LTI.I(bytesWrittenPointer, IntPtr.Zero))
 				{
-					Marshal.WriteInt64(bytesWrittenPointer, count);
+					Marshal.WriteInt32(bytesWrittenPointer, count);
 				}
 			}
 		}
@@ -742,7 +742,7 @@ namespace A
 					{
 						if (this.internalClearText == null)
 						{
-							this.internalClearText = ZTI.I(8192);
+							this.internalClearText = ZTI.I(this.rawData.Length);
 						}
 						this.clearText = this.internalClearText;
 					}
