@@ -38,12 +38,15 @@ namespace A
                 else
                     return null;
 
-                return Image.FromStream(ms);
+                Image image = Image.FromStream(ms);
+                // The image keeps reading from the stream, so the stream stays open on success.
+                ms = null;
+                return image;
             }
             finally
             {
-                // The finally block disposes the stream on every exit path, including the early
-                // returns and an exception from Image.FromStream.
+                // The finally block disposes the stream when Image.FromStream throws. On success
+                // the stream is left to the returned image.
                 if (ms != null)
                     ms.Dispose();
             }
