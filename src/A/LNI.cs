@@ -296,6 +296,7 @@ namespace A
                 {
                     this.AW((int)httpWebResponse.StatusCode);
                     this.EL(httpWebResponse.StatusDescription);
+                    httpWebResponse.Close();
                 }
                 else
                 {
