@@ -77,6 +77,7 @@ namespace A
                 {
                     // An exception from one task is traced and the loop moves on to the next task.
                     Trace.WriteLine(BTI.I(NAI.I(6846), ex.ToString()));
+                    EL(false);
                 }
 
                 processedCount++;
