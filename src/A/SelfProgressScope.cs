@@ -21,7 +21,7 @@ namespace A
 
         public RTL(bool zbHandedCalling, string zsValue, TRL zhCompleted, object zaState)
         {
-            this.I = zbHandedCalling;
+            this.I = zsValue;
             this.TB(zbHandedCalling);
             this.q = zaState;
 
