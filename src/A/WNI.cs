@@ -35,7 +35,7 @@ namespace A
             // Non-object JSON leaves json null and the job fails without an error code.
             if (this.json != null)
             {
-                jObject = VZI.I(this.json["d"]);
+                jObject = this.json["d"] as JObject;
                 if (jObject != null)
                 {
                     this.AW(Convert.ToInt32(jObject["ErrorCode"]));
