@@ -286,11 +286,11 @@ namespace Com.Torderia.System.Web
 		}
 
 		/// <summary>
-		/// Requests the URL of the download again.
+		/// Requests the given location, resolved against the URL of the download.
 		/// </summary>
 		protected HttpWebResponse requestLocation( string sLocation )
 		{
-			WebRequest oWebRequest = WebRequest.Create( m_sUriAddressString );
+			WebRequest oWebRequest = WebRequest.Create( new Uri( new Uri( m_sUriAddressString ), sLocation ) );
 			return request( (HttpWebRequest)oWebRequest );
 		}
 
@@ -897,7 +897,7 @@ namespace Com.Torderia.System.Web
 				// The plus 1 skips the character that follows the parameter name before the quotes
 				// are trimmed.
 				string sName =
-					sPart.Substring( StringResources.Get( 10161 ).Length + 1 ).Trim( '"' ).Trim( );
+					sPart.Trim().Substring( StringResources.Get( 10161 ).Length + 1 ).Trim( '"' ).Trim( );
 				if( string.IsNullOrEmpty( sName ) )
 				{
 					continue;
