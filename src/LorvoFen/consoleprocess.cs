@@ -3,6 +3,8 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 
 namespace LorvoFen {
 	public class ConsoleProcess : CProcess {
@@ -16,6 +18,9 @@ namespace LorvoFen {
 		string _procName;
 		bool _hasExited;
 		int _processId;
+		int _exitReported;
+		Task<string> _stdOutTask;
+		Task<string> _stdErrTask;
 
 		public ConsoleProcess(ProcessStartInfo startInfo, ProcessOptions procOptions)
 				: this(procOptions, null, null, UserState.None) {
@@ -63,9 +68,9 @@ namespace LorvoFen {
 		/// Execute; in other modes it is left running.
 		/// </summary>
 		protected override void OnTimeout(bool apiTimeout) {
-			if (_procOptions == ProcessOptions.WaitForExit)
-				CloseInteractive(true);
 			base.OnTimeout(apiTimeout);
+			if (_procOptions == ProcessOptions.WaitForExit)
+				Kill();
 		}
 
 		protected void CloseInteractive(bool isTimeout) {
@@ -142,15 +147,26 @@ namespace LorvoFen {
 					_processId = _proc.Id;
 					_procName = Path.GetFileName(ps.FileName);
 					// Lines are read asynchronously only when not synchronous; the synchronous
-					// path reads the whole streams in AwaitCompletion once the process exits.
+					// path reads the whole streams in the background and collects them in
+					// AwaitCompletion once the process exits.
 					if (!((ILaunchable) this).IsSynchronous()) {
 						if (!ps.UseShellExecute) {
 							_proc.BeginOutputReadLine();
 							_proc.BeginErrorReadLine();
 						}
 						OnStarted();
-						if (!CheckCanceled())
-							_proc.WaitForInputIdle();
+						if (!CheckCanceled()) {
+							try {
+								_proc.WaitForInputIdle(200);
+							}
+							catch (InvalidOperationException) {
+								// A process without a message loop has no input idle state
+							}
+						}
+					}
+					else if (!ps.UseShellExecute) {
+						_stdOutTask = _proc.StandardOutput.ReadToEndAsync();
+						_stdErrTask = _proc.StandardError.ReadToEndAsync();
 					}
 
 					switch (_procOptions) {
@@ -189,16 +205,7 @@ namespace LorvoFen {
 			if (!_hasExited)
 				return;
 
-			if (_proc.ExitCode != 0) {
-				_exitCode = _proc.ExitCode;
-				// An exit code of 2 is treated the same way as a declined elevation: user cancel
-				// and refused elevation.
-				if (_exitCode == 2) {
-					_userCanceled = true;
-					_ranElevated = ExitElevated.Refused;
-				}
-				SetSucceeded(false);
-			}
+			CheckExitCode();
 
 			try {
 				if (!IsTimedOut())
@@ -238,15 +245,15 @@ namespace LorvoFen {
 			} while (!IsTimedOut() && !_hasExited && !CheckCanceled()
 				&& (timeoutMS < 0 || Environment.TickCount - start < timeoutMS));
 
-			// Streams are read to the end only after exit, because ReadToEnd would otherwise block
-			// until the process closes them.
+			// Stream results are taken only after exit, because the reads complete only when the
+			// process closes the streams.
 			if (!_hasExited)
 				return _hasExited;
 
 			if (_proc.StartInfo.RedirectStandardOutput)
-				_stdOutBuilder.Append(_proc.StandardOutput.ReadToEnd());
+				_stdOutBuilder.Append(_stdOutTask.Result);
 			if (_proc.StartInfo.RedirectStandardError) {
-				string err = _proc.StandardError.ReadToEnd();
+				string err = _stdErrTask.Result;
 				_stdErrBuilder.Append(err);
 				// Error text is also appended to Output, so Output holds both streams.
 				_stdOutBuilder.Append(err);
@@ -265,14 +272,28 @@ namespace LorvoFen {
 					_hasExited = _proc.WaitForExit(100);
 				} while (!CheckCanceled()
 					&& (timeoutMS < 0 || Environment.TickCount - start < timeoutMS)
-					&& _stdOutBuilder.Length == 0);
+					&& _stdOutBuilder.Length == 0 && !_hasExited);
 			}
 			return _stdOutBuilder.Length > 0;
 		}
 
 		void OnProcessExited(object sender, EventArgs e) {
 			_hasExited = true;
+			CheckExitCode();
 			OnExit(Errors.None);
+		}
+
+		void CheckExitCode() {
+			if (_proc.ExitCode != 0) {
+				_exitCode = _proc.ExitCode;
+				// An exit code of 2 is treated the same way as a declined elevation: user cancel
+				// and refused elevation.
+				if (_exitCode == 2) {
+					_userCanceled = true;
+					_ranElevated = ExitElevated.Refused;
+				}
+				SetSucceeded(false);
+			}
 		}
 
 		void OnErrorReceived(object sender, DataReceivedEventArgs e) {
@@ -280,7 +301,8 @@ namespace LorvoFen {
 			// or raised.
 			if (string.IsNullOrEmpty(e.Data))
 				return;
-			_stdOutBuilder.AppendLine(e.Data);
+			lock (_stdOutBuilder)
+				_stdOutBuilder.AppendLine(e.Data);
 			// Error lines go into the error buffer without separators, and that buffer becomes the
 			// error message at completion when none was set.
 			_stdErrBuilder.Append(e.Data);
@@ -290,7 +312,8 @@ namespace LorvoFen {
 		void OnOutputReceived(object sender, DataReceivedEventArgs e) {
 			if (string.IsNullOrEmpty(e.Data))
 				return;
-			_stdOutBuilder.AppendLine(e.Data);
+			lock (_stdOutBuilder)
+				_stdOutBuilder.AppendLine(e.Data);
 			OnDataReceived(e.Data);
 		}
 
@@ -302,6 +325,8 @@ namespace LorvoFen {
 		}
 
 		void OnExit(Exception x) {
+			if (Interlocked.Exchange(ref _exitReported, 1) != 0)
+				return;
 			// Completion succeeds only if nothing marked it failed, such as a nonzero exit code,
 			// and no exception was passed.
 			bool success = ((IOperationStatus) this).HasSucceeded() && x == null;
