@@ -70,12 +70,12 @@ namespace Syromex.AppFramework.COM
         /// </summary>
         public static unsafe int Read(this IStream This, byte[] buffer, int start, int count)
         {
-            // When start is 0, the whole buffer is filled and count is ignored; otherwise count
+            // When start is 0, count bytes are read straight into the buffer; otherwise count
             // bytes are read into a temporary buffer and copied in at start.
             int cbRead;
             if (start == 0)
             {
-                This.Read(buffer, buffer.Length, new IntPtr(&cbRead));
+                This.Read(buffer, count, new IntPtr(&cbRead));
                 return cbRead;
             }
 
