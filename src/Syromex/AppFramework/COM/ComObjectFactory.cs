@@ -134,7 +134,7 @@ namespace Syromex.AppFramework.COM
 
     class ComObjectSingletonFactory : ComObjectFactory
     {
-        static object inst = null;
+        object inst = null;
 
         public ComObjectSingletonFactory(Type comClass, Guid classId, string className, RegistrationConnectionType connectType)
             : base(comClass, classId, className, connectType)
