@@ -21,14 +21,14 @@ namespace Syromex.AppFramework.Tests
             {
                 byte[] data = Encoding.ASCII.GetBytes("hello, stream");
                 stream.Write(data, data.Length, count);
-                Assert.Equal(data.Length, Marshal.ReadInt64(count));
+                Assert.Equal(data.Length, Marshal.ReadInt32(count));
                 Assert.Equal(data, memory.ToArray());
 
                 stream.Seek(7, (int)SeekOrigin.Begin, count);
                 Assert.Equal(7, Marshal.ReadInt64(count));
                 byte[] buffer = new byte[32];
                 stream.Read(buffer, buffer.Length, count);
-                Assert.Equal("stream", Encoding.ASCII.GetString(buffer, 0, (int)Marshal.ReadInt64(count)));
+                Assert.Equal("stream", Encoding.ASCII.GetString(buffer, 0, Marshal.ReadInt32(count)));
 
                 Assert.Equal(5, ComStreamAdapter.SeekStream(stream, -8, SeekOrigin.End));
                 System.Runtime.InteropServices.ComTypes.STATSTG stat;

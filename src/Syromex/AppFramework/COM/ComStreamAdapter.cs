@@ -159,11 +159,11 @@ namespace Syromex.AppFramework.COM
 		{
 			lock (this.dataStream)
 			{
-				// COM expects a 64-bit count here.
-				long value = (long)this.dataStream.Read(buffer, 0, length);
+				// COM expects a 32-bit count here.
+				int value = this.dataStream.Read(buffer, 0, length);
 				if (pcbRead != IntPtr.Zero)
 				{
-					Marshal.WriteInt64(pcbRead, value);
+					Marshal.WriteInt32(pcbRead, value);
 				}
 			}
 		}
@@ -225,7 +225,7 @@ namespace Syromex.AppFramework.COM
 				{
 					// Stream.Write either writes every byte or throws, so the requested length is
 					// reported.
-					Marshal.WriteInt64(pcbWritten, (long)length);
+					Marshal.WriteInt32(pcbWritten, length);
 				}
 			}
 		}
