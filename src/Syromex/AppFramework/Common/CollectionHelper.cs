@@ -35,10 +35,13 @@ namespace Syromex.AppFramework.Common
 
         public static string[] ToArray(this Dictionary<string, object>.ValueCollection This)
         {
-            // Copying object values into a string array only works when every value is actually a
-            // string; any other value throws.
+            // Each object value is converted to its string form; null values stay null.
             string[] dest = new string[This.Count];
-            This.CopyTo(dest, 0);
+            int i = 0;
+            foreach (object value in This)
+            {
+                dest[i++] = value == null ? null : value.ToString();
+            }
             return dest;
         }
     }
