@@ -54,7 +54,7 @@ namespace Syromex.AppFramework.Common
 
             using (RijndaelManaged rm = new RijndaelManaged())
             {
-                rm.Key = Encoding.UTF8.GetBytes(encryptKey.Substring(0, 32));
+                rm.Key = GetKeyBytes(encryptKey.Substring(0, 32));
                 rm.IV = Encoding.UTF8.GetBytes(encryptIV);
                 rm.Mode = CipherMode.CBC;
                 rm.Padding = paddingMode;
@@ -99,7 +99,7 @@ namespace Syromex.AppFramework.Common
                 decryptKey = decryptKey.PadRight(32, ' ');
                 using (RijndaelManaged rm = new RijndaelManaged())
                 {
-                    rm.Key = Encoding.UTF8.GetBytes(decryptKey);
+                    rm.Key = GetKeyBytes(decryptKey);
                     rm.IV = Encoding.UTF8.GetBytes(decryptIV);
                     rm.Mode = CipherMode.CBC;
                     rm.Padding = paddingMode;
@@ -124,6 +124,14 @@ namespace Syromex.AppFramework.Common
         private static string GetSubString(string sourceString, int length, string tailString)
         {
             return GetSubString(sourceString, 0, length, tailString);
+        }
+
+        private static byte[] GetKeyBytes(string key)
+        {
+            byte[] bytes = Encoding.UTF8.GetBytes(key);
+            byte[] result = new byte[32];
+            Array.Copy(bytes, result, result.Length);
+            return result;
         }
 
 
@@ -201,7 +209,7 @@ namespace Syromex.AppFramework.Common
                     }
 
                     //截取后最后一位为汉字或特殊字符的前一位
-                    if ((bytesSource[endIndex - 1] > 127) && (anResultFlag[length - 1] == 1))
+                    if ((bytesSource[endIndex - 1] > 127) && (anResultFlag[length - 1] == 1) && (endIndex < bytesSource.Length))
                     {
                         length = length + 1;
                     }
