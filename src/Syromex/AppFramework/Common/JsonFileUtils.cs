@@ -36,7 +36,7 @@ namespace Syromex.AppFramework.Common
                     {
                         case SAEMAGIC:
                             string cipher = sr.ReadToEnd();
-                            string nakedXml = EncryptHelper.AES_Decrypt(cipher, key, Encoding.UTF8);
+                            string nakedXml = EncryptHelper.AES_Decrypt(cipher, key, encoding);
                             return Parse(nakedXml);
                         case BASE64MAGIC:
                             string b64 = sr.ReadToEnd();
