@@ -32,7 +32,7 @@ namespace Syromex.AppFramework.Common
 					{
 						case SAEMAGIC:
 							string cipher = sr.ReadToEnd();
-                            string nakedXml = EncryptHelper.AES_Decrypt(cipher, key, Encoding.UTF8);
+                            string nakedXml = EncryptHelper.AES_Decrypt(cipher, key, encoding);
 							return Parse(nakedXml);
 						case BASE64MAGIC:
 							string b64 = sr.ReadToEnd();
@@ -80,8 +80,9 @@ namespace Syromex.AppFramework.Common
 						{
 							try
 							{
+								string cipher = EncryptHelper.AES_Encrypt(nakedXml, key, encoding);
 								sw.Write(SAEMAGIC);
-								sw.Write(EncryptHelper.AES_Encrypt(nakedXml, key, encoding));
+								sw.Write(cipher);
 							}
 							catch (InvalidOperationException)
 							{
