@@ -272,9 +272,11 @@ namespace Syromex.AppFramework
                 {
                     return;
                 }
-                // A due time of 0 with an infinite period fires once at once on a pool thread.
-                // Each retry is rescheduled by hand, so callbacks never overlap.
-                netTimer = new System.Threading.Timer(new TimerCallback(timer_CheckNet), null, 0, System.Threading.Timeout.Infinite);
+                // The timer is created stopped, then given a due time of 0 with an infinite period,
+                // so it fires once at once on a pool thread. Each retry is rescheduled by hand, so
+                // callbacks never overlap.
+                netTimer = new System.Threading.Timer(new TimerCallback(timer_CheckNet), null, System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
+                netTimer.Change(0, System.Threading.Timeout.Infinite);
             }
 
             private void timer_CheckNet(object sender)
