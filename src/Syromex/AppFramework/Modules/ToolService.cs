@@ -124,6 +124,7 @@ namespace Syromex.AppFramework.Modules
         private string installPath;
         private bool saveInstalled;
         private bool isPreset;
+        private bool checkingDependencies;
 
         private ModuleVersionInfo versionInfo = new ModuleVersionInfo();
         private ModuleDependencyCollection dependencies = new ModuleDependencyCollection();
@@ -370,14 +371,26 @@ namespace Syromex.AppFramework.Modules
             if (!string.IsNullOrEmpty(versionName))
             {
                 sb.Replace("{version}", versionName);
-                // four field
-                version = VersionHelper.GetFourFieldVersion(new Version(versionName));
-                // {shortversion} and {threeversion} both expand to three fields.
-                sb.Replace("{shortversion}", version.ToString(3));
-                // three field
-                sb.Replace("{threeversion}", version.ToString(3));
-                // two field
-                sb.Replace("{twoversion}", version.ToString(2));
+                try
+                {
+                    // four field
+                    version = VersionHelper.GetFourFieldVersion(new Version(versionName));
+                    // {shortversion} and {threeversion} both expand to three fields.
+                    sb.Replace("{shortversion}", version.ToString(3));
+                    // three field
+                    sb.Replace("{threeversion}", version.ToString(3));
+                    // two field
+                    sb.Replace("{twoversion}", version.ToString(2));
+                }
+                catch (ArgumentException)
+                {
+                }
+                catch (FormatException)
+                {
+                }
+                catch (OverflowException)
+                {
+                }
             }
 
             sb.Replace("{versioncode}", versionCode.ToString(CultureInfo.InvariantCulture));
@@ -456,8 +469,11 @@ namespace Syromex.AppFramework.Modules
 
                     if (isInstalled)
                     {
-                        if (checkDependencies)
+                        if (checkDependencies && !checkingDependencies)
                         {
+                            checkingDependencies = true;
+                            try
+                            {
                             foreach (IModuleDependency item in dependencies)
                             {
                                 // Dependencies not found among the owner's modules are skipped and
@@ -470,6 +486,11 @@ namespace Syromex.AppFramework.Modules
                                     if (!isInstalled)
                                         break;
                                 }
+                            }
+                            }
+                            finally
+                            {
+                                checkingDependencies = false;
                             }
                         }
                     }
