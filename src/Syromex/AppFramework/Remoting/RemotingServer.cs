@@ -34,7 +34,19 @@ namespace Syromex.AppFramework.Remoting
             if (string.IsNullOrEmpty(portName)) portName = Guid.NewGuid().ToString();
             if (string.IsNullOrEmpty(RemotingConfiguration.ApplicationName)) RemotingConfiguration.ApplicationName = "WAF";
 
-            serverchannel = new IpcServerChannel("ipc server", portName, provider);
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+            {
+                System.Collections.Hashtable props = new System.Collections.Hashtable();
+                props["name"] = "ipc server";
+                props["portName"] = portName;
+                props["authorizedGroup"] = System.Security.Principal.WindowsIdentity.GetCurrent().Name;
+                serverchannel = new IpcServerChannel(props, provider);
+            }
+            else
+            {
+                // Mono's channel drops the "name" property; its Unix socket has no group to authorize.
+                serverchannel = new IpcServerChannel("ipc server", portName, provider);
+            }
             ChannelServices.RegisterChannel(serverchannel, false);
         }
 
