@@ -118,6 +118,7 @@ namespace Syromex.AppFramework.Services
     internal class DownloadTaskCollection : CustomCollection<DownloadTask, IDownloadTask>, IDownloadTaskCollection
     {
         private DownloadServicesImp owner;
+        private bool loading;
 
         // Methods
         public DownloadTaskCollection(DownloadServicesImp owner)
@@ -155,9 +156,12 @@ namespace Syromex.AppFramework.Services
         public override void OnAdded(DownloadTask item)
         {
             base.OnAdded(item);
-            // The whole list is rewritten on every add or remove. While loading, this also
-            // rewrites the file once per restored task.
-            this.Save();
+            // The whole list is rewritten on every add or remove. While loading, the file is
+            // left as it is.
+            if (!this.loading)
+            {
+                this.Save();
+            }
         }
         public override void OnRemoved(DownloadTask item)
         {
@@ -251,7 +255,15 @@ namespace Syromex.AppFramework.Services
                         if (node != null)
                         {
                             XmlProductStore store = new XmlProductStore(node);
-                            this.LoadFromXml(store);
+                            this.loading = true;
+                            try
+                            {
+                                this.LoadFromXml(store);
+                            }
+                            finally
+                            {
+                                this.loading = false;
+                            }
                         }
                     }
                 }
