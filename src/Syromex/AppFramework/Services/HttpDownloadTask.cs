@@ -288,7 +288,7 @@ namespace Syromex.AppFramework.Services
                         case HttpStatusCode.OK:
                             this.downloadedSize = 0;
                             this.rangeFrom = 0;
-                            this.partialManager.TotalPartials = 0;
+                            this.partialManager.TotalPartials = 1;
                             if (this.partialManager.HasThreadDownload)
                             {
                                 return true;
@@ -403,9 +403,8 @@ namespace Syromex.AppFramework.Services
             var handle = this.PartialChange;
             var args = new PartialEventArgs(isSupport, fileSize);
             if (handle != null) {
-                // The handler is queued to the thread pool, so this method returns without waiting
-                // for it.
-                ThreadPool.QueueUserWorkItem(delegate{ handle(isSupport, args);});
+                // The handler runs on this thread, so a Cancel it sets is seen by the caller.
+                handle(isSupport, args);
             }
             return args;
         }
