@@ -248,7 +248,7 @@ namespace Syromex.AppFramework.Services
 
 		public virtual bool IsInstalledVersion(string versionName, int versionCode)
 		{
-			return IsInstalled;
+			return IsInstalled && this.CompareVersion(versionName, versionCode) == 0;
 		}
 		
 		internal ModuleType ModuleType
