@@ -89,14 +89,18 @@ namespace Syromex.AppFramework.Services
         private bool DoInstall(AsyncTask task, bool autoInstall, object userState)
         {
             bool b = true;
+            if (!autoInstall)
+            {
+                task.IncStepCount(packages.Count); //Install progress
+            }
             foreach (UpdatePackage package in packages)
             {
                 PackageInstallTask installTask = new PackageInstallTask(production, package);
 
                 // Install order follows the list order, and the first failure stops the remaining
                 // packages.
-                b &= ExecuteTask(installTask);
-                IncStep();
+                b &= task.ExecuteTask(installTask);
+                task.IncStep();
 
                 if (!b)
                 {
