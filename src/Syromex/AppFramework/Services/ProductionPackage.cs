@@ -553,8 +553,8 @@ namespace Syromex.AppFramework.Services
 
         /// <summary>
         /// Empty versionName or zero versionCode fall back to this package's own values. Base roots
-        /// are tried in order: the product executable directory, then realRunningPath (when the
-        /// owner has a running path), then the package or owner install path. Without an exeName
+        /// are tried in order: the product executable directory, then the owner's running path
+        /// (when it has one), then the package or owner install path. Without an exeName
         /// the base class check is used.
         /// </summary>
         public override bool IsInstalledVersion(string versionName, int versionCode)
@@ -606,7 +606,7 @@ namespace Syromex.AppFramework.Services
                 }
                 else if (!string.IsNullOrEmpty(ownerRunningPath))
                 {
-                    string packagePath = realRunningPath;
+                    string packagePath = ownerRunningPath;
                     //WSADHIGEO-410【WAP3.0】Live组件搜索验证，在当前存在不完整组件目录的情况下，搜索接口直接返回了该组件
                     //原因：搜索的时候不没有加版本搜索，导致搜索是，直接使用相对现在路径下Addons目录搜索，没有按指定的版本搜索
                     string realSearchPath = ExecutableInfo.BuildRealPath(searchPath, versionName, versionCode);
