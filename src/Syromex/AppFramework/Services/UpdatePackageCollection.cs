@@ -136,6 +136,10 @@ namespace Syromex.AppFramework.Services
                     {
                         packages[packageId] = package;
                     }
+                    else
+                    {
+                        return;
+                    }
                 }
                 else
                 {
@@ -160,6 +164,10 @@ namespace Syromex.AppFramework.Services
                     if (package.CompareVersion(dependency.Version) > 0)
                     {
                         packages[packageId] = package;
+                    }
+                    else
+                    {
+                        return;
                     }
                 }
                 else
