@@ -95,7 +95,7 @@ namespace Syromex.AppFramework.Services
             if (!string.IsNullOrEmpty(version) && !string.IsNullOrEmpty(otherVersion))
             {
                 otherVersion = otherVersion.Replace(',', '.').Replace(" ", "");
-                Version vx = new Version(version);
+                Version vx = new Version(version.Replace(',', '.').Replace(" ", ""));
                 Version vy = new Version(otherVersion);
                 return vx.CompareTo(vy);
             }
