@@ -80,8 +80,16 @@ namespace Syromex.AppFramework.Services
             }
             catch (InvalidCastException)
             {
-                // Text that is not a number throws FormatException, which this catch does not
-                // handle.
+                // Text that is not a number throws FormatException, which the next catch
+                // handles.
+                return defaultValue;
+            }
+            catch (FormatException)
+            {
+                return defaultValue;
+            }
+            catch (OverflowException)
+            {
                 return defaultValue;
             }
         }
@@ -224,15 +232,20 @@ namespace Syromex.AppFramework.Services
 
             public Boolean MoveNext()
             {
-                return this.list.MoveNext();
+                while (this.list.MoveNext())
+                {
+                    if (this.list.Current is XmlElement)
+                        return true;
+                }
+                return false;
             }
 
             public IProductionStoreNode Current
             {
                 get
                 {
-                    // The cast assumes every child is an element; a text or comment child throws
-                    // InvalidCastException.
+                    // The cast assumes every child is an element; MoveNext skips text and comment
+                    // children.
                     return new XmlProductStore((XmlElement)this.list.Current);
                 }
             }
