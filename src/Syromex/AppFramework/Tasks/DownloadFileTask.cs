@@ -671,11 +671,12 @@ namespace Syromex.AppFramework.Tasks
                     if (isResume)
                     {
                         // If the temp file is shorter than the recorded progress, progress is
-                        // lowered to the file length.
+                        // cleared and the run fails, so the next run starts from zero.
                         if (destStream.Length < downloadedLength)
                         {
-                            destStream.Position = destStream.Length;
-                            downloadedLength = destStream.Position;
+                            downloadedLength = 0;
+                            Failed();
+                            return;
                         }
                         destStream.Position = downloadedLength;
                     }
@@ -690,9 +691,9 @@ namespace Syromex.AppFramework.Tasks
                         FileStreamHelper.SetLastWriteTime(destStream, hwr.LastModified);
                     }
                 }
-                // The temp file replaces the destination only if the old file is absent or can be
-                // deleted. Otherwise the temp file stays.
-                if (!File.Exists(destFileName) || FileUtils.SafeDeleteFile(destFileName))
+                // The temp file replaces the destination only if the transfer finished and the old
+                // file is absent or can be deleted. Otherwise the temp file stays.
+                if (!IsCancelled && IsSuccess && (!File.Exists(destFileName) || FileUtils.SafeDeleteFile(destFileName)))
                 {
                     File.Move(tempDestFileName, destFileName);
                 }
