@@ -75,8 +75,9 @@ namespace Syromex.AppFramework.Tasks
                 catch (Exception e)
                 {
                     // A child that throws is traced and counted as processed, and IsSuccess is
-                    // left unchanged.
+                    // set to false.
                     System.Diagnostics.Trace.WriteLine("MultiAsync Task Execute Error: " + e.ToString());
+                    IsSuccess = false;
                 }
 
                 procCount++;
