@@ -67,7 +67,7 @@ namespace System.Net
                     return false; // Range specifiers mismatched
                 }
 
-                curRange = String.Empty;
+                curRange = curRange + ",";
             }
 
             curRange += from.ToString();
