@@ -5,10 +5,10 @@ namespace System.Windows.Forms
    /// </summary>
    public enum BSCF : uint
    {
-       FirstDataNotification = 0,
-       IntermediateDataNotification = 1,
-       LastDataNotification = 2,
-       DataFullyAvailable = 3,
-       AvailableDataSizeUnknown = 4,
+       FirstDataNotification = 0x01,
+       IntermediateDataNotification = 0x02,
+       LastDataNotification = 0x04,
+       DataFullyAvailable = 0x08,
+       AvailableDataSizeUnknown = 0x10,
    }
 }
