@@ -187,6 +187,19 @@ namespace System.Windows.Forms
         [Guid("79EAC9E4-BAF9-11CE-8C82-00AA004BA90B")]
         public interface IInternetProtocol : IInternetProtocolRoot
     {
+        // IInternetProtocolRoot methods, repeated to keep the vtable slot order.
+        new void Start([MarshalAs(UnmanagedType.LPWStr)] string szUrl,
+            [MarshalAs(UnmanagedType.Interface)] IInternetProtocolSink pOIProtSink,
+            IntPtr pOIBindInfo,
+            PIFlags grfPI,
+            IntPtr dwReserved);
+        new void Continue(IntPtr pProtocolData);
+        new void Abort(int hrReason,
+            int dwOptions);
+        new void Terminate(int dwOptions);
+        new void Suspend();
+        new void Resume();
+
         /// <summary>
         /// Returns an HRESULT without throwing. pcbRead holds the bytes actually copied into pv,
         /// which may be fewer than cb.
