@@ -737,9 +737,9 @@ namespace System.Windows.Forms
         private string UrlDecode(string str, Encoding encoding) {
             if (str == null)
                 return null;
-            // UnescapeDataString decodes percent escapes as UTF-8; '+' is then turned into a
-            // space.
-            return System.Uri.UnescapeDataString(str).Replace('+', ' ');
+            // '+' is first turned into a space; UnescapeDataString then decodes percent escapes
+            // as UTF-8.
+            return System.Uri.UnescapeDataString(str.Replace('+', ' '));
         }
 
         #endregion
