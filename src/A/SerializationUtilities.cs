@@ -61,7 +61,7 @@ namespace A
                 {
                     // AES
                     text = reader.ReadToEnd();
-                    text = renmeRen.StringUtil.Decrypt(text, EncryptionKey, Encoding.UTF8);
+                    text = renmeRen.StringUtil.Decrypt(text, EncryptionKey, encoding);
                     document = SerializationUtilities.ParseXml(text);
                 }
                 else

@@ -33,7 +33,7 @@ namespace renmeRen
             try
             {
                 //Set encryption key.
-                rm.Key = Encoding.UTF8.GetBytes(key.Substring(0, 32));
+                rm.Key = GetKeyBytes(key.Substring(0, 32));
 
                 //Set encryption IV.
                 rm.IV = Encoding.UTF8.GetBytes(iv);
@@ -94,7 +94,7 @@ namespace renmeRen
                 RijndaelManaged rm = new RijndaelManaged();
                 try
                 {
-                    rm.Key = Encoding.UTF8.GetBytes(key);
+                    rm.Key = GetKeyBytes(key);
                     rm.IV = Encoding.UTF8.GetBytes(iv);
                     rm.Mode = CipherMode.CBC;
                     rm.Padding = padding;
@@ -131,6 +131,14 @@ namespace renmeRen
             return xt;
         }
 		
+		private static byte[] GetKeyBytes(string key)
+		{
+			byte[] bytes = Encoding.UTF8.GetBytes(key);
+			byte[] result = new byte[32];
+			Array.Copy(bytes, result, result.Length);
+			return result;
+		}
+
 		private static string Truncate(string text, int length, string suffix) 
 		{ 
 			return StringUtil.Truncate(text, 0, length, suffix); 
@@ -196,7 +204,7 @@ namespace renmeRen
 				marks[i] = mark;
 			}
 
-			if (c[end - 1] > 127 && marks[length - 1] == 1)
+			if (c[end - 1] > 127 && marks[length - 1] == 1 && end < c.Length)
 			{
 				length++;
 			}
