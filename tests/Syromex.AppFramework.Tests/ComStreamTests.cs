@@ -20,8 +20,11 @@ namespace Syromex.AppFramework.Tests
             try
             {
                 byte[] data = Encoding.ASCII.GetBytes("hello, stream");
+                // The byte counts are 32-bit: the four bytes after them stay as they are.
+                Marshal.WriteInt32(count, 4, 7);
                 stream.Write(data, data.Length, count);
                 Assert.Equal(data.Length, Marshal.ReadInt32(count));
+                Assert.Equal(7, Marshal.ReadInt32(count, 4));
                 Assert.Equal(data, memory.ToArray());
 
                 stream.Seek(7, (int)SeekOrigin.Begin, count);

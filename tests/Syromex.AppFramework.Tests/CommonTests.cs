@@ -70,6 +70,9 @@ namespace Syromex.AppFramework.Tests
             Assert.NotEqual("secret text", cipher);
             Assert.Equal("secret text", EncryptHelper.AES_Decrypt(cipher, key, Encoding.UTF8));
             Assert.Equal(string.Empty, EncryptHelper.AES_Decrypt(cipher, "fedcba9876543210fedcba9876543210", Encoding.UTF8));
+            // A short key that ends in a multibyte character still makes a 32-byte key.
+            cipher = EncryptHelper.AES_Encrypt("secret text", "key密", Encoding.UTF8);
+            Assert.Equal("secret text", EncryptHelper.AES_Decrypt(cipher, "key密", Encoding.UTF8));
 
             using (RSACryptoServiceProvider rsa = new RSACryptoServiceProvider(1024))
             {

@@ -74,6 +74,17 @@ namespace Syromex.AppFramework.Tests
             Assert.False(module.IsInstalled);
             MakeFile("runtime/150/runtime.dll");
             Assert.True(module.IsInstalled);
+
+            // A runtime that depends on the editor in turn makes a cycle; the checks and searches still end.
+            update.GetVersion("v200").Modules.Find(App + ".runtime").Dependencies.Add(new ModuleDependency(App + ".editor", "2.0.0", 200));
+            Assert.True(module.IsInstalled);
+            UpdatePackage runtime = update.Packages.Cast<UpdatePackage>().Single(p => p.Id == App + ".runtime");
+            ((PackageDependencyCollection)runtime.Dependencies).Add(new PackageDependency(App + ".editor", "2.0.0", 200));
+            ((PackageDependencyCollection)editor.Dependencies).Add(new PackageDependency(App + ".runtime", "1.6.0", 160));
+            var found = new System.Collections.Generic.Dictionary<string, UpdatePackage>();
+            update.Packages.FindUpgradePackages(200, App + ".editor", string.Empty, 0, found);
+            update.Packages.FindDownloadPackages(200, App + ".editor", "2.0.0", 200, found);
+            Assert.Equal(2, found.Count);
         }
 
         private static void Run(IExecutable package, string output)
