@@ -365,7 +365,9 @@ namespace Syromex.AppFramework.Tasks
         {
             if (!string.IsNullOrEmpty(e.Data))
             {
-                this.outputResult.AppendLine(e.Data);
+                // Output and error lines arrive on two threads and share one builder.
+                lock (this.outputResult)
+                    this.outputResult.AppendLine(e.Data);
                 this.errorOutput.Append(e.Data);
                 OnNewOutputLine(e.Data);
             }
@@ -375,7 +377,8 @@ namespace Syromex.AppFramework.Tasks
         {
             if (!string.IsNullOrEmpty(e.Data))
             {
-                this.outputResult.AppendLine(e.Data);
+                lock (this.outputResult)
+                    this.outputResult.AppendLine(e.Data);
                 OnNewOutputLine(e.Data);
             }
         }
