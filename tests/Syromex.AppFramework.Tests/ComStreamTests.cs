@@ -20,15 +20,18 @@ namespace Syromex.AppFramework.Tests
             try
             {
                 byte[] data = Encoding.ASCII.GetBytes("hello, stream");
+                // The byte counts are 32-bit: the four bytes after them stay as they are.
+                Marshal.WriteInt32(count, 4, 7);
                 stream.Write(data, data.Length, count);
-                Assert.Equal(data.Length, Marshal.ReadInt64(count));
+                Assert.Equal(data.Length, Marshal.ReadInt32(count));
+                Assert.Equal(7, Marshal.ReadInt32(count, 4));
                 Assert.Equal(data, memory.ToArray());
 
                 stream.Seek(7, (int)SeekOrigin.Begin, count);
                 Assert.Equal(7, Marshal.ReadInt64(count));
                 byte[] buffer = new byte[32];
                 stream.Read(buffer, buffer.Length, count);
-                Assert.Equal("stream", Encoding.ASCII.GetString(buffer, 0, (int)Marshal.ReadInt64(count)));
+                Assert.Equal("stream", Encoding.ASCII.GetString(buffer, 0, Marshal.ReadInt32(count)));
 
                 Assert.Equal(5, ComStreamAdapter.SeekStream(stream, -8, SeekOrigin.End));
                 System.Runtime.InteropServices.ComTypes.STATSTG stat;
