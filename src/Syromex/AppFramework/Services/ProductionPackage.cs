@@ -592,7 +592,6 @@ namespace Syromex.AppFramework.Services
                     }
                     else
                     {
-                        //WSADHIGEO-410【WAP3.0】Live组件搜索验证，在当前存在不完整组件目录的情况下，搜索接口直接返回了该组件
                         //原因：搜索的时候不没有加版本搜索，导致搜索是，直接使用相对现在路径下Addons目录搜索，没有按指定的版本搜索
                         string realSearchPath = ExecutableInfo.BuildRealPath(searchPath, versionName, versionCode);
                         // Avoids appending the subpath twice when the root already ends with it.
@@ -607,7 +606,6 @@ namespace Syromex.AppFramework.Services
                 else if (!string.IsNullOrEmpty(ownerRunningPath))
                 {
                     string packagePath = ownerRunningPath;
-                    //WSADHIGEO-410【WAP3.0】Live组件搜索验证，在当前存在不完整组件目录的情况下，搜索接口直接返回了该组件
                     //原因：搜索的时候不没有加版本搜索，导致搜索是，直接使用相对现在路径下Addons目录搜索，没有按指定的版本搜索
                     string realSearchPath = ExecutableInfo.BuildRealPath(searchPath, versionName, versionCode);
                     if (!packagePath.EndsWith(realSearchPath))
@@ -619,7 +617,6 @@ namespace Syromex.AppFramework.Services
                 }
                 else if (!string.IsNullOrEmpty(packageInstallPath))
                 {
-                    //WSADHIGEO-410【WAP3.0】Live组件搜索验证，在当前存在不完整组件目录的情况下，搜索接口直接返回了该组件
                     //原因：搜索的时候不没有加版本搜索，导致搜索是，直接使用相对现在路径下Addons目录搜索，没有按指定的版本搜索
                     string realSearchPath = ExecutableInfo.BuildRealPath(searchPath, versionName, versionCode);
                     if (!packageInstallPath.EndsWith(realSearchPath))
