@@ -72,7 +72,7 @@ namespace A
 				stream.Read(buffer, count, MHI.I((void*)(&bytesRead)));
 				return bytesRead;
 			}
-			byte[] temp = ZTI.I(count);
+			byte[] temp = ByteArrayFactory.Create(count);
 			stream.Read(temp, count, MHI.I((void*)(&bytesRead)));
 			// Only the bytes actually read are copied, so a short read leaves the rest of the
 			// caller's buffer untouched.
@@ -139,7 +139,7 @@ namespace A
 
 		private static void InternalCopyTo(IStream source, Stream destination, int bufferSize)
 		{
-			byte[] buffer = ZTI.I(bufferSize);
+			byte[] buffer = ByteArrayFactory.Create(bufferSize);
 			int bytesRead;
 			// A read of 0 bytes ends the copy. Only the bytes read in each pass are written, so
 			// the final partial chunk is not padded.
@@ -324,7 +324,7 @@ namespace A
 			lock (this.baseStream)
 			{
 				int bufferSize = 4096;
-				byte[] buffer = ZTI.I(bufferSize);
+				byte[] buffer = ByteArrayFactory.Create(bufferSize);
 				long total = 0L;
 				while (total < count)
 				{
@@ -420,7 +420,7 @@ namespace A
 
 		public void Stat(out System.Runtime.InteropServices.ComTypes.STATSTG statistics, int flags)
 		{
-			TZI.I(out statistics);
+			StatstgInitializer.Reset(out statistics);
 			// 2 is STGTY_STREAM. cbSize is the base stream's length at the moment of the call.
 			statistics.type = 2;
 			statistics.cbSize = this.baseStream.Length;
@@ -449,7 +449,7 @@ namespace A
 			{
 				return this.unmanagedAccess.I(destination, count);
 			}
-			byte[] buffer = ZTI.I(count);
+			byte[] buffer = ByteArrayFactory.Create(count);
 			int bytesRead = this.baseStream.Read(buffer, 0, count);
 			// Only the bytes actually read are copied out, so the destination memory past them
 			// keeps its old contents.
@@ -463,7 +463,7 @@ namespace A
 			{
 				return this.unmanagedAccess.Z(source, count);
 			}
-			byte[] buffer = ZTI.I(count);
+			byte[] buffer = ByteArrayFactory.Create(count);
 			Marshal.Copy(source, buffer, 0, count);
 			this.baseStream.Write(buffer, 0, count);
 			// Stream.Write either writes everything or throws, so count is reported as written.
@@ -539,7 +539,7 @@ namespace A
 			{
 				bufferSize = 1024;
 			}
-			this.rawData = ZTI.I(bufferSize);
+			this.rawData = ByteArrayFactory.Create(bufferSize);
 			this.clearText = this.rawData;
 		}
 
@@ -742,7 +742,7 @@ namespace A
 					{
 						if (this.internalClearText == null)
 						{
-							this.internalClearText = ZTI.I(this.rawData.Length);
+							this.internalClearText = ByteArrayFactory.Create(this.rawData.Length);
 						}
 						this.clearText = this.internalClearText;
 					}

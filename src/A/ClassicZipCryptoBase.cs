@@ -27,7 +27,7 @@ namespace A
 			{
 				throw new global::System.InvalidOperationException(NAI.I(15455));
 			}
-			this.keys = ZZI.I(3);
+			this.keys = UIntArrayFactory.Create(3);
 			this.keys[0] = (uint)((int)keyData[3] << 24 | (int)keyData[2] << 16 | (int)keyData[1] << 8 | (int)keyData[0]);
 			this.keys[1] = (uint)((int)keyData[7] << 24 | (int)keyData[6] << 16 | (int)keyData[5] << 8 | (int)keyData[4]);
 			this.keys[2] = (uint)((int)keyData[11] << 24 | (int)keyData[10] << 16 | (int)keyData[9] << 8 | (int)keyData[8]);

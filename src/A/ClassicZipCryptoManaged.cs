@@ -76,7 +76,7 @@ namespace A
 		}
 		public override void GenerateKey()
 		{
-			this.key = global::A.ZTI.I(12);
+			this.key = global::A.ByteArrayFactory.Create(12);
 			using (global::System.Security.Cryptography.RNGCryptoServiceProvider random = new global::System.Security.Cryptography.RNGCryptoServiceProvider())
 			{
 				random.GetBytes(this.key);

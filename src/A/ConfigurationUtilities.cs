@@ -50,7 +50,7 @@ namespace A
                         {
                             while (enumerator.MoveNext())
                             {
-                                XmlNode settingNode = XTI.I(enumerator.Current);
+                                XmlNode settingNode = XmlNodeCast.Cast(enumerator.Current);
                                 var valueNode = settingNode.SelectSingleNode(NAI.I(332));
                                 if (valueNode == null)
                                 {
@@ -207,11 +207,11 @@ namespace A
         }
         private static char[] HexToChars(string value, int count)
         {
-            char[] chars = VTI.I(count);
+            char[] chars = CharArrayFactory.Create(count);
             for (var index = 0; index < count; ++index)
             {
                 // Conversion stops at the first pair with a character outside '0' to 'f'. Later
-                // entries keep what VTI.I returned.
+                // entries keep what CharArrayFactory.Create returned.
                 if ((value[index * 2] < '0') || (value[index * 2] > 'f') || (value[index * 2 + 1] < '0') || (value[index * 2 + 1] > 'f'))
                 {
                     return chars;

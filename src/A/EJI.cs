@@ -40,7 +40,7 @@ namespace A
 		}
 		public byte[] TransformFinalBlock(byte[] inputBuffer, int inputOffset, int inputCount)
 		{
-			byte[] result = global::A.ZTI.I(inputCount);
+			byte[] result = global::A.ByteArrayFactory.Create(inputCount);
 			this.TransformBlock(inputBuffer, inputOffset, inputCount, result, 0);
 			return result;
 		}

@@ -50,7 +50,7 @@ namespace A
 
                     // The stored seconds are added to the 1970 epoch and kept as local time. For
                     // example, 86400 gives one day after the epoch.
-                    _time = XHI.I(dt.ToUniversalTime(), new TimeSpan(0, 0, 0, pZDataReader.QL()))
+                    _time = DateTimeAdd.Add(dt.ToUniversalTime(), new TimeSpan(0, 0, 0, pZDataReader.QL()))
                           .ToLocalTime();
                 }
 
@@ -58,7 +58,7 @@ namespace A
                 {
                     DateTime dt = new DateTime(1970, 1, 1, 0, 0, 0);
 
-                    _acessTime = XHI.I(dt.ToUniversalTime(), new TimeSpan(0, 0, 0, pZDataReader.QL()))
+                    _acessTime = DateTimeAdd.Add(dt.ToUniversalTime(), new TimeSpan(0, 0, 0, pZDataReader.QL()))
                         .ToLocalTime();
                 }
 
@@ -66,7 +66,7 @@ namespace A
                 {
                     DateTime dt = new DateTime(1970, 1, 1, 0, 0, 0);
 
-                    _createTime = XHI.I(dt.ToUniversalTime(), new TimeSpan(0, 0, 0, pZDataReader.QL()))
+                    _createTime = DateTimeAdd.Add(dt.ToUniversalTime(), new TimeSpan(0, 0, 0, pZDataReader.QL()))
                         .ToLocalTime();
                 }
             }

@@ -76,7 +76,7 @@ namespace A
                 // 1000 with buffer 65536 gives a 4096-byte buffer.
                 this.bufferSize = Math.Max(4096, (int)this.length);
             }
-            byte[] array = ZTI.I(this.bufferSize);
+            byte[] array = ByteArrayFactory.Create(this.bufferSize);
             int read;
             while (!this.BW() && (read = KNI.I(this.source, array, 0, (int)array.Length)) > 0)
             {

@@ -46,7 +46,7 @@ namespace A
             using (MD5 osMD5 = MD5.Create())
             {
                 byte[] arrText = encoding.GetBytes(text);
-                return USI.I(
+                return ByteArrayToHex.Convert(
                     osMD5.ComputeHash(arrText));
             }
         }
@@ -65,7 +65,7 @@ namespace A
             {
                 using (MD5 osMD5 = MD5.Create())
                 {
-                    return USI.I(
+                    return ByteArrayToHex.Convert(
                        osMD5.ComputeHash(fsText));
                 }
             }

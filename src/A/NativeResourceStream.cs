@@ -52,7 +52,7 @@ namespace A
 			// Length and capacity both equal the resource size, so the stream cannot grow, and
 			// access is read-only.
 			long size = global::A.NativeResourceStream.SizeofResource(module, this.resourceInfo);
-			this.Initialize((byte*)WTI.I(pointer), size, size, global::System.IO.FileAccess.Read);
+			this.Initialize((byte*)IntPtrToPointer.Convert(pointer), size, size, global::System.IO.FileAccess.Read);
 		}
 		/// <summary>
 		/// Same steps as the string overload, for a resource named by integer ID.
@@ -71,7 +71,7 @@ namespace A
 			}
 			nint pointer = global::A.NativeResourceStream.LockResource(this.resourceData);
 			long size = global::A.NativeResourceStream.SizeofResource(module, this.resourceInfo);
-			this.Initialize((byte*)WTI.I(pointer), size, size, global::System.IO.FileAccess.Read);
+			this.Initialize((byte*)IntPtrToPointer.Convert(pointer), size, size, global::System.IO.FileAccess.Read);
 		}
 		protected override void Dispose(bool disposing)
 		{

@@ -47,7 +47,7 @@ namespace A
             // Only null is checked here. If start or count fall outside source, Array.Copy throws.
             if (source == null) throw new ArgumentNullException(nameof(source));
 
-            tagData = ZTI.I(count);
+            tagData = ByteArrayFactory.Create(count);
             // Each parse replaces the stored data rather than appending to it.
             Array.Copy(source, start, tagData, 0, count);
         }

@@ -38,7 +38,7 @@ namespace A
                 string header, text;
                 XmlDocument document;
 
-                buffer = VTI.I(4);
+                buffer = CharArrayFactory.Create(4);
                 if (reader.Read(buffer, 0, 4) != 4)
                 {
                     return null;

@@ -26,7 +26,7 @@ namespace A
             JObject jObject = null;
             bool result = false;
             // DateParseHandling.None keeps date strings as raw strings in the JObject.
-            this.json = VZI.I(JsonConvert.DeserializeObject(text, new JsonSerializerSettings
+            this.json = JObjectCast.Cast(JsonConvert.DeserializeObject(text, new JsonSerializerSettings
             {
                 DateTimeZoneHandling = DateTimeZoneHandling.Utc,
                 DateFormatHandling = DateFormatHandling.IsoDateFormat,

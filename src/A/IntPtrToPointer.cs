@@ -1,9 +1,9 @@
 using System;
 namespace A
 {
-    internal sealed class WTI
+    internal sealed class IntPtrToPointer
     {
-        internal static unsafe void* I(IntPtr pointer)
+        internal static unsafe void* Convert(IntPtr pointer)
         {
             // The returned pointer is only valid while the memory behind the IntPtr stays alive
             // and pinned.

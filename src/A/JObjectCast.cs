@@ -1,9 +1,9 @@
 using Newtonsoft.Json.Linq;
 namespace A
 {
-    internal sealed class VZI
+    internal sealed class JObjectCast
     {
-        internal static JObject I(object value)
+        internal static JObject Cast(object value)
         {
             // This is a hard cast: a JToken that is not a JObject, such as a JArray, throws
             // InvalidCastException.

@@ -2,12 +2,12 @@ using System.Text;
 
 namespace A
 {
-    internal sealed class USI
+    internal sealed class ByteArrayToHex
     {
         /// <summary>
         /// Two lower-case hex digits a byte, so a 16-byte MD5 value gives 32 characters.
         /// </summary>
-        internal static string I(byte[] data)
+        internal static string Convert(byte[] data)
         {
             StringBuilder builder = new StringBuilder(data.Length * 2);
             foreach (byte value in data)

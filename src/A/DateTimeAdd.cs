@@ -1,9 +1,9 @@
 using System;
 namespace A
 {
-    internal sealed class XHI
+    internal sealed class DateTimeAdd
     {
-        internal static DateTime I(DateTime time, TimeSpan offset)
+        internal static DateTime Add(DateTime time, TimeSpan offset)
         {
             // The addition keeps the Kind of the input time and throws ArgumentOutOfRangeException
             // past DateTime.MaxValue; for example, MaxValue plus one tick throws.

@@ -1,0 +1,10 @@
+namespace A
+{
+    internal sealed class UIntArrayFactory
+    {
+        internal static uint[] Create(int length)
+        {
+            return new uint[length];
+        }
+    }
+}
