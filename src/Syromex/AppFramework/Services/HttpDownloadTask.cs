@@ -208,6 +208,7 @@ namespace Syromex.AppFramework.Services
         private System.Net.HttpWebRequest request;
         private System.Net.HttpWebResponse response;
         private FileStream destStream;
+        private readonly object closeLock = new object();
         private int rangeFrom;
         private int rangeTo;
         private int id;
@@ -368,8 +369,15 @@ namespace Syromex.AppFramework.Services
         }
 
         private void Download(System.Net.HttpWebResponse response) {
-            // FileShare.ReadWrite lets other part tasks open the same file at the same time.
-            using (destStream = new FileStream(this.filePath, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Write, FileShare.ReadWrite))
+            // FileShare.ReadWrite lets other part tasks open the same file at the same time. A
+            // cancelled part does not open it, so it cannot make a file again that was deleted.
+            lock (closeLock)
+            {
+                if (IsCancelled)
+                    return;
+                destStream = new FileStream(this.filePath, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Write, FileShare.ReadWrite);
+            }
+            using (destStream)
             {
                 if (PartialChange != null) {
                     // Pre-sizes the file to its full length, but only when a PartialChange handler
@@ -423,7 +431,8 @@ namespace Syromex.AppFramework.Services
         /// </summary>
         protected override void OnCanceling(EventArgs e)
         {
-            Close();
+            lock (closeLock)
+                Close();
             base.OnCanceling(e);
         }
 
