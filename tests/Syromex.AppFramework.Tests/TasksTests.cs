@@ -281,6 +281,28 @@ namespace Syromex.AppFramework.Tests
             Assert.True(ok.IsSuccessCompleted);
             Assert.Contains("out", (string)ok.Result);
             Assert.NotNull(args);
+
+            // Run on the caller's thread, as an install runs its setup: more output than a pipe holds.
+            var big = new AsyncExecuteProcessTask(new ProcessStartInfo("/bin/sh", "-c 'head -c 100000 /dev/zero'") { UseShellExecute = false }, ExecuteWait.WaitUntilTerminated);
+            var run = new Thread(() => big.Start(true)) { IsBackground = true };
+            run.Start();
+            Assert.True(run.Join(10000));
+            Assert.True(big.WaitDone(10000));
+            Assert.Equal(100000, big.ResultStr.Length);
+
+            // Waiting until idle: a program without a window runs to its end and gives its exit code.
+            var idle = new AsyncExecuteProcessTask(new ProcessStartInfo("/bin/sh", "-c 'exit 3'") { UseShellExecute = false }, ExecuteWait.WaitUntilIdle);
+            idle.Start();
+            Assert.True(idle.WaitDone(10000));
+            Assert.Equal(3, idle.ErrorCode);
+
+            // Waiting for output of a program that prints nothing ends when it exits.
+            var quiet = new AsyncExecuteProcessTask(new ProcessStartInfo("/bin/true") { UseShellExecute = false }, ExecuteWait.WaitUntilTerminated);
+            quiet.Start();
+            Assert.True(quiet.WaitDone(10000));
+            var wait = new Thread(() => quiet.WaitResult(-1)) { IsBackground = true };
+            wait.Start();
+            Assert.True(wait.Join(10000));
         }
 
         [Fact]

@@ -4,6 +4,8 @@ using System.Text;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
 
 namespace Syromex.AppFramework.Tasks
 {
@@ -16,6 +18,8 @@ namespace Syromex.AppFramework.Tasks
         private StringBuilder errorOutput;
 
         private Process process;
+        private Task<string> outputRead;
+        private Task<string> errorRead;
         private string processName;
         private bool isExited = false;
         private bool completedOnProcessExited = false;
@@ -203,12 +207,27 @@ namespace Syromex.AppFramework.Tasks
                         }
                         OnExecuted();
                     }
+                    else if (startInfo.UseShellExecute == false)
+                    {
+                        // Drains the pipes during the wait below, so a program that writes more
+                        // than they hold can exit; WaitDone collects what was read.
+                        outputRead = process.StandardOutput.ReadToEndAsync();
+                        errorRead = process.StandardError.ReadToEndAsync();
+                    }
                     switch (execWait)
                     {
                         case ExecuteWait.WaitUntilIdle:
-                            while (!IsCompleted && !IsCancelled && !isExited)
+                            try
                             {
-                                process.WaitForInputIdle(200);
+                                while (!IsCompleted && !IsCancelled && !isExited && !process.WaitForInputIdle(200))
+                                {
+                                }
+                            }
+                            catch (InvalidOperationException)
+                            {
+                                // A program without a window has no idle state to wait for; one
+                                // that has exited is read below.
+                                isExited = process.HasExited;
                             }
                             break;
                         case ExecuteWait.WaitUntilTerminated://同步模式
@@ -316,10 +335,10 @@ namespace Syromex.AppFramework.Tasks
                 if (isExited)
                 {
                     if (process.StartInfo.RedirectStandardOutput)
-                        this.outputResult.Append(process.StandardOutput.ReadToEnd());
+                        this.outputResult.Append(Interlocked.Exchange(ref outputRead, null)?.Result);
                     if (process.StartInfo.RedirectStandardError)
                     {
-                        string msg = process.StandardError.ReadToEnd();
+                        string msg = Interlocked.Exchange(ref errorRead, null)?.Result;
                         this.errorOutput.Append(msg);
                         this.outputResult.Append(msg);
                     }
@@ -340,8 +359,11 @@ namespace Syromex.AppFramework.Tasks
                 do
                 {
                     isExited = process.WaitForExit(100);
+                    // A program that has exited ends the wait once its output readers are done.
+                    if (isExited)
+                        process.WaitForExit();
 
-                    if (IsCancelled || (millisecondsTimeout >= 0 && (Environment.TickCount - tickCount) >= millisecondsTimeout))
+                    if (isExited || IsCancelled || (millisecondsTimeout >= 0 && (Environment.TickCount - tickCount) >= millisecondsTimeout))
                         break;
                 }
                 while (outputResult.Length == 0);
