@@ -92,6 +92,35 @@ namespace Syromex.AppFramework.Tests
         }
 
         [Fact]
+        public void ADownloadLargerThanTheFreeSpaceFailsAndLeavesItsPartialFile()
+        {
+            // The partial file of an earlier try has the announced size, more than the disk has free.
+            long size = new DriveInfo(Path.GetPathRoot(dir)).AvailableFreeSpace + (1L << 30);
+            using (FileStream partial = File.Create(Path.Combine(dir, "huge.bin.wafdl")))
+                partial.SetLength(size);
+            var tcp = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            tcp.Start();
+            string url = "http://127.0.0.1:" + ((IPEndPoint)tcp.LocalEndpoint).Port + "/";
+            tcp.Stop();
+            var listener = new HttpListener();
+            listener.Prefixes.Add(url);
+            listener.Start();
+            listener.BeginGetContext(r => { HttpListenerResponse response = listener.EndGetContext(r).Response; response.ContentLength64 = size; response.Close(); }, null);
+            try
+            {
+                IDownloadTask task = services.Tasks.Add(dir, "huge", null, url + "huge.bin", null, 0, DownloadTaskType.Resource, null);
+                Assert.True(task.WaitDone(60000));
+                Assert.False(task.IsSuccessCompleted);
+                Assert.Equal(DownloadErrorReason.NoEnoughSpace, task.ErrorReason);
+                Assert.False(File.Exists(Path.Combine(dir, "huge.bin")));
+            }
+            finally
+            {
+                listener.Close();
+            }
+        }
+
+        [Fact]
         public void OneParallelTaskRunsTheSecondDownloadAfterTheFirst()
         {
             services.MaxParallelTaskCount = 1;
@@ -186,6 +215,8 @@ namespace Syromex.AppFramework.Tests
                 Assert.True(download.WaitDone(60000));
                 Assert.True(download.IsSuccessCompleted, download.ErrorText);
                 Assert.Equal(1200000, new FileInfo(Path.Combine(Config.DownloadFolder, "demo_setup_1.1.0.exe")).Length);
+                // The answer also lists another product's full package: not this product's to fetch.
+                Assert.False(File.Exists(Path.Combine(Config.DownloadFolder, "viewer_setup_2.0.0.exe")));
 
                 // The tool component (a zip) through the package itself, then again by id.
                 ProductionPackage tool = (ProductionPackage)production.Packages.Get("com.syromex.demo.tool", string.Empty);

@@ -44,6 +44,7 @@ namespace Syromex.AppFramework.Tests
                 System.Threading.Thread.Sleep(50);
             File.Delete(Config.GetReadyUpdatePath(Demo));
             File.Delete(Path.Combine(Config.DownloadFolder, "demo_setup_1.1.0.exe"));
+            File.Delete(Path.Combine(Config.DownloadFolder, "viewer_setup_2.0.0.exe"));
         }
 
         internal static string MakeProgram(string path, string script)
@@ -164,6 +165,16 @@ namespace Syromex.AppFramework.Tests
             UpdateResponse response = Check(Install("1.0.0", 100));
             response.RemoveUpdatePackage(response.DownloadPackages[0]);
             Assert.False(response.HasNew);
+        }
+
+        [Fact]
+        public void AnIncrementWithNoBaseVersionCannotInstall()
+        {
+            Production production = Install("1.0.0", 100);
+            JObject node = Check(production).ToJObject();
+            node["apps"][0]["packages"][0]["type"] = "increment";
+            UpdatePackage package = (UpdatePackage)new UpdateResponse(production, node).Updates[0].Packages[0];
+            Assert.False(package.CanInstallOnProduct("1.0.0", 100));
         }
 
         [Fact]

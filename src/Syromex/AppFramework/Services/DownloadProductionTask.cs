@@ -40,9 +40,9 @@ namespace Syromex.AppFramework.Services
                 {
                     foreach (UpdatePackage package in p.Packages)
                     {
-                        // Only full packages qualify, only while the production is not installed,
-                        // and only when they can install on its current version.
-                        if (package.PackageType == UpdatePackageType.Full &&
+                        // Only this production's full packages qualify, only while it is not
+                        // installed, and only when they can install on its current version.
+                        if (package.PackageType == UpdatePackageType.Full && p.Id == production.Id &&
                             !production.IsInstalled &&
                             package.CanInstallOnProduct(production.VersionName, production.VersionCode))
                         {

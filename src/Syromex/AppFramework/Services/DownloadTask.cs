@@ -434,6 +434,8 @@ namespace Syromex.AppFramework.Services
                     if (di.AvailableFreeSpace < fileSize)
                     {
                         errorReason = DownloadErrorReason.NoEnoughSpace;
+                        // A failed task is not finished by OnWork, so a partial temp file stays one.
+                        IsSuccess = false;
                         return false;
                     }
                 }

@@ -229,7 +229,7 @@ namespace Syromex.AppFramework.Services
                         }
                         return false;
                     }
-                    break;
+                    return false;
                 case UpdatePackageType.Patch:
                     return ((productionVersionCode > 0) && (useVersionCode > 0) && (useVersionCode.CompareTo(productionVersionCode) == 0));
             }
