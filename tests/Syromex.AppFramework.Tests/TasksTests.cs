@@ -43,6 +43,26 @@ namespace Syromex.AppFramework.Tests
             }
         }
 
+        /// <summary>A collection whose load ends before Load returns.</summary>
+        class InstantCollection : Syromex.AppFramework.Services.SyncCustomCollection<string, string>
+        {
+            protected override IAsyncTask DoLoad(Syromex.AppFramework.Services.SyncLoadKind loadkind, object userState)
+            {
+                var task = new AsyncTask((t, s) => true, null);
+                task.Completed += BaseOnLoad;
+                task.Start(true);
+                return task;
+            }
+        }
+
+        [Fact]
+        public void ASyncCollectionWhoseLoadEndsAtOnceIsLoaded()
+        {
+            var collection = new InstantCollection();
+            Assert.True(collection.Load(Syromex.AppFramework.Services.SyncLoadKind.Load, null).IsSuccessCompleted);
+            Assert.Equal(Syromex.AppFramework.Services.SyncLoadState.Loaded, collection.SyncState);
+        }
+
         [Fact]
         public void SucceedingTaskGivesItsResultAfterWaitDone()
         {

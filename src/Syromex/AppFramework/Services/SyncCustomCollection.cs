@@ -60,10 +60,11 @@ namespace Syromex.AppFramework.Services
                 {
                     Clear();//服务器取数据之前先清空本地数据，重新获取
                 }
+                // Set before DoLoad, so that a load that ends at once leaves its own state.
+                this.syncState = SyncLoadState.Loading;
                 IAsyncTask loadingTask = DoLoad(loadkind, userState);
                 loadingTask.Completed += OnCompleted;
                 loadTask = loadingTask;
-                this.syncState = SyncLoadState.Loading;
                 return loadingTask;
             }
         }
