@@ -96,11 +96,13 @@ namespace Syromex.AppFramework.Tests
                 settings.Password = "secret";
                 settings.Domain = string.Empty;
                 settings.Save();
+                Assert.DoesNotContain("secret", File.ReadAllText(Syromex.AppFramework.Configuration.Config.SystemConfigPath));
                 support.SetGlobalWebProxy();
 
                 WebProxy proxy = Assert.IsType<WebProxy>(WebRequest.DefaultWebProxy);
                 Assert.Equal(new Uri("http://127.0.0.1:3128/"), proxy.Address);
                 Assert.Equal("proxyuser", ((NetworkCredential)proxy.Credentials).UserName);
+                Assert.Equal("secret", ((NetworkCredential)proxy.Credentials).Password);
 
                 settings.ProxyType = 0;
                 settings.Save();

@@ -238,7 +238,8 @@ namespace Syromex.AppFramework.Common
                     filePath = Configuration.Config.SystemConfigPath;
                     node = new JObject();
                     Save(node);
-                    JsonFileUtils.Save(node, filePath, Encoding.UTF8, FileEncryptAlgorithm.None);
+                    // Sealed, as the file holds the proxy password; Load reads sealed and plain files.
+                    JsonFileUtils.Save(node, filePath, Encoding.UTF8, FileEncryptAlgorithm.AES);
                 }
             }
             catch (Exception ex)
