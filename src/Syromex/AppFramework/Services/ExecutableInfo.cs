@@ -548,6 +548,11 @@ namespace Syromex.AppFramework.Services
 						return true;
 					}
 				}
+				else
+				{
+					// CloseMainWindow has posted the close message itself.
+					return true;
+				}
 			}
 			catch(Exception er)
 			{
