@@ -54,7 +54,9 @@ namespace A
                           .ToLocalTime();
                 }
 
-                if ((_flags & TimeFlags.AccessTime) != 0)
+                // A central-header tag keeps only the modification time, whatever the flags say, so
+                // each further value is read only when its 4 bytes are there.
+                if ((_flags & TimeFlags.AccessTime) != 0 && ms.Position + 4 <= count)
                 {
                     DateTime dt = new DateTime(1970, 1, 1, 0, 0, 0);
 
@@ -62,7 +64,7 @@ namespace A
                         .ToLocalTime();
                 }
 
-                if ((_flags & TimeFlags.CreateTime) != 0)
+                if ((_flags & TimeFlags.CreateTime) != 0 && ms.Position + 4 <= count)
                 {
                     DateTime dt = new DateTime(1970, 1, 1, 0, 0, 0);
 
@@ -132,7 +134,7 @@ namespace A
         public static bool IsValidValue(DateTime value)
         {
             // TIMESTAMP_MIN -> TIMESTAMP_MAX
-            return DateTimeGreaterOrEqual.Compare(value, new DateTime(1901, 12, 13, 20, 45, 52)) || DateTimeLessOrEqual.Compare(value, new DateTime(2038, 1, 19, 3, 14, 7));
+            return DateTimeGreaterOrEqual.Compare(value, new DateTime(1901, 12, 13, 20, 45, 52)) && DateTimeLessOrEqual.Compare(value, new DateTime(2038, 1, 19, 3, 14, 7));
         }
 
         #endregion

@@ -5,9 +5,8 @@ namespace A
     {
         internal static JObject Cast(object value)
         {
-            // This is a hard cast: a JToken that is not a JObject, such as a JArray, throws
-            // InvalidCastException.
-            return (JObject)value;
+            // A JToken that is not a JObject, such as a JArray, gives null.
+            return value as JObject;
         }
     }
 }

@@ -124,8 +124,9 @@ namespace A
                 }
                 catch (Exception eaException1)
                 {
-                    // A failing task is traced and the queue goes on with the next one.
+                    // A failing task is traced and fails the queue, which goes on with the next one.
                     Trace.WriteLine(OAM.I(UZL.I(0x1ABE), eaException1.ToString()));
+                    this.TB(false);
                 }
 
                 this.Z++;

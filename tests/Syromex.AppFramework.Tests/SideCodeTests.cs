@@ -51,6 +51,12 @@ namespace Syromex.AppFramework.Tests
 
             Assert.Equal("900150983cd24fb0d6963f7d28e17f72", Md5Helper.ComputeHash("abc", Encoding.UTF8));
 
+            // A central-header timestamp tag: flags for all three times, only the modification time.
+            ExtendedTimestampTag tag = new ExtendedTimestampTag();
+            tag.I(new byte[] { 7, 0x80, 0x51, 0x01, 0x00 }, 0, 5);
+            Assert.Equal(new ExtendedTimestampTag().GetAccessTime(), tag.GetAccessTime());
+            Assert.Throws<ArgumentOutOfRangeException>(() => tag.SetModificationTime(new DateTime(2040, 1, 1)));
+
             Assert.True(PathHelper.IsSameDirectory(@"C:\Data\", @"c:\data"));
             Assert.False(PathHelper.IsSameDirectory(@"C:\Data\\", @"C:\Data"));
             string temp = PathHelper.CreateTempFile("pre", ".tmp", dir);
